@@ -1,5 +1,5 @@
 using DRAVEVIO.Robotics.Dcl.Rapid;
-using DRAVEVIO.Robotics.Dcl.Rapid.Task;
+using static DRAVEVIO.Robotics.Dcl.Rapid.Task;
 using System;
 
 namespace DRAVEVIO.Robotics.Tps.Controls

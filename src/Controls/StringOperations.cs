@@ -8,7 +8,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 	/// A class which provides some useful higher level functions for string operations
 	/// </summary>
 	/// <remarks>None</remarks>
-	internal class StringOperations
+	internal static class StringOperations
 	{
 		#region Constants, static and member variables
 		private const string _FILE_NAME = "Common.cs";
@@ -32,7 +32,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// </summary>
 		/// <param name="text">The string to get the the 'indent' from.</param>
 		/// <returns>The 'indent' part of the string</returns>
-		static public string GetIndent(string text)
+		static public string GetIndent(this string text)
 		{
 			string indent = string.Empty;
 			try
@@ -56,7 +56,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// </summary>
 		/// <param name="text">String to get number of EOLs for.</param>
 		/// <returns>The number of EOLs in the string</returns>
-		static public int GetNoEOLs(string text)
+		static public int GetNoEOLs(this string text)
 		{
 			int noEOLs = 0;
 			try

@@ -14,14 +14,13 @@ using DRAVEVIO.Robotics.Tps.Resources;
 
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Dcl.EventLog;
 using DRAVEVIO.Robotics.Dcl.Motion;
-using DRAVEVIO.Robotics.Dcl.Jogging;
+using static DRAVEVIO.Robotics.Dcl.Jogging;
 using DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime;
 using DRAVEVIO.Robotics.Tps.Rapid.Dialogs;
 using DRAVEVIO.Robotics.Tps.Windows.Forms.Dialogs;
-using DRAVEVIO.Robotics.Tps.Module.Dialogs;
 using DRAVEVIO.Robotics.Tps.RapidTextBox;
 using DRAVEVIO.Robotics.Tps.Settings;
 using DRAVEVIO.Robotics.Dcl.Cfg;
@@ -377,7 +376,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 else
                 {
 
-                    Task t = null;
+                    TaskInfo t = null;
                     try
                     {
                         //check if there are more than 1 task

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Resources;
 
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Dcl.Data;
 using DRAVEVIO.Robotics.Tps.Controls;

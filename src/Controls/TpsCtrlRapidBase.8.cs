@@ -8,7 +8,7 @@ using DRAVEVIO.Robotics.Tps.Taf;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
 using System;
 using System.Collections;
-using System.Globalization;
+using CultureInfo = System.Globalization.CultureInfo;
 using System.Windows.Forms;
 namespace DRAVEVIO.Robotics.Tps.Controls {
 	public partial class TpsCtrlRapidBase : TpsControl, IPendingEventHandlerObjects {
@@ -51,7 +51,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				// TextPos.Empty is checked as well as null, because the lookup can return an empty
 				// position instead of throwing.
 				if (endPosition != null && endPosition != TextPos.Empty) {
-					_tpsCtrlRapidEditor.SelectRapidObject(endPosition.StartRow, endPosition.StartColumn, scroll: true);
+					_tpsCtrlRapidEditor.SelectRapidObject(endPosition.StartRow, endPosition.StartColumn, true);
 					ChangeInstruction(_tpsCtrlRapidEditor.SelectedObject.Type);
 				}
 			} catch (GeneralException ex3) {
@@ -397,7 +397,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 					_commandInterface.AddTextInTextInfoStack(QueryMode.Force, true);
 					TextPos position = e.State as TextPos;
 					if (position != null) {
-						_tpsCtrlRapidEditor.SelectRapidObject(position.StartRow, position.StartColumn, scroll: true, doSetFocus: true);
+						_tpsCtrlRapidEditor.SelectRapidObject(position.StartRow, position.StartColumn, true, true);
 					}
 				}
 			} catch (Exception e2) {
@@ -462,7 +462,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				if (index > 0) {
 					tp.StartColumn = CtrlServer.Module.GetTextPosFromArgumentNr(tp, index).StartColumn;
 				}
-				_tpsCtrlRapidEditor.SelectRapidObject(tp.StartRow, tp.StartColumn, scroll: true, doSetFocus: true);
+				_tpsCtrlRapidEditor.SelectRapidObject(tp.StartRow, tp.StartColumn, true, true);
 			} catch (GeneralException ex) {
 				ExceptionHelp.ReThrowException(this, "SelectArgumentOfIndex", ex);
 			} catch (Exception ex2) {

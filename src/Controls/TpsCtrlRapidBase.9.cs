@@ -2,7 +2,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 {
     using DRAVEVIO.Robotics.Dcl;
     using DRAVEVIO.Robotics.Dcl.Rapid;
-    using DRAVEVIO.Robotics.Dcl.Rapid.Instruction;
+    using static DRAVEVIO.Robotics.Dcl.Rapid.Instruction;
     using DRAVEVIO.Robotics.Tps;
     using DRAVEVIO.Robotics.Tps.Resources;
     using DRAVEVIO.Robotics.Tps.Windows.Forms;

@@ -7,7 +7,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
     using DRAVEVIO.Robotics.Controllers.RapidDomain;
     using DRAVEVIO.Robotics.Controllers.Messaging;
     using DRAVEVIO.Robotics.Dcl;
-    using DRAVEVIO.Robotics.Dcl.Controller;
+    using static DRAVEVIO.Robotics.Dcl.Controller;
     using DRAVEVIO.Robotics.Dcl.Rapid;
     using DRAVEVIO.Robotics.Tps;
     using DRAVEVIO.Robotics.Tps.Controls;

@@ -16,18 +16,19 @@ using DRAVEVIO.Robotics.Tps.RapidTextBox;
 using DRAVEVIO.Robotics.Taf.Base;
 using DRAVEVIO.Robotics.Dcl;
 
-using DRAVEVIO.Robotics.Dcl.FileSystem;
+using static DRAVEVIO.Robotics.Dcl.FileSystem;
 using DRAVEVIO.Robotics.Dcl.Cfg;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Dcl.Motion;
 using DRAVEVIO.Robotics.Dcl.Data;
 
 using DRAVEVIO.Robotics.Dcl.Base;
-using DRAVEVIO.Robotics.Dcl.Jogging;
+using static DRAVEVIO.Robotics.Dcl.Jogging;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 
 namespace DRAVEVIO.Robotics.Tps.Controls 
 {
+  using RapidTextBox = DRAVEVIO.Robotics.Tps.RapidTextBox.RapidTextBox;
   public class TpsCtrlRapidEditor : TpsControl
   {
      private const int _EDIT_BUFFER_SIZE=50;

@@ -8,7 +8,7 @@ using DRAVEVIO.Robotics.Tps.Settings;
 using DRAVEVIO.Robotics.Tps.Rapid;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Tps.UserCtrl;
 
 using System.Windows.Forms;

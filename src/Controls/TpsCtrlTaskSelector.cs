@@ -6,14 +6,11 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics;
 
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Settings;
 using DRAVEVIO.Robotics.Tps.Windows.RapidTextBox;
 using DRAVEVIO.Robotics.Tps.Windows.Forms;
-using TpsCtrlChangeInstruction;
-using TpsCtrlModPos;
-using TpsCtrlRapidData;
 using DRAVEVIO.Robotics.WinCore.TPAppFwkRuntime;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
@@ -685,7 +682,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				// the entry point name.
 				incomingSearchProperties.LocalVisibility = false;
 
-				using(Rapid rapid = new Rapid())
+				using(Dcl.Rapid.Rapid rapid = new Dcl.Rapid.Rapid())
 				{
 					RobSymbolDynamic[] foundSymbols = rapid.SearchSymbolsAndGetProperties(
 						incomingSearchProperties, string.Empty, searchedName, t.Info.Url);

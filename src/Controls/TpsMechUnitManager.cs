@@ -7,11 +7,11 @@ using DRAVEVIO.Robotics.Tps.Windows.Forms;
 
 using Dcl = DRAVEVIO.Robotics.Dcl;
 using Cfg = DRAVEVIO.Robotics.Dcl.Cfg;
-using Rapid = DRAVEVIO.Robotics.Dcl.Rapid;
 using Controller = DRAVEVIO.Robotics.Dcl.Controller;
 
 namespace DRAVEVIO.Robotics.Tps.Controls
 {
+	using Rapid = DRAVEVIO.Robotics.Dcl.Rapid;
 	internal class TpsMechUnitManager : IDisposable
 	{
 		#region Members

@@ -23,7 +23,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
         private DRAVEVIO.Robotics.Tps.Windows.Forms.ColumnHeader _col2;
         private DRAVEVIO.Robotics.Tps.Windows.Forms.ColumnHeader _col3;
         private Controller _controller;
-        private Rapid _rapid;
+        private Dcl.Rapid.Rapid _rapid;
 
         private Jogging _dclJogging;
         private string[] _rapidDataUrl;
@@ -34,6 +34,60 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
         private TpsResourceManager _tpsRM;
 
         #endregion PRIVATE
+
+        /// <summary>
+        /// Lists the tasks first; the system data of the task chosen there is read on the action.
+        /// Seven slots, one for each entry that _getUrl builds.
+        /// </summary>
+        public TpsRapidDebugRapidSystemData(Controller controller, Dcl.Rapid.Rapid rapid)
+        {
+            _controller = controller;
+            _rapid = rapid;
+            _tpsRM = new TpsResourceManager();
+            _dclJogging = Jogging.CreateDclJogging();
+            _rapidDataUrl = new string[7];
+            _rapidSystemData = new RapidData[7];
+            _labelItemTypeText = _tpsRM.GetString("VIEWRCO_TXT_SELTASK");
+            this.Text = _tpsRM.GetString("VIEWRCO_TXT_RAPID_SYSTEMDATA");
+            LabelItemType.Text = _labelItemTypeText;
+            _listView = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListView();
+            _col1 = new DRAVEVIO.Robotics.Tps.Windows.Forms.ColumnHeader();
+            _col1.Text = _tpsRM.GetString("VIEWRCO_TXT_TASKSELH");
+            _col1.Width = 320;
+            _col2 = new DRAVEVIO.Robotics.Tps.Windows.Forms.ColumnHeader();
+            _col2.Text = _tpsRM.GetString("VIEWRCO_TXT_TASKSELTYPEH");
+            _col2.Width = 300;
+            _listView.Columns.Add(_col1);
+            _listView.Columns.Add(_col2);
+            _listView.Dock = System.Windows.Forms.DockStyle.Fill;
+            _listView.ItemActivate += new EventHandler(this._listView_ItemActivate);
+            MainPanel.Controls.Add(_listView);
+        }
+
+        /// <summary>
+        /// The first action shows the chosen task's system data in place of the task list; from then on
+        /// the action refreshes the values (RefreshDataList) and activating a row shows its value.
+        /// </summary>
+        protected override void ActionItem_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!LabelItemType.Text.Equals(_labelItemTypeText))
+                    return;
+                _listView.ItemActivate -= new EventHandler(this._listView_ItemActivate);
+                _listView.Items.Clear();
+                _getUrl(_selectedTask, _rapidDataUrl);
+                _getRapidData(_rapidDataUrl, _rapidSystemData);
+                AddListViewItems(_listView, _rapidSystemData);
+                LabelItemType.Text = _tpsRM.GetString("VIEWRCO_TXT_RAPID_SYSTEMDATA");
+                _listView.ItemActivate += new EventHandler(this._ReadRapidSystemData);
+                ActionItem.Click += new EventHandler(this.RefreshDataList);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHelp.HandleException(this, "ActionItem_Click", ex);
+            }
+        }
 
         internal void Init(Controller controller)
         {

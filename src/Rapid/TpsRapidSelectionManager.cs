@@ -1,9 +1,9 @@
 using System;
 using System.Windows.Forms;
-using DRAVEVIO.Robotics.Dcl.FileSystem;
+using static DRAVEVIO.Robotics.Dcl.FileSystem;
 using DRAVEVIO.Robotics;
 using DRAVEVIO.Robotics.Dcl;
-using DRAVEVIO.Robotics.Dcl.Controller;
+using static DRAVEVIO.Robotics.Dcl.Controller;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Tps.Controls;
 

@@ -1,0 +1,37 @@
+using System.Linq;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Tps.Controls;
+using Xunit;
+
+namespace DRAVEVIO.Robotics.Tps.Tests
+{
+	public class SearchReplaceTests
+	{
+		[Fact]
+		public void MenuSwitchesToReplaceAndAbcButtonsFillTheFields()
+		{
+			using (Form form = Ui.NewForm())
+			{
+				var dialog = new TpsCtrlRapidSearchReplace();
+				dialog.ShowMe(form);
+				Assert.Equal(3, dialog.MainPanel.Controls.Count - Ui.Shown(dialog.MainPanel).Count());
+
+				Ui.Press(form, "VIEWRCO_TXT_FIND_REPLACEBTN");
+				Assert.NotNull(Ui.Find<Button>(form, b => b.Text == "VIEWRCO_TXT_FIND_FINDBTN"));
+				Assert.Equal(dialog.MainPanel.Controls.Count, Ui.Shown(dialog.MainPanel).Count());
+				Assert.Equal("VIEWRCO_TXT_FIND_REPLACEOKBTN", dialog.ActionItem.Text);
+
+				Ui.Press(form, "COMMON_TXT_FDLGABC");
+				Ui.Type(form, "MoveL");
+				Ui.Find<Button>(dialog.MainPanel, b => b.Top == 160).PerformClick();
+				Ui.Type(form, "MoveJ");
+				Assert.Equal("MoveL", dialog.FindText);
+				Assert.Equal("MoveJ", dialog.ReplaceText);
+
+				Ui.Press(form, "COMMON_TXT_FDLGABC");
+				Ui.Type(form, "Set", false);
+				Assert.Equal("MoveL", dialog.FindText);
+			}
+		}
+	}
+}
