@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics.Tps.Controls;
 using Xunit;
 
-namespace DRAVEVIO.Robotics.Tps.Tests
+namespace Tests
 {
 	public class SearchReplaceTests
 	{

@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 
-namespace DRAVEVIO.Robotics.Tps.Tests
+namespace Tests
 {
 	/// <summary>Acts on the screen as a user does: finds what is shown, front-most first, and presses it.</summary>
-	internal static class Ui
+	internal static partial class Ui
 	{
 		/// <summary>A shown window the pendant's size, to put a dialog over.</summary>
 		public static Form NewForm()
@@ -42,6 +43,14 @@ namespace DRAVEVIO.Robotics.Tps.Tests
 			if (button == null)
 				throw new InvalidOperationException("no button " + text + " is shown");
 			button.PerformClick();
+			Application.DoEvents();
+		}
+
+		/// <summary>Taps a row of a list.</summary>
+		public static void Tap(ListView list, int row)
+		{
+			list.Items[row].Selected = true;
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { EventArgs.Empty });
 			Application.DoEvents();
 		}
 

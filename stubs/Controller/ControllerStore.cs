@@ -134,6 +134,22 @@ namespace DRAVEVIO.Robotics.Dcl
             return m;
         }
 
+        /// <summary>Reads the tasks' folders again: modules and pointers as at start, in the same task objects.</summary>
+        internal static void Reload()
+        {
+            foreach (TaskState fresh in Load())
+            {
+                TaskState t = FindTask(fresh.Name);
+                t.Modules = fresh.Modules;
+                t.Modules.ForEach(m => m.Task = t);
+                t.ProgramName = fresh.ProgramName;
+                t.PP = fresh.PP;
+                t.MP = fresh.MP;
+                t.Before = null;
+                t.AtUserLevel = false;
+            }
+        }
+
         static List<TaskState> Load()
         {
             var tasks = new List<TaskState>();
@@ -155,6 +171,13 @@ namespace DRAVEVIO.Robotics.Dcl
                         m.Task = task;
                         task.Modules.Add(m);
                     }
+                }
+                // A program at start has its program pointer on the first statement of its entry routine.
+                foreach (ModuleText m in task.Modules.Where(x => !x.IsSystem))
+                {
+                    RoutineSpan main = RapidParser.FindRoutine(m, "main");
+                    if (main != null && task.PP == null)
+                        task.PP = task.MP = new Pointer { Module = m, Routine = main.Name, Offset = main.FirstStatementRow - main.HeaderRow };
                 }
                 tasks.Add(task);
             }

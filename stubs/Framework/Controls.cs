@@ -12,6 +12,26 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 	{
 		/// <summary>The pendant's caption colour.</summary>
 		protected static readonly Color DRAVEVIO_BG_Head_B = SystemColors.ActiveCaption;
+
+		/// <summary>
+		/// Runs the method on the control's thread; before the control has a window, on the caller's thread. As with
+		/// WinForms, an EventHandler given fewer than two arguments gets the first (or the control) and empty EventArgs.
+		/// </summary>
+		public new object Invoke(Delegate method, params object[] args)
+		{
+			if (IsHandleCreated && InvokeRequired)
+				return base.Invoke(method, args);
+			EventHandler handler = method as EventHandler;
+			if (handler == null || args.Length > 1)
+				return method.DynamicInvoke(args);
+			handler(args.Length > 0 ? args[0] : this, EventArgs.Empty);
+			return null;
+		}
+
+		public new object Invoke(Delegate method)
+		{
+			return Invoke(method, new object[0]);
+		}
 	}
 
 	/// <summary>The pendant's fonts.</summary>

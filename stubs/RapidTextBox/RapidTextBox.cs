@@ -149,6 +149,9 @@ namespace DRAVEVIO.Robotics.Tps.RapidTextBox
 			Invalidate();
 		}
 
+		/// <summary>The source row marked as the program pointer's, -1 when hidden.</summary>
+		public int ProgramPointerRow { get { return _pp; } }
+
 		/// <summary>Marks the program pointer's source row (-1 hides it).</summary>
 		public void SetProgramPointer(int row)
 		{
