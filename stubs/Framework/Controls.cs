@@ -354,6 +354,14 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 		void Press(int i)
 		{
 			MenuItem mi = _shown[i];
+			bool wasOpen = _popUp != null && _popUpOf == mi;
+			ClosePopUp();
+			if (wasOpen)
+			{
+				if (mi.Toggle)
+					mi.Pressed = false;
+				return;
+			}
 			if (mi.MenuItems.Count == 0)
 			{
 				mi.PerformClick();
@@ -362,21 +370,44 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			if (mi.Toggle)
 				mi.Pressed = !mi.Pressed;
 			mi.OnPopUp();
-			var list = new SWF.ContextMenuStrip { Font = Font };
+			ShowPopUp(mi, _buttons[i]);
+		}
+
+		SWF.Panel _popUp;
+		MenuItem _popUpOf;
+
+		/// <summary>The sub-items as a column of buttons above the item's button, over the window; a pick or a tap elsewhere on the bar closes it.</summary>
+		void ShowPopUp(MenuItem mi, SWF.Button under)
+		{
+			ClosePopUp();
+			SWF.Control top = TopLevelControl ?? Parent;
+			var panel = new SWF.Panel { BackColor = SystemColors.ControlDark, Font = Font };
+			int y = 0;
 			foreach (MenuItem sub in mi.MenuItems)
 			{
 				if (sub.Text == "-")
-				{
-					list.Items.Add(new SWF.ToolStripSeparator());
 					continue;
-				}
 				MenuItem item = sub;
-				var entry = new SWF.ToolStripMenuItem(sub.Text) { Checked = sub.Checked, Enabled = sub.Enabled };
-				entry.Click += (s, e) => item.PerformClick();
-				list.Items.Add(entry);
+				var entry = new SWF.Button { FlatStyle = SWF.FlatStyle.Flat, Text = sub.Text, Enabled = sub.Enabled, TextAlign = ContentAlignment.MiddleLeft, BackColor = sub.Checked ? SystemColors.Highlight : SystemColors.Control, Bounds = new Rectangle(0, y, 240, 30) };
+				entry.Click += (s, e) => { ClosePopUp(); if (mi.Toggle) mi.Pressed = false; item.PerformClick(); };
+				panel.Controls.Add(entry);
+				y += 30;
 			}
-			list.Closed += (s, e) => { if (mi.Toggle) mi.Pressed = false; };
-			list.Show(_buttons[i], new Point(0, 0), SWF.ToolStripDropDownDirection.AboveRight);
+			Point at = top.PointToClient(under.PointToScreen(Point.Empty));
+			panel.Bounds = new Rectangle(Math.Max(0, Math.Min(at.X, top.ClientSize.Width - 240)), Math.Max(0, at.Y - y), 240, y);
+			top.Controls.Add(panel);
+			panel.BringToFront();
+			_popUp = panel;
+			_popUpOf = mi;
+		}
+
+		void ClosePopUp()
+		{
+			if (_popUp == null)
+				return;
+			_popUp.Parent.Controls.Remove(_popUp);
+			_popUp.Dispose();
+			_popUp = null;
 		}
 	}
 
