@@ -1,28 +1,28 @@
 // Stand-in namespaces that the editor's files import but take nothing from: each holds one empty marker type.
-namespace DRAVEVIO.Robotics.Base.Windows.Forms { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Dse { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.GTPU.Windows.Forms { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.GTPUControls { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Rapid.Tools { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Rapid.UserInterface.Framework { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.TPSecurity.DeclaredAccessRights { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Base.Rapid { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Controls.DocumentStructure { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Controls.ProgramEditor { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Controls.SpecialCharacters { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Forms { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Management { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Rapid.Dialogs { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Settings.Common.FilterSystem.ConfigFile { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.SystemSettings { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.ToolbarControl { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.UserCtrl { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Windows.Base { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Windows.Forms.Dialogs { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.Tps.Windows.Forms.Skins { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Base.UIForms { public static class NamespaceMarker { } }
-namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Tps.Controls { public static class NamespaceMarker { } }
-namespace Taf.BaseInternal.UIControlCollection { public static class NamespaceMarker { } }
-namespace Taf.Designer.Interfaces { public static class NamespaceMarker { } }
-namespace Taf.Reflector { public static class NamespaceMarker { } }
-namespace Tps.SystemSettings.ConfigurationManager { public static class NamespaceMarker { } }
+namespace DRAVEVIO.Robotics.Base.Windows.Forms { class Ns { } }
+namespace DRAVEVIO.Robotics.Dse { class Ns { } }
+namespace DRAVEVIO.Robotics.GTPU.Windows.Forms { class Ns { } }
+namespace DRAVEVIO.Robotics.GTPUControls { class Ns { } }
+namespace DRAVEVIO.Robotics.Rapid.Tools { class Ns { } }
+namespace DRAVEVIO.Robotics.Rapid.UserInterface.Framework { class Ns { } }
+namespace DRAVEVIO.Robotics.TPSecurity.DeclaredAccessRights { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Base.Rapid { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Controls.DocumentStructure { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Controls.ProgramEditor { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Controls.SpecialCharacters { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Forms { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Management { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Rapid.Dialogs { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Settings.Common.FilterSystem.ConfigFile { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.SystemSettings { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.ToolbarControl { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.UserCtrl { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Windows.Base { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Windows.Forms.Dialogs { class Ns { } }
+namespace DRAVEVIO.Robotics.Tps.Windows.Forms.Skins { class Ns { } }
+namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Base.UIForms { class Ns { } }
+namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Tps.Controls { class Ns { } }
+namespace Taf.BaseInternal.UIControlCollection { class Ns { } }
+namespace Taf.Designer.Interfaces { class Ns { } }
+namespace Taf.Reflector { class Ns { } }
+namespace Tps.SystemSettings.ConfigurationManager { class Ns { } }

@@ -51,8 +51,5 @@ namespace DRAVEVIO.Robotics.Tps.Settings
 			string v;
 			return Values.TryGetValue(section + "/" + key, out v) ? v : string.Empty;
 		}
-
-		/// <summary>Sets a value, as an edit of the settings file would.</summary>
-		public void SetProperty(string section, string key, string value) { Values[section + "/" + key] = value; }
 	}
 }
