@@ -227,13 +227,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             _comboBoxType.Dispose();
                         }
                         _comboBoxType = null;
-                        // The font is owned by this dialog and shared by the name text box, so it
-                        // is disposed together with the text box.
-                        if (_font16CourierNew != null)
-                        {
-                            _font16CourierNew.Dispose();
-                        }
-                        _font16CourierNew = null;
                         if (_labelName != null)
                         {
                             _labelName.Dispose();
@@ -254,6 +247,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             _tbName.Dispose();
                         }
                         _tbName = null;
+                        // The font is owned by this dialog and shared by the name text box, so it
+                        // is disposed together with the text box.
+                        if (_font16CourierNew != null)
+                        {
+                            _font16CourierNew.Dispose();
+                        }
+                        _font16CourierNew = null;
                     }
                     // Call this after you have disposed all your objects
                     // child objects.

@@ -126,7 +126,7 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 
 		public int SelectedIndex
 		{
-			get { return SelectedIndices.Count > 0 ? SelectedIndices[0] : -1; }
+			get { for (int i = 0; i < Items.Count; i++) if (Items[i].Selected) return i; return -1; } // SelectedIndices stays empty until the handle exists
 			set
 			{
 				SelectedItems.Clear();

@@ -123,6 +123,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				throw new GeneralException((int)ReturnCodeRobAPI.ForceNeedsConfirmation, "SetText", "Module", "The edit breaks the program's structure");
 			M.Rows.Clear();
 			M.Rows.AddRange(rows);
+			M.Name = Parse.Root.Name ?? M.Name; // the MODULE header names the module and gives its type
+			M.IsSystem = Parse.Attributes.Contains("SYSMODULE");
 			ControllerStore.ModuleTextChanged(M);
 		}
 
