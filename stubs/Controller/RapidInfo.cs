@@ -10,7 +10,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 	[Flags]
 	public enum ModuleAttributeType { SysModule = 1, NoView = 2, NoStepIn = 4, ViewOnly = 8, ReadOnly = 16 }
 
-	public enum RobSymbolType { Undefined, Proc, Func }
+	public enum RobSymbolType { Undefined, Proc, Func, Trap }
 
 	public enum LoadState { None, Loaded }
 

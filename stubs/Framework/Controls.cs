@@ -129,7 +129,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			get { for (int i = 0; i < Items.Count; i++) if (Items[i].Selected) return i; return -1; } // SelectedIndices stays empty until the handle exists
 			set
 			{
-				SelectedItems.Clear();
+				foreach (SWF.ListViewItem it in base.Items)
+					it.Selected = false;
 				if (value >= 0 && value < Items.Count)
 				{
 					base.Items[value].Selected = true;

@@ -110,7 +110,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					{
 						SymbolType kind = r.Type == ObjectType.FuncDecl ? SymbolType.Functions : r.Type == ObjectType.TrapDecl ? SymbolType.Traps : SymbolType.Procedure;
 						if ((search.Types & kind) != 0)
-							found.Add(new RobSymbolDynamic { Name = r.Name, Url = url + "/" + r.Name, Type = kind == SymbolType.Functions ? RobSymbolType.Func : RobSymbolType.Proc, Prop2 = kind == SymbolType.Functions ? 1 : 0, Prop3 = r.Args.Count });
+							found.Add(new RobSymbolDynamic { Name = r.Name, Url = url + "/" + r.Name, Type = kind == SymbolType.Functions ? RobSymbolType.Func : kind == SymbolType.Traps ? RobSymbolType.Trap : RobSymbolType.Proc, Prop2 = kind == SymbolType.Functions ? 1 : 0, Prop3 = r.Args.Count });
 					}
 				}
 			foreach (RobSymbolDynamic s in found.Where(s => s.Type == RobSymbolType.Proc))

@@ -1,0 +1,153 @@
+using System.Linq;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl.Rapid;
+using Xunit;
+using ComboBox = DRAVEVIO.Robotics.Tps.Windows.Forms.ComboBox;
+using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+using RapidTextBox = DRAVEVIO.Robotics.Tps.RapidTextBox.RapidTextBox;
+
+namespace Tests
+{
+	public class RoutineTests
+	{
+		static string Text(string module)
+		{
+			return new Module(ModuleInfo.CreateFromUrl("/ctrl/RAPID/T_ROB1/" + module)).Text;
+		}
+
+		/// <summary>Starts the view on T_ROB1.</summary>
+		static Pendant Start()
+		{
+			var pendant = new Pendant();
+			Ui.Tap(Ui.Find<ListView>(pendant.Form), 0);
+			return pendant;
+		}
+
+		/// <summary>Opens the routine list; returns it.</summary>
+		static ListView Routines(Pendant pendant)
+		{
+			Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVROUT");
+			return Ui.Find<ListView>(pendant.Form);
+		}
+
+		/// <summary>Selects a routine in the list and presses a command of its File menu.</summary>
+		static void File(Pendant pendant, string routine, string command)
+		{
+			ListView list = Routines(pendant);
+			ListViewItem item = list.Items.Cast<ListViewItem>().FirstOrDefault(i => routine != null && i.Text.StartsWith(routine + "("));
+			if (item != null && !item.Selected)
+				Ui.Tap(list, item.Index);
+			Ui.Press(pendant.Form, "VIEWRCO_CMDITEMTEXT_FILE");
+			Ui.Press(pendant.Form, command);
+		}
+
+		[Fact]
+		public void ListsTheRoutinesAndOpensTheChosenOne()
+		{
+			using (Pendant pendant = Start())
+			{
+				ListView list = Routines(pendant);
+				Assert.Equal(new[] { "Distance(...", "main()", "PickPlace()", "StopTrap()" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+				Assert.Equal("Trap", list.Items[3].SubItems[2].Text);
+				// The current routine comes selected, ready to show.
+				Assert.Equal("main()", list.SelectedItem.Text);
+				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWROUTINE");
+				Assert.Null(Ui.Find<ListView>(pendant.Form));
+				Ui.Tap(Routines(pendant), 0);
+				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWROUTINE");
+				RapidTextBox text = Ui.Find<RapidTextBox>(pendant.Form);
+				Assert.InRange(29, text.TopMostRow, text.BottonMostRow);
+				Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text.EndsWith("/MainModule/Distance")));
+			}
+		}
+
+		[Fact]
+		public void NewRoutineIsDeclaredInTheChosenModule()
+		{
+			using (Pendant pendant = Start())
+			{
+				File(pendant, null, "VIEWRCO_TXT_ADDNEWROUTINE");
+				Ui.Press(pendant.Form, "ABC...");
+				Ui.Type(pendant.Form, "Lift");
+				Ui.Find<ComboBox>(pendant.Form, c => c.Items.Contains("FUNC")).SelectedItem = "FUNC";
+				Ui.Press(pendant.Form, "...");
+				Ui.Type(pendant.Form, "num h");
+				Ui.Find<ComboBox>(pendant.Form, c => c.Items.Contains("user")).SelectedItem = "user";
+				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Assert.Contains("\tFUNC num Lift(num h)\n\tENDFUNC\nENDMODULE", Text("user"));
+			}
+		}
+
+		[Fact]
+		public void CopyIsRefusedUnderAUsedNameAndMadeUnderANewOne()
+		{
+			using (Pendant pendant = Start())
+			{
+				string before = Text("MainModule");
+				File(pendant, "PickPlace", "VIEWRCO_TXT_CREATECOPY");
+				Ui.Press(pendant.Form, "ABC...");
+				Ui.Type(pendant.Form, "nCount");
+				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK"); // the name is refused
+				Assert.Equal(before, Text("MainModule"));
+				Ui.Press(pendant.Form, "ABC...");
+				Ui.Type(pendant.Form, "PickPlace2");
+				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				string text = Text("MainModule");
+				Assert.Contains("\tPROC PickPlace2()\n\t\tMoveJ Offs(pPick", text);
+				Assert.Contains("\tPROC PickPlace()\n", text);
+			}
+		}
+
+		[Fact]
+		public void MoveTakesTheRoutineToAnotherModule()
+		{
+			using (Pendant pendant = Start())
+			{
+				File(pendant, "PickPlace", "VIEWRCO_TXT_MOVEROUTINEDOT");
+				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Assert.DoesNotContain("PickPlace()", Text("MainModule"));
+				Assert.Contains("\tPROC PickPlace()\n\t\tMoveJ Offs(pPick, 0, 0, 100), v1000, z50, tGripper\\WObj:=wTable;", Text("user"));
+			}
+		}
+
+		[Fact]
+		public void ChangeDeclarationRewritesTheHeader()
+		{
+			using (Pendant pendant = Start())
+			{
+				File(pendant, "Distance", "VIEWRCO_TXT_CHANGEDECL");
+				Ui.Press(pendant.Form, "...");
+				Ui.Type(pendant.Form, "robtarget p1, robtarget p2, num k");
+				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Assert.Contains("\tFUNC num Distance(robtarget p1, robtarget p2, num k)\n\t\tRETURN", Text("MainModule"));
+			}
+		}
+
+		[Fact]
+		public void RenameRenamesTheDeclaration()
+		{
+			using (Pendant pendant = Start())
+			{
+				File(pendant, "PickPlace", "VIEWRCO_TXT_CMDRENAMEROUTINE");
+				Ui.Type(pendant.Form, "PickAndPlace");
+				string text = Text("MainModule");
+				Assert.Contains("\tPROC PickAndPlace()\n", text);
+				Assert.Equal("PickAndPlace()", Ui.Find<ListView>(pendant.Form).SelectedItem.Text);
+			}
+		}
+
+		[Fact]
+		public void RemoveDeletesTheRoutineWhenConfirmed()
+		{
+			using (Pendant pendant = Start())
+			{
+				File(pendant, "StopTrap", "VIEWRCO_TXT_CMDREMOVEROUTINE");
+				Ui.Press(pendant.Form, "OK");
+				string text = Text("MainModule");
+				Assert.DoesNotContain("StopTrap", text);
+				Assert.Contains("\tENDFUNC\n\nENDMODULE", text);
+			}
+		}
+	}
+}
