@@ -353,6 +353,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // next time.
                 if (this._searchRoutineDialog != null)
                 {
+                    // The chosen routine is shown, as one chosen in the routine list is.
+                    if (this._searchRoutineDialog.DialogResult == DialogResult.OK)
+                    {
+                        TextPos tp;
+                        CtrlServer.SetRoutine(this._searchRoutineDialog.SelectedRoutine);
+                        CtrlServer.Module.GetObjectListExt(CtrlServer.RoutineInfo.SymbolUrl, RobObjectListType.Decl, out tp);
+                        _tpsCtrlRapidEditor.LoadModule(tp);
+                        _tpsCtrlRapidEditor.SelectRapidObject(tp.StartRow, tp.StartColumn, false, true);
+                        UpdateCommands(null, null);
+                    }
                     this._searchRoutineDialog.Dispose();
                     this._searchRoutineDialog = null;
                 }

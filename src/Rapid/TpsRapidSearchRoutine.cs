@@ -58,6 +58,9 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
             }
 		}
 
+		/// <summary>The routine of the chosen row.</summary>
+		internal RoutineInfo SelectedRoutine { get { return (RoutineInfo)_listView.SelectedItem.Tag; } }
+
 		protected override void Dispose(bool disposing)
 		{
             try

@@ -47,7 +47,7 @@ namespace DRAVEVIO.Robotics.Tps.RapidTextBox
 
 		public int BufferSize { get { return _s.BufferSize; } }
 		public int BufferStartRow { get { return _src.Count > 0 ? _src[0] : 0; } }
-		public int TopMostRow { get { return _src.Count > 0 ? _src[Math.Min(_top, _src.Count - 1)] : _topRow; } }
+		public int TopMostRow { get { return _src.Count > 0 ? _src[_top] : _topRow; } }
 		public int BottonMostRow { get { return _src.Count > 0 ? _src[Math.Min(_top + NoOfEditorRows, _src.Count) - 1] : _topRow; } }
 		public int NoOfEditorRows { get { return Math.Max(1, ClientSize.Height / _rowH); } }
 		/// <summary>The source's last row, as the last SetText gave it.</summary>
@@ -61,6 +61,7 @@ namespace DRAVEVIO.Robotics.Tps.RapidTextBox
 		{
 			_src.Clear();
 			_text.Clear();
+			_top = 0;
 			TextSourceSize = sourceSize;
 			_topRow = topRow;
 			AppendText(text, firstRow);

@@ -40,7 +40,27 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		public string CompleteUrl { get { return Url; } }
 		public string RoutineUrl { get { return RapidUrl.Parts(Url).Length > 3 ? Url.Substring(0, Url.LastIndexOf('/')) : string.Empty; } }
 
-		internal ModuleText Module { get { return Dcl.Rapid.Module.Find(Url); } }
+		/// <summary>The module that declares the data: the one in the URL, else (a URL of the task or its shared "#SHR" data) the module of the task that declares it globally, else the system's own data.</summary>
+		internal ModuleText Module
+		{
+			get
+			{
+				ModuleText m = Dcl.Rapid.Module.Find(Url);
+				TaskState t = m != null ? null : ControllerStore.FindTask(RapidUrl.Parts(Url)[0]);
+				return m ?? (t == null ? null : t.Modules.FirstOrDefault(x => RapidParser.Parse(x).Root.Body.Any(n => n.IsDecl && !n.Local && string.Equals(n.Name, Name, StringComparison.OrdinalIgnoreCase))) ?? SystemData);
+			}
+		}
+
+		/// <summary>The data every task has without declaring them: the base tool, work object and load, and the shared system data.</summary>
+		static readonly ModuleText SystemData = new ModuleText { Name = "BASE", IsSystem = true, Rows = { "MODULE BASE(SYSMODULE, NOVIEW)",
+			"\tPERS tooldata tool0 := [TRUE,[[0,0,0],[1,0,0,0]],[0.001,[0,0,0.001],[1,0,0,0],0,0,0]];",
+			"\tPERS wobjdata wobj0 := [FALSE,TRUE,\"\",[[0,0,0],[1,0,0,0]],[[0,0,0],[1,0,0,0]]];",
+			"\tPERS loaddata load0 := [0.001,[0,0,0.001],[1,0,0,0],0,0,0];",
+			"\tVAR motsetdata C_MOTSET := [[100,5000],[100,100],[FALSE,FALSE,FALSE],[TRUE,TRUE,30,45],100,FALSE,100,100];",
+			"\tVAR progdisp C_PROGDISP := [[[0,0,0],[1,0,0,0]],[0,0,0,0,0,0]];",
+			"\tVAR errnum ERRNO := -1;",
+			"\tVAR intnum INTNO := -1;",
+			"ENDMODULE" } };
 
 		/// <summary>The declaration node, or null.</summary>
 		internal RNode Declaration()

@@ -66,7 +66,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		DataLossPP = unchecked((int)0xC0048504), SyntaxWarning = unchecked((int)0xC0048506), ClipBoardOverflow = unchecked((int)0xC0048507),
 		InvalidArgument = unchecked((int)0xC0048508), BOFEdit = unchecked((int)0xC004850A), StkOverflowInInternalCalc = unchecked((int)0xC004850B),
 		NotModuleObjectInfo = unchecked((int)0xC004850C), RegionOutsideModule = unchecked((int)0xC004850D), BUSY_DATA = unchecked((int)0xC004850E),
-		NO_ACC_TO_VAR = unchecked((int)0xC004850F), MastershipRejected = unchecked((int)0xC0048510), TBasicSemanticError = unchecked((int)0xC004900E),
+		NO_ACC_TO_VAR = unchecked((int)0xC004850F), MastershipRejected = unchecked((int)0xC004FFFE), TBasicSemanticError = unchecked((int)0xC004900E),
 		TBasicParsingError = unchecked((int)0xC004900D), TPUSameFileName = unchecked((int)0xC0048512), CantOpenPlatformFile = unchecked((int)0xC0048513),
 		CantOpenControlFile = unchecked((int)0xC0048514), WorkFileMissing = unchecked((int)0xC0048515), TBasicMLMemFull = unchecked((int)0xC0048516),
 		EventRoutineExist = unchecked((int)0xC0048517), ErrorIncorrectRank = unchecked((int)0xC0048518), ProcedureCallError = unchecked((int)0xC0048519),

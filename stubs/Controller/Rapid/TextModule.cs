@@ -407,6 +407,9 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				case RobObjectListType.LanguageStart:
 					items = new List<RNode>();
 					break;
+				case RobObjectListType.All:
+					items = scope.Body;
+					break;
 				case RobObjectListType.ProgDef:
 				case RobObjectListType.DataDecl:
 					items = ofRoutine && kind == RobObjectListType.ProgDef ? routine.Body.Where(n => !n.IsDecl).ToList() : decls;
@@ -421,7 +424,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 						throw new GeneralException(NoErrorHandler, "GetObjectListExt", "Module", "No error handler");
 					tp = Pos(h);
 					return;
-				default: // All, Decl, RoutineTextPos: the whole declaration
+				default: // Decl, RoutineTextPos: the whole declaration
 					tp = Pos(scope);
 					return;
 			}
