@@ -481,9 +481,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     throw new ArgumentNullException(" MessageBoxEventArgs.State is null! ");
                 }
-                // The confirmation uses Yes/No buttons but this checks only for OK, so the delete
-                // branch runs only if the dialog result is OK.
-                if (DialogResult.OK == e.DialogResult)
+                // The confirmation uses Yes/No buttons; Yes deletes.
+                if (DialogResult.Yes == e.DialogResult)
                 {
                     if (e.State is ObjectInfo)
                     {

@@ -1369,15 +1369,14 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 						newString.Append(String.Format("{0}{1}{2}{3}",indent,"!",textRow,"\n"));
 					}
                     // With a single row and no line feed the loop adds nothing; the fallback
-                    // prefixes "!" to each row and trims a trailing "!" added after a final line
-                    // feed.
+                    // prefixes "!" to each row and drops the "!" added after a final line feed.
                     if(newString.Length > 0)
 						origString = newString.ToString() ;
 					else
 					{
 						origString = origString.Insert(0,"!");
 						origString = origString.Replace("\n","\n!");
-						origString = origString.TrimEnd(new char[]{'!'});
+						if(origString.EndsWith("\n!")) origString = origString.Remove(origString.Length-1);
 					}
 
 
@@ -1409,8 +1408,8 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 				try
 				{
 					string origString = _cServer.Module.GetText(sr,er);
-                    // Every "!" in the rows is removed, not only the leading one.
-                    origString = origString.Replace("!",string.Empty);
+                    // Only the "!" that starts each row, after its indent, is removed.
+                    origString = System.Text.RegularExpressions.Regex.Replace(origString, "^([ \t]*)!", "$1", System.Text.RegularExpressions.RegexOptions.Multiline);
                  
 					ClearTextInfoExStack();
 					_txtInfoExStack.Push(new TextInfoEx(origString,new TextPos(sr,1,er,-1), ReplaceMode.Revert));
@@ -1773,9 +1772,9 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 			{
 				ReplaceMode rMode = ReplaceMode.AppendAfter;
 
-				// Only Nop performs the paste; any other query mode repeats the last stored
-				// operation with Force, since the text is already written.
-				if(queryMode == QueryMode.Nop)
+				// Any mode but Force performs the paste; Force repeats the last stored operation,
+				// the one the controller asked to confirm.
+				if(queryMode != QueryMode.Force)
 				{
 					if(cpSMT == null)
 						throw new System.ArgumentNullException(" cpSMT is null! ");

@@ -423,7 +423,6 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                     case ObjectType.RecordDeclaration:
                     case ObjectType.RecordComponentDeclaration:
                     case ObjectType.ProtoTypeDeclaration:
-                    case ObjectType.Comment:
 					case ObjectType.Program:
 					case ObjectType.Alias:
 					case ObjectType.Dot:
@@ -451,6 +450,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                     case ObjectType.UnaryExpr:
                     case ObjectType.Parameter:
                     case ObjectType.RecordComponent:
+                    case ObjectType.Comment:
 						mhm = selected;
                         break;
                     case ObjectType.ProcedureCall:

@@ -9,7 +9,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		None, Unknown, Module, Program, Routine, RoutineHeading, Comment, Keyword, Symbol, Identifier, Dot, Alias, AliasRef,
 		ProcDecl, ProcedureDecl = ProcDecl, ProcedureDeclaration = ProcDecl, FuncDecl, FuncImplementation, TrapDecl,
 		ProtoTypeDeclaration, StmtList, StatementList = StmtList, Statement, Smt, MultiLine,
-		Instruction, InstructionMoveType, AltMoveType, ProcedureCall, CallStatement = ProcedureCall, RoutineCall, ProcedureRef,
+		Instruction, ProcedureRef = Instruction, InstructionMoveType = Instruction, AltMoveType, ProcedureCall, CallStatement = ProcedureCall, RoutineCall,
 		Assignment, If, IfStatement = If, IfStmt = If, CompactIf, ElseIf, Else, For, ForStatement = For, ForExpression,
 		While, WhileStatement = While, RepeatStatement, Test, TestStatement = Test, TestLst, Case, CasePart, TestCase, Default,
 		Return, RetValue, Raise, Retry, Exit, Stop, Goto, LabelDecl, LabelRef, Set, Entry, Forward,
