@@ -41,12 +41,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 	/// <summary>The lists of objects whose extent GetObjectListExt gives.</summary>
 	public enum RobObjectListType { All, AccessInfoStart, RaccessInfoStart, DataDecl, Decl, FirstSmt, LanguageStart, ProgDef, RoutineErrorHandler, RoutineTextPos, Statement }
 
-	/// <summary>Symbol kinds of a search.</summary>
+	/// <summary>Symbol kinds of a search; a VAR data is Variable (the view offers no View Value for a ConstantVariable).</summary>
 	[Flags]
 	public enum SymbolType
 	{
 		None = 0, Const = 1, ConstantVariable = 2, Persistent = 4, Procedure = 8, Procedures = Procedure, Functions = 16, Traps = 32,
-		Modules = 64, Typedata = 128, ImplicitHeader = 256, RDTwoDimensionalArray = 512
+		Modules = 64, Typedata = 128, ImplicitHeader = 256, RDTwoDimensionalArray = 512, Variable = 1024
 	}
 
 	/// <summary>How a symbol search matches the name.</summary>

@@ -238,7 +238,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			ObjectExpType exp = ObjectExpType.None;
 			RNode v = n.Value ?? n;
 			string text = GetText(Pos(v)).Trim();
-			if (n.Type == ObjectType.InstructionArgument || n.Type == ObjectType.Expr || n.Type == ObjectType.ValueExpr)
+			if (n.Type == ObjectType.InstructionArgument || n.Type == ObjectType.Expr || n.Type == ObjectType.ValueExpr || n.Type == ObjectType.VariableRef)
 			{
 				if (text.StartsWith("["))
 					exp = ObjectExpType.Aggregate;
@@ -250,7 +250,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					dataType = TypeOf(text, n);
 				if (dataType == "" && n.Parent != null && n.Type == ObjectType.InstructionArgument)
 					dataType = PickList.ParameterType(n.Parent.Name, n.Name, n.Dims);
-				if (exp == ObjectExpType.None && dataType == "robtarget")
+				if (exp == ObjectExpType.Aggregate && dataType == "robtarget")
 					exp = ObjectExpType.Robtarget;
 			}
 			var info = new ObjectInfo(Pos(n), type, dataType ?? "", 0, 0) { ExpressionType = exp };
@@ -304,7 +304,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					return Info2(deepest.Cond ?? deepest, ObjectType.Expr);
 				case ObjectDestination.DestinationOnDeclaration:
 				{
-					RNode d = Declaration(GetText(Pos(deepest.Value ?? deepest)).Trim(), deepest);
+					RNode d = deepest == stmt && stmt.Type == ObjectType.Instruction ? stmt : Declaration(GetText(Pos(deepest.Value ?? deepest)).Trim(), deepest);
 					if (d == null)
 						throw NotFound("GetObject");
 					return Info2(d);
@@ -327,7 +327,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				deepest = deepest.Parent;
 			if (deepest.Type == ObjectType.Expr && deepest.Parent != null && (deepest.Parent.Type == ObjectType.If || deepest.Parent.Type == ObjectType.While || deepest.Parent.Type == ObjectType.For || deepest.Parent.Type == ObjectType.Test))
 				deepest = deepest.Parent;
-			return Info2(deepest);
+			return Info2(deepest, deepest.Type == ObjectType.VariableRef ? ObjectType.Data : deepest.Type);
 		}
 
 		public TextPos GetStatementsRange(int startRow, int startCol, int endRow, int endCol)
@@ -472,7 +472,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			for (RNode r = n.Parent; r != null; r = r.Parent)
 				if (r.IsRoutine)
 					url = Url + "/" + r.Name + "/" + n.Name;
-			return new SymbolInfo(n.Name, url, n.Storage == "CONST" ? SymbolType.Const : n.Storage == "PERS" ? SymbolType.Persistent : SymbolType.ConstantVariable);
+			return new SymbolInfo(n.Name, url, n.Storage == "CONST" ? SymbolType.Const : n.Storage == "PERS" ? SymbolType.Persistent : SymbolType.Variable);
 		}
 
 		public SymbolInfo GetRoutine(TextPos tp)
@@ -511,12 +511,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					n = n ?? RapidParser.Parse(mt).Root.Body.FirstOrDefault(x => x.IsDecl && x.Name == name);
 			}
 			if (n != null)
-				return new SymbolData { DataType = n.DataType, SymbolType = n.Storage == "CONST" ? SymbolType.Const : n.Storage == "PERS" ? SymbolType.Persistent : SymbolType.ConstantVariable, ParameterNumber = n.Parent != null ? n.Parent.Args.IndexOf(n) : -1, Required = !GetText(Pos(n)).StartsWith("\\") };
+				return new SymbolData { DataType = n.DataType, SymbolType = n.Storage == "CONST" ? SymbolType.Const : n.Storage == "PERS" ? SymbolType.Persistent : SymbolType.Variable, ParameterNumber = n.Parent != null ? n.Parent.Args.IndexOf(n) + 1 : -1, Required = !GetText(Pos(n)).StartsWith("\\") };
 			string[] parts = symbolUrl.Split('/');
 			PickListInstruction.Param par = parts.Length >= 3 ? PickList.Params(parts[parts.Length - 2]).FirstOrDefault(x => x.Name == name) : null;
 			if (par == null)
 				throw NotFound("GetSymbolProperties");
-			return new SymbolData { DataType = par.Type, ParameterNumber = par.Number, Required = !par.Optional, SymbolType = SymbolType.ConstantVariable };
+			return new SymbolData { DataType = par.Type, ParameterNumber = par.Number + 1, Required = !par.Optional, SymbolType = SymbolType.ConstantVariable };
 		}
 
 		public SymbolInfo[] GetRoutineParameters(string routineUrl)
@@ -538,16 +538,17 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			return s.Args.Select((a, i) => new ArgumentInfo
 			{
 				Position = Pos(a),
-				ArgumentNumber = a.Name == "" ? a.Dims : (r != null ? r.Args.FindIndex(x => x.Name == a.Name) : pars.FindIndex(x => x.Name == a.Name))
+				ArgumentNumber = 1 + (a.Name == "" ? a.Dims : (r != null ? r.Args.FindIndex(x => x.Name == a.Name) : pars.FindIndex(x => x.Name == a.Name)))
 			}).ToArray();
 		}
 
+		/// <summary>The written argument nr of the statement; arguments (and parameter numbers) count from 1, 0 being the statement.</summary>
 		public TextPos GetTextPosFromArgumentNr(TextPos tp, int nr)
 		{
 			RNode s = StatementAt(tp.StartRow, Math.Max(tp.StartColumn, 1));
-			if (s == null || nr < 0 || nr >= s.Args.Count)
+			if (s == null || nr < 1 || nr > s.Args.Count)
 				throw NotFound("GetTextPosFromArgumentNr");
-			return Pos(s.Args[nr]);
+			return Pos(s.Args[nr - 1]);
 		}
 
 		/// <summary>The robot targets used by the instructions in the range.</summary>

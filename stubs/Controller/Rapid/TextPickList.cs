@@ -124,7 +124,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				if (value == null)
 				{
 					if (argumentIndex < 0)
-						argumentIndex = args.Count;
+						argumentIndex = args.Count + 1;
 					value = "<EXP>";
 				}
 				args.Add(value);
