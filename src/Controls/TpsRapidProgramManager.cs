@@ -496,22 +496,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				// Create from the save prompt never asks for a name. The program is always created
-				// as this default, and the user can rename it afterwards.
+				// The name pad starts with this default. NewProgramAlphaPad_Closing checks the typed
+				// name, and NewProgramAlphaPad_Closed unloads the program and creates the new one.
 				_newProgramName = "NewProgramName"; // ok as default name, same as base is sending - may be modified by the user
-
-				// Any earlier unload manager is disposed first, so its timer and execution
-				// subscription cannot raise a second finished event into this create.
-				if(_unloadProgramManager != null) _unloadProgramManager.Dispose();
-				_unloadProgramManager = null;
-
-				_unloadProgramManager = new UnloadProgramManager(_programManagerTask, _parent);
-				_unloadProgramManager.UnloadProgramFinished += new EventHandler(DoCreateProgramForce);
-				_unloadProgramManager.UserCanceledWaitingForEventRoutine += new EventHandler(CancelLoadProgram);
-				OnProgramClosing();
-				// The steps chain: UnloadProgramFinished runs DoCreateProgramForce, and cancel
-				// runs CancelLoadProgram. Nothing after this line runs the create directly.
-				_unloadProgramManager.CloseProgramForce();
+				AlphaPad ap = new AlphaPad();
+				ap.Text = Resources.Manager.GetString("VIEWRCO_TXT_CMDADDNPRG");
+				ap.SelectedText = _newProgramName;
+				ap.Closing += new CancelEventHandler(NewProgramAlphaPad_Closing);
+				ap.Closed += new EventHandler(NewProgramAlphaPad_Closed);
+				ap.ShowMe(_parent);
 			}
 			catch(System.Exception se)
 			{

@@ -1,0 +1,154 @@
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Dcl;
+using DRAVEVIO.Robotics.Dcl.Rapid;
+using Xunit;
+using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+using RapidTextBox = DRAVEVIO.Robotics.Tps.RapidTextBox.RapidTextBox;
+
+namespace Tests
+{
+	public class ProgramTests
+	{
+		static Task Rob1 { get { return new Task(TaskInfo.CreateFromUrl("/ctrl/RAPID/T_ROB1")); } }
+
+		static Module MainModule(string task = "T_ROB1")
+		{
+			return new Module(ModuleInfo.CreateFromUrl("/ctrl/RAPID/" + task + "/MainModule"));
+		}
+
+		/// <summary>Opens T_ROB1 at start, then the task and program list from the navigation bar.</summary>
+		static ListView OpenTaskList(Pendant pendant)
+		{
+			Ui.Tap(Ui.Find<ListView>(pendant.Form), 0);
+			Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVTASKPROGRAM");
+			return Ui.Find<ListView>(pendant.Form);
+		}
+
+		static void File(Pendant pendant, string item)
+		{
+			Ui.Press(pendant.Form, "VIEWRCO_CMDITEMTEXT_FILE");
+			Ui.Press(pendant.Form, item);
+		}
+
+		static bool ListShown(Pendant pendant)
+		{
+			return Ui.Find<Label>(pendant.Form, l => l.Text == "VIEWRCO_TXT_SELTASK") != null;
+		}
+
+		/// <summary>The editor shows the module's rows.</summary>
+		static void AssertShows(Pendant pendant, Module module)
+		{
+			RapidTextBox text = Ui.Find<RapidTextBox>(pendant.Form);
+			Assert.NotNull(text);
+			for (int row = text.TopMostRow; row <= text.BottonMostRow; row++)
+				Assert.Equal(module.GetText(row, row), text.GetTextRange(row, 0, row, -1, true));
+		}
+
+		[Fact]
+		public void ListShowsTasksWithProgramsAndOpensTheChosenTask()
+		{
+			using (var pendant = new Pendant())
+			{
+				Ui.Tap(Ui.Find<ListView>(pendant.Form), 1);
+				AssertShows(pendant, MainModule("T_ROB2"));
+				Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVTASKPROGRAM");
+				ListView tasks = Ui.Find<ListView>(pendant.Form);
+				Assert.Equal(new[] { "T_ROB1", "Robot1", "T_ROB2", "Robot2" }, new[] { tasks.Items[0].Text, tasks.Items[0].SubItems[1].Text, tasks.Items[1].Text, tasks.Items[1].SubItems[1].Text });
+				Assert.Equal(1, tasks.SelectedIndex);
+				Ui.Tap(tasks, 0);
+				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWCODE");
+				Assert.False(ListShown(pendant));
+				AssertShows(pendant, MainModule());
+
+				Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVTASKPROGRAM");
+				Ui.Tap(tasks, 1);
+				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWCODE");
+				AssertShows(pendant, MainModule("T_ROB2"));
+			}
+		}
+
+		[Fact]
+		public void NewProgramAsksItsNameAndHasAnEmptyMain()
+		{
+			using (var pendant = new Pendant())
+			{
+				OpenTaskList(pendant);
+				File(pendant, "VIEWRCO_TXT_CMDADDNPRG");
+				Ui.Press(pendant.Form, "VIEWRCO_TXT_DONTSAVEPRG");
+				Assert.Equal("NewProgramName", Ui.Find<TextBox>(pendant.Form).Text);
+				Ui.Type(pendant.Form, "1Prog");
+				Ui.Press(pendant.Form, "OK");
+				Ui.Type(pendant.Form, "Prog2");
+				var wait = Stopwatch.StartNew();
+				while (ListShown(pendant) && wait.ElapsedMilliseconds < 5000)
+					Application.DoEvents();
+
+				Assert.Equal("Prog2", Rob1.ProgramName);
+				Assert.Equal("MODULE MainModule\n\tPROC main()\n\tENDPROC\nENDMODULE", MainModule().Text);
+				AssertShows(pendant, MainModule());
+			}
+		}
+
+		[Fact]
+		public void SavedProgramClosesAndLoadsBackAsItWas()
+		{
+			using (var pendant = new Pendant())
+			{
+				ListView tasks = OpenTaskList(pendant);
+				string text = MainModule().Text;
+				File(pendant, "VIEWRCO_TXT_CMDSAVEASPRG");
+				Ui.Type(pendant.Form, "Copy1");
+				Assert.True(System.IO.File.Exists(Path.Combine(Pendant.Disk, "HOME", "Copy1", "Copy1.pgf")));
+
+				File(pendant, "VIEWRCO_TXT_CMDCLOSEPRG");
+				Ui.Press(pendant.Form, "OK");
+				Assert.False(Rob1.ProgramExist);
+				Assert.Equal("VIEWRCO_TXT_NOPRG", tasks.Items[0].SubItems[1].Text);
+
+				File(pendant, "VIEWRCO_TXT_CMDADDEPRG");
+				Ui.Type(pendant.Form, "Copy1/Copy1.pgf");
+				Assert.False(ListShown(pendant));
+				Assert.Equal("Copy1", Rob1.ProgramName);
+				Assert.Equal(text, MainModule().Text);
+				AssertShows(pendant, MainModule());
+			}
+		}
+
+		[Fact]
+		public void RenameGivesTheProgramTheTypedName()
+		{
+			using (var pendant = new Pendant())
+			{
+				ListView tasks = OpenTaskList(pendant);
+				File(pendant, "VIEWRCO_TXT_CMDRENPRG");
+				Assert.Equal("Robot1", Ui.Find<TextBox>(pendant.Form).Text);
+				Ui.Type(pendant.Form, "Renamed");
+				Assert.Equal("Renamed", Rob1.ProgramName);
+				Assert.Equal("Renamed", tasks.Items[0].SubItems[1].Text);
+			}
+		}
+
+		[Fact]
+		public void CloseWithoutMastershipIsRefused()
+		{
+			using (var pendant = new Pendant())
+			{
+				OpenTaskList(pendant);
+				Controller.MastershipAvailable = false;
+				try
+				{
+					File(pendant, "VIEWRCO_TXT_CMDCLOSEPRG");
+					Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "COMMON_TXT_NOMASTERMSG"));
+					Ui.Press(pendant.Form, "OK");
+					Assert.Equal("Robot1", Rob1.ProgramName);
+				}
+				finally
+				{
+					Controller.MastershipAvailable = true;
+				}
+			}
+		}
+	}
+}
