@@ -44,8 +44,14 @@ namespace DRAVEVIO.Robotics.Host
 			((ITacActivation)view).Activate();
 			form.FormClosed += delegate
 			{
-				((ITacActivation)view).Deactivate();
-				((ITacSetup)view).Uninstall();
+				try
+				{
+					((ITacActivation)view).Deactivate();
+				}
+				finally
+				{
+					((ITacSetup)view).Uninstall();
+				}
 			};
 			return view;
 		}
