@@ -916,7 +916,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						string commitMessage = string.Format("{0} {1}",
 							_tpsRM.GetString("VIEWRCO_TXT_MIRROR"), module.FileName);
 
-						_task.SaveModule(module.Info,tempDirectory,commitMessage);
+						_task.SaveModule(module.Info,tempDirectory,module.FileName);
 					}
 					catch(GeneralException ex)
 					{

@@ -134,9 +134,10 @@ namespace DRAVEVIO.Robotics.Dcl
             return m;
         }
 
-        /// <summary>Reads the tasks' folders again: modules and pointers as at start, in the same task objects.</summary>
+        /// <summary>Reads the disk named now, as at start: modules and pointers, in the same task objects.</summary>
         internal static void Reload()
         {
+            _disk = null;
             foreach (TaskState fresh in Load())
             {
                 TaskState t = FindTask(fresh.Name);

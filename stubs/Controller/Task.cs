@@ -381,13 +381,10 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			File.WriteAllText(Path.Combine(path, (_t.ProgramName.Length > 0 ? _t.ProgramName : Name) + ".pgf"), pgf.Append("</Program>\n").ToString());
 		}
 
-		/// <summary>Writes a module into the folder; the third argument names the file when it has a module extension (.mod, .sys, .prg), else the module keeps its own file name.</summary>
+		/// <summary>Writes a module into the folder, in the file named.</summary>
 		public void SaveModule(ModuleInfo module, string path, string fileName)
 		{
 			ModuleText m = module.Text;
-			string ext = Path.GetExtension(fileName ?? string.Empty).ToLowerInvariant();
-			if (ext != ".mod" && ext != ".sys" && ext != ".prg")
-				fileName = m.FileName != null ? Path.GetFileName(m.FileName) : m.Name + (m.IsSystem ? ".sys" : ".mod");
 			path = ControllerStore.OsPath(path);
 			Directory.CreateDirectory(path);
 			Write(m, Path.Combine(path, fileName));

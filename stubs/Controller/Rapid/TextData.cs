@@ -52,7 +52,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		}
 
 		/// <summary>The data every task has without declaring them: the base tool, work object and load, and the shared system data.</summary>
-		static readonly ModuleText SystemData = new ModuleText { Name = "BASE", IsSystem = true, Rows = { "MODULE BASE(SYSMODULE, NOVIEW)",
+		internal static readonly ModuleText SystemData = new ModuleText { Name = "BASE", IsSystem = true, Rows = { "MODULE BASE(SYSMODULE, NOVIEW)",
 			"\tPERS tooldata tool0 := [TRUE,[[0,0,0],[1,0,0,0]],[0.001,[0,0,0.001],[1,0,0,0],0,0,0]];",
 			"\tPERS wobjdata wobj0 := [FALSE,TRUE,\"\",[[0,0,0],[1,0,0,0]],[[0,0,0],[1,0,0,0]]];",
 			"\tPERS loaddata load0 := [0.001,[0,0,0.001],[1,0,0,0],0,0,0];",
@@ -88,6 +88,12 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		{
 			RapidDataInfo = info;
 			Name = info.Name;
+			RNode d = info.Declaration();
+			if (d != null)
+			{
+				Local = d.Local;
+				SymbolType = d.Storage == "CONST" ? SymbolType.Const : d.Storage == "PERS" ? SymbolType.Persistent : SymbolType.Variable;
+			}
 		}
 
 		/// <summary>A new data of the type, declared by its first Write at ParentUrl.</summary>
@@ -247,7 +253,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 	/// <summary>Finds declared data by type or name pattern and reads their values.</summary>
 	public class RapidDataBrowser : IDisposable
 	{
-		/// <summary>The data visible from a URL (routine, module or task) whose type matches.</summary>
+		/// <summary>The data visible from a URL (routine, module or task) whose type matches; OrderByLocal: only those declared in the routine or module the URL names.</summary>
 		public RapidDataInfoCollection GetRapidData(string url, string dataType, bool b1, bool b2, SymbolSearchMethod method)
 		{
 			return Find(url, n => string.Equals(n.DataType, dataType, StringComparison.OrdinalIgnoreCase), method);
@@ -269,22 +275,25 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			foreach (ModuleText m in t.Modules)
 			{
 				bool own = p.Length > 1 && string.Equals(m.Name, p[1], StringComparison.OrdinalIgnoreCase);
-				if (method == SymbolSearchMethod.OnlyLocal && !own && p.Length > 1)
+				if ((method == SymbolSearchMethod.OnlyLocal || method == SymbolSearchMethod.OrderByLocal) && !own && p.Length > 1)
 					continue;
 				RModule pm = RapidParser.Parse(m);
 				string murl = RapidUrl.Of(t.Name, m.Name);
 				RNode r = own && p.Length > 2 ? pm.Routines.FirstOrDefault(x => string.Equals(x.Name, p[2], StringComparison.OrdinalIgnoreCase)) : null;
 				if (r != null)
 					found.AddRange(r.Body.Where(n => n.IsDecl && match(n)).Select(n => RapidDataInfo.CreateFromUrl(murl + "/" + r.Name + "/" + n.Name)));
-				found.AddRange(pm.Root.Body.Where(n => n.IsDecl && match(n) && (own || !n.Local)).Select(n => RapidDataInfo.CreateFromUrl(murl + "/" + n.Name)));
+				if (method != SymbolSearchMethod.OrderByLocal || p.Length < 3)
+					found.AddRange(pm.Root.Body.Where(n => n.IsDecl && match(n) && (own || !n.Local)).Select(n => RapidDataInfo.CreateFromUrl(murl + "/" + n.Name)));
 			}
 			return found;
 		}
 
-		/// <summary>A data by name, searched in every task.</summary>
+		/// <summary>A data by name, searched in every task, then in the system's own data (wobj0, tool0...).</summary>
 		public RapidDataInfo GetRapidData(string name)
 		{
-			return ControllerStore.Tasks.SelectMany(t => Find(RapidUrl.Of(t.Name), n => string.Equals(n.Name, name, StringComparison.OrdinalIgnoreCase), SymbolSearchMethod.All)).FirstOrDefault();
+			Func<RNode, bool> named = n => n.IsDecl && string.Equals(n.Name, name, StringComparison.OrdinalIgnoreCase);
+			return ControllerStore.Tasks.SelectMany(t => Find(RapidUrl.Of(t.Name), named, SymbolSearchMethod.All)).FirstOrDefault()
+				?? (RapidParser.Parse(RapidDataInfo.SystemData).Root.Body.Any(named) ? RapidDataInfo.CreateFromUrl(RapidUrl.Of(ControllerStore.Tasks.First().Name, name)) : null);
 		}
 
 		public string ReadCurrentValue(RapidDataInfo info)

@@ -9,7 +9,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		None, Unknown, Module, Program, Routine, RoutineHeading, Comment, Keyword, Symbol, Identifier, Dot, Alias, AliasRef,
 		ProcDecl, ProcedureDecl = ProcDecl, ProcedureDeclaration = ProcDecl, FuncDecl, FuncImplementation, TrapDecl,
 		ProtoTypeDeclaration, StmtList, StatementList = StmtList, Statement, Smt, MultiLine,
-		Instruction, ProcedureRef = Instruction, InstructionMoveType = Instruction, AltMoveType, ProcedureCall, CallStatement = ProcedureCall, RoutineCall,
+		Instruction, ProcedureRef = Instruction, InstructionMoveType = Instruction, WobjStat = Instruction, AltMoveType, ProcedureCall, CallStatement = ProcedureCall, RoutineCall,
 		Assignment, If, IfStatement = If, IfStmt = If, CompactIf, ElseIf, Else, For, ForStatement = For, ForExpression,
 		While, WhileStatement = While, RepeatStatement, Test, TestStatement = Test, TestLst, Case, CasePart, TestCase, Default,
 		Return, RetValue, Raise, Retry, Exit, Stop, Goto, LabelDecl, LabelRef, Set, Entry, Forward,
@@ -19,7 +19,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		IdentifierDeclaration, IdentifierTypeFile, IdentifierTypeParameter, TypeName, TypeAttribute, DeclareDataType, TaskDeclaration, TaskName,
 		RecordDecl, RecordDeclaration = RecordDecl, RecordComponentDeclaration, RecordComp, RecordComponent = RecordComp, RecordRef, RecordData,
 		Data, ModuleData, RoutineData, VariableData, VariableRef, ArrayData, ArrDim, ArrElem, ArrLen, WordData, PositionData, OrientationData,
-		RobotTargetData, WobjStat, SignalName, StringExpression, StructureOrColumnOrDimPart, Enumeration,
+		RobotTargetData, SignalName, StringExpression, StructureOrColumnOrDimPart, Enumeration,
 		Argument, Arg = Argument, InstructionArgument, OptionalParams, Parameter, ParameterName, ParameterValue, RoutineParam,
 		Expr, ValueExpr, PartialExpr, InternalBinaryExpr, WholeBinaryExpr, UnaryExpr, Operand, Terms, Literal, FunctionCall, FuncName,
 		Aggregate, AggregateName, FieldInfo, FieldName, ElementInfo, Access

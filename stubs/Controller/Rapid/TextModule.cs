@@ -35,7 +35,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
 		public ModuleInfo Info { get; private set; }
 		public string Name { get { return M.Name; } }
-		public string FileName { get { return M.FileName; } }
+		/// <summary>The module's file name (no folder).</summary>
+		public string FileName { get { return M.FileName != null ? System.IO.Path.GetFileName(M.FileName) : M.Name + (M.IsSystem ? ".sys" : ".mod"); } }
 		public int ChangeCount { get { return M.ChangeCount; } }
 		public string Text { get { return string.Join("\n", M.Rows); } }
 		public int RowCount { get { return M.Rows.Count; } }
@@ -309,6 +310,11 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 						throw NotFound("GetObject");
 					return Info2(d);
 				}
+				case ObjectDestination.Target:
+				case ObjectDestination.WobjName: // the statement that uses the target (its tool and work object are its arguments)
+					if (stmt == null)
+						throw NotFound("GetObject");
+					return Info2(stmt);
 				case ObjectDestination.CallToRoutine:
 					if (stmt == null || Routine(stmt.Name) == null)
 						throw NotFound("GetObject");
@@ -442,13 +448,14 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			tp = Pos(row, len + 1, row, len);
 		}
 
+		/// <summary>The whole declaration, and its name (a routine or module) or its initial value (a data; empty when it has none).</summary>
 		public void GetSymbolDeclaration(string url, out TextPos declaration, out TextPos name)
 		{
 			RNode n = string.Equals(url.TrimEnd('/'), Url, StringComparison.OrdinalIgnoreCase) ? Parse.Root : Symbol(url);
 			if (n == null)
 				throw NotFound("GetSymbolDeclaration");
 			declaration = Pos(n);
-			name = Pos(n.NameNode ?? n);
+			name = n.IsDecl ? Pos(n.Value) : Pos(n.NameNode ?? n);
 		}
 
 		/// <summary>The routine or data a symbol URL names in this module.</summary>
@@ -551,15 +558,16 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			return Pos(s.Args[nr - 1]);
 		}
 
-		/// <summary>The robot targets used by the instructions in the range.</summary>
+		/// <summary>The robot targets used by the instructions in the range that a position can be written to: a data name, or "*" for a value written in the statement (not an expression such as Offs(p, ...)).</summary>
 		public TargetCollection ModPossible(TextPos range)
 		{
 			var targets = new TargetCollection();
 			foreach (RNode a in All(Parse.Root).Where(n => n.Type == ObjectType.InstructionArgument && n.SR >= range.StartRow && (range.EndRow < 0 || n.ER <= range.EndRow)))
 			{
 				ObjectInfo oi = Info2(a);
-				if (oi.DataType == "robtarget" || oi.DataType == "jointtarget")
-					targets.Add(new TargetInfo { Name = GetText(Pos(a.Value ?? a)).Trim(), TextRange = Pos(a.Value ?? a) });
+				string name = GetText(Pos(a.Value ?? a)).Trim();
+				if ((oi.DataType == "robtarget" || oi.DataType == "jointtarget") && (name.StartsWith("[") || System.Text.RegularExpressions.Regex.IsMatch(name, @"^[A-Za-z]\w*$")))
+					targets.Add(new TargetInfo { Name = name.StartsWith("[") ? "*" : name, TextRange = Pos(a.Value ?? a) });
 			}
 			return targets;
 		}
