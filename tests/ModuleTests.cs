@@ -113,6 +113,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AModuleWithSyntaxErrorsIsNotLoaded()
+		{
+			using (var pendant = new Pendant())
+			{
+				File.WriteAllText(Path.Combine(Pendant.Disk, "HOME", "Broken.mod"), "MODULE Broken\n\tPROC p()\n\t\tMoveL\nENDMODULE\n");
+				OpenModuleList(pendant);
+				FileMenu(pendant, "VIEWRCO_TXT_CMDADDEXISTINGMODULE");
+				Ui.Press(pendant.Form, "Yes"); // the program pointer may be lost
+				Ui.Type(pendant.Form, "Broken.mod");
+				Assert.NotNull(Ui.Find<System.Windows.Forms.Label>(pendant.Form, l => l.Text == "VIEWRCO_TXT_SYNTAXERRMOD"));
+				Assert.Equal(new[] { "MainModule", "user" }, ModuleNames());
+			}
+		}
+
+		[Fact]
 		public void ChangesTheModuleDeclaration()
 		{
 			using (var pendant = new Pendant())

@@ -339,6 +339,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		public void LoadModule(string path, LoadMode mode)
 		{
 			ModuleText m = Read(path);
+			if (RapidParser.Parse(m).Errors.Count > 0)
+				throw new GeneralException((int)ReturnCodeRobAPI.TBasicParsingError, "LoadModule", Name, "Syntax errors in " + path);
 			ModuleText old = _t.FindModule(m.Name);
 			if (old != null && mode == LoadMode.AddLast)
 				throw new GeneralException((int)ReturnCodeRobAPI.TPUSameFileName, "LoadModule", Name, "Module " + m.Name + " exists");
