@@ -46,6 +46,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		private ListView _lvArgs, _lvData;
 		private Button _btOptional;
 		private ModuleInfo _moduleInfo;
+		/// <summary>True for an instruction of the program, whose caller does not declare the new data names.</summary>
+		private bool _declare;
 		/// <summary>The instruction name; null for a statement template, whose fixed texts are in _parts.</summary>
 		private string _name;
 		private string[] _parts;
@@ -80,6 +82,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		/// <summary>An instruction of the program, text as written; argument is the number of the argument chosen first, or -1.</summary>
 		public TpsCtrlChangeInstruction(ObjectInfo objectInfo, ModuleInfo moduleInfo, string text, int argument) : this(moduleInfo)
 		{
+			_declare = true;
 			text = text.Trim().TrimEnd(';');
 			int assign = text.IndexOf(":=");
 			if (assign > 0 && text.Substring(0, assign).Trim().IndexOfAny(new char[] { '\\', ',', ' ', '\t' }) < 0)
@@ -308,6 +311,33 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				SetValue(value);
 			}
 			pad.Dispose();
+		}
+
+		/// <summary>
+		/// OK; for an instruction of the program, once its caller has written the instruction, the new data
+		/// names are declared after the module's declarations (declared before, a pointer move could re-select).
+		/// </summary>
+		protected override void ActionItem_Click(object sender, EventArgs e)
+		{
+			try
+			{
+				base.ActionItem_Click(sender, e);
+				if (_declare && DeclarationsNeeded)
+				{
+					using (Module module = new Module(_moduleInfo))
+					{
+						TextPos tp;
+						module.GetObjectListExt(_moduleInfo.Url, RobObjectListType.ProgDef, out tp);
+						string indent = module.GetText(tp.EndRow, tp.EndRow).GetIndent();
+						foreach (string declaration in _declarations)
+							module.SetText(new TextPos(_moduleInfo, tp.EndRow, -1, tp.EndRow, -1), "\n" + indent + declaration, ReplaceMode.AppendAfter, QueryMode.Force);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				ExceptionHelp.HandleException(this, "ActionItem_Click", ex);
+			}
 		}
 
 		/// <summary>

@@ -51,7 +51,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			}
 		}
 
-		/// <summary>The data every task has without declaring them: the base tool, work object and load, and the shared system data.</summary>
+		/// <summary>The data every task has without declaring them: the base tool, work object and load, the shared system data, the speeds and zones.</summary>
 		internal static readonly ModuleText SystemData = new ModuleText { Name = "BASE", IsSystem = true, Rows = { "MODULE BASE(SYSMODULE, NOVIEW)",
 			"\tPERS tooldata tool0 := [TRUE,[[0,0,0],[1,0,0,0]],[0.001,[0,0,0.001],[1,0,0,0],0,0,0]];",
 			"\tPERS wobjdata wobj0 := [FALSE,TRUE,\"\",[[0,0,0],[1,0,0,0]],[[0,0,0],[1,0,0,0]]];",
@@ -60,7 +60,16 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			"\tVAR progdisp C_PROGDISP := [[[0,0,0],[1,0,0,0]],[0,0,0,0,0,0]];",
 			"\tVAR errnum ERRNO := -1;",
 			"\tVAR intnum INTNO := -1;",
-			"ENDMODULE" } };
+			"\tCONST zonedata fine := [TRUE,0,0,0,0,0,0];" } };
+
+		static RapidDataInfo()
+		{
+			foreach (string v in "5 10 20 30 40 50 60 80 100 150 200 300 400 500 600 800 1000 1500 2000 2500 3000 4000 5000 6000 7000 max".Split(' '))
+				SystemData.Rows.Add(string.Format("\tCONST speeddata v{0} := [{1},500,5000,1000];", v, v == "max" ? "7000" : v));
+			foreach (int z in new[] { 0, 1, 5, 10, 15, 20, 30, 40, 50, 60, 80, 100, 150, 200 })
+				SystemData.Rows.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "\tCONST zonedata z{0} := [FALSE,{0},{1},{1},{2},{1},{2}];", z, 1.5 * z, 0.15 * z));
+			SystemData.Rows.Add("ENDMODULE");
+		}
 
 		/// <summary>The declaration node, or null.</summary>
 		internal RNode Declaration()
@@ -253,10 +262,13 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 	/// <summary>Finds declared data by type or name pattern and reads their values.</summary>
 	public class RapidDataBrowser : IDisposable
 	{
-		/// <summary>The data visible from a URL (routine, module or task) whose type matches; OrderByLocal: only those declared in the routine or module the URL names.</summary>
+		/// <summary>The data visible from a URL (routine, module or task) whose type matches, then the system's own ones of the type; OrderByLocal: only those declared in the routine or module the URL names.</summary>
 		public RapidDataInfoCollection GetRapidData(string url, string dataType, bool b1, bool b2, SymbolSearchMethod method)
 		{
-			return Find(url, n => string.Equals(n.DataType, dataType, StringComparison.OrdinalIgnoreCase), method);
+			RapidDataInfoCollection found = Find(url, n => string.Equals(n.DataType, dataType, StringComparison.OrdinalIgnoreCase), method);
+			found.AddRange(RapidParser.Parse(RapidDataInfo.SystemData).Root.Body.Where(n => n.IsDecl && string.Equals(n.DataType, dataType, StringComparison.OrdinalIgnoreCase))
+				.Select(n => RapidDataInfo.CreateFromUrl(RapidUrl.Of(RapidUrl.Parts(url)[0], n.Name))));
+			return found;
 		}
 
 		public RapidDataInfoCollection GetRapidDataByRegularExpresion(string url, string pattern, bool b1, bool b2, SymbolSearchMethod method)

@@ -3,14 +3,14 @@ using System;
 
 namespace DRAVEVIO.Robotics.Dcl.Rapid
 {
-	/// <summary>The kind of a RAPID text object; names that mean one thing share a value.</summary>
+	/// <summary>The kind of a RAPID text object; names that mean one thing share a value. IfStatement is none of the parser's: the editor overwrites an object of that type on insert and paste, which a whole IF is not to be.</summary>
 	public enum ObjectType
 	{
 		None, Unknown, Module, Program, Routine, RoutineHeading, Comment, Keyword, Symbol, Identifier, Dot, Alias, AliasRef,
 		ProcDecl, ProcedureDecl = ProcDecl, ProcedureDeclaration = ProcDecl, FuncDecl, FuncImplementation, TrapDecl,
 		ProtoTypeDeclaration, StmtList, StatementList = StmtList, Statement, Smt, MultiLine,
 		Instruction, ProcedureRef = Instruction, InstructionMoveType = Instruction, WobjStat = Instruction, AltMoveType, ProcedureCall, CallStatement = ProcedureCall, RoutineCall,
-		Assignment, If, IfStatement = If, IfStmt = If, CompactIf, ElseIf, Else, For, ForStatement = For, ForExpression,
+		Assignment, If, IfStmt = If, CompactIf, ElseIf, Else, For, ForStatement = For, ForExpression,
 		While, WhileStatement = While, RepeatStatement, Test, TestStatement = Test, TestLst, Case, CasePart, TestCase, Default,
 		Return, RetValue, Raise, Retry, Exit, Stop, Goto, LabelDecl, LabelRef, Set, Entry, Forward,
 		ErrorHandler, BackwardHandler, UndoFunc, TRAPCatcher, TRAPName, ConnectConnection, ConnectVariable,
@@ -22,7 +22,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		RobotTargetData, SignalName, StringExpression, StructureOrColumnOrDimPart, Enumeration,
 		Argument, Arg = Argument, InstructionArgument, OptionalParams, Parameter, ParameterName, ParameterValue, RoutineParam,
 		Expr, ValueExpr, PartialExpr, InternalBinaryExpr, WholeBinaryExpr, UnaryExpr, Operand, Terms, Literal, FunctionCall, FuncName,
-		Aggregate, AggregateName, FieldInfo, FieldName, ElementInfo, Access
+		Aggregate, AggregateName, FieldInfo, FieldName, ElementInfo, Access, IfStatement
 	}
 
 	/// <summary>Which object GetObject looks for around a position.</summary>
@@ -32,7 +32,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 	public enum ObjectExpType { None, Aggregate, FunctionCall, Robtarget, TextValue }
 
 	/// <summary>How SetText places its text.</summary>
-	public enum ReplaceMode { Revert, Replace, Insert, Text, AtPosition, NoReplaceExtraLines, AppendAfter, addInstruction = AppendAfter, InsertAfter = AppendAfter, AppendBefore, beforePosition = AppendBefore, Previous = AppendBefore }
+	public enum ReplaceMode { Revert, Replace, Insert, Text, AtPosition, NoReplaceExtraLines, AppendAfter, beforePosition = AppendAfter, InsertAfter = AppendAfter, AppendBefore, addInstruction = AppendBefore, Previous = AppendBefore }
 
 	/// <summary>How the controller asks before an edit.</summary>
 	[Flags]
