@@ -159,7 +159,7 @@ namespace Tests
 				Assert.Equal("ResetRegs", task.ProgramPointer.Routine.Name);
 				Assert.Equal(RobExecutionLevel.ServiceRoutine, task.ExecutionLevel);
 				// The view follows the pointer into the system module (the pointer events come through the thread pool).
-				WaitFor(() => text.ProgramPointerRow == PP);
+				WaitFor(() => text.ProgramPointerRow == PP && text.GetTextRange(PP, 0, PP, -1, true).Trim() == "reg1 := 0;");
 				Assert.Equal("reg1 := 0;", text.GetTextRange(PP, 0, PP, -1, true).Trim());
 
 				Debug(pendant, "PrgEdCmdCancelCallRtnBtn");
@@ -192,28 +192,19 @@ namespace Tests
 		[Fact]
 		public void RapidSystemDataShowsTheTasksActiveDataAndAValue()
 		{
-			Jogging jogging = Jogging.CreateDclJogging();
-			string tool = jogging.ActiveTool;
-			try
+			using (var pendant = new Pendant())
 			{
-				jogging.ActiveTool = "tGripper";
-				using (var pendant = new Pendant())
-				{
-					Open(pendant);
-					Debug(pendant, "PrgEdCmdRpSysDtBtn");
-					TapItem(pendant, "T_ROB1");
-					Ui.Press(pendant.Form, "COMMON_TXT_OK");
-					ListView list = List(pendant);
-					Assert.Equal(new[] { "load0", "tGripper", "wobj0", "C_MOTSET", "C_PROGDISP", "ERRNO", "INTNO" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(x => x.SubItems[x.SubItems.Count - 1].Text));
-					TapItem(pendant, "Current Tool");
-					string value = new RapidData(RapidDataInfo.CreateFromUrl(Main + "/tGripper")).Read(RapidData.ValueType.Actual);
-					Assert.StartsWith("[TRUE,[[0,0,150]", value);
-					Assert.NotNull(Ui.Find<TextBox>(pendant.Form, t => t.Text == value));
-				}
-			}
-			finally
-			{
-				jogging.ActiveTool = tool;
+				Jogging.CreateDclJogging().ActiveTool = "tGripper";
+				Open(pendant);
+				Debug(pendant, "PrgEdCmdRpSysDtBtn");
+				TapItem(pendant, "T_ROB1");
+				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				ListView list = List(pendant);
+				Assert.Equal(new[] { "load0", "tGripper", "wobj0", "C_MOTSET", "C_PROGDISP", "ERRNO", "INTNO" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(x => x.SubItems[x.SubItems.Count - 1].Text));
+				TapItem(pendant, "Current Tool");
+				string value = new RapidData(RapidDataInfo.CreateFromUrl(Main + "/tGripper")).Read(RapidData.ValueType.Actual);
+				Assert.StartsWith("[TRUE,[[0,0,150]", value);
+				Assert.NotNull(Ui.Find<TextBox>(pendant.Form, t => t.Text == value));
 			}
 		}
 

@@ -134,10 +134,11 @@ namespace DRAVEVIO.Robotics.Dcl
             return m;
         }
 
-        /// <summary>Reads the disk named now, as at start: modules and pointers, in the same task objects.</summary>
+        /// <summary>Reads the disk named now, as at start: modules, pointers and robot position, in the same task objects, which forget their subscribers.</summary>
         internal static void Reload()
         {
             _disk = null;
+            Jogging.Reset();
             foreach (TaskState fresh in Load())
             {
                 TaskState t = FindTask(fresh.Name);
@@ -148,6 +149,11 @@ namespace DRAVEVIO.Robotics.Dcl
                 t.MP = fresh.MP;
                 t.Before = null;
                 t.AtUserLevel = false;
+                t.RobTarget = fresh.RobTarget;
+                t.JointTarget = fresh.JointTarget;
+                t.ProgramChange = null;
+                t.PCPChange = null;
+                t.MotionPointerChange = null;
             }
         }
 

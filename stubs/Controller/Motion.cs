@@ -68,6 +68,13 @@ namespace DRAVEVIO.Robotics.Dcl
 
 		public static Jogging CreateDclJogging() { return new Jogging(); }
 
+		/// <summary>Back to the first task's unit and the default frames, as at start.</summary>
+		internal static void Reset()
+		{
+			_active = null;
+			_frames.Clear();
+		}
+
 		static TaskState Active { get { return _active ?? (_active = ControllerStore.Tasks[0]); } }
 
 		/// <summary>tool, wobj and load names of a task's unit; the defaults until a test or the view changes them.</summary>

@@ -150,6 +150,15 @@ namespace DRAVEVIO.Robotics.Tps.RapidTextBox
 			Invalidate();
 		}
 
+		/// <summary>Repaints; a call from another thread (the view's pointer handlers run on the thread pool) is handed to the control's thread.</summary>
+		public new void Invalidate()
+		{
+			if (IsHandleCreated && InvokeRequired)
+				BeginInvoke(new MethodInvoker(base.Invalidate));
+			else
+				base.Invalidate();
+		}
+
 		/// <summary>The source row marked as the program pointer's, -1 when hidden.</summary>
 		public int ProgramPointerRow { get { return _pp; } }
 
