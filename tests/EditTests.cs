@@ -150,5 +150,45 @@ namespace Tests
 				Assert.Equal("MoveJ pHome, v500, fine, tGripper;", Main().GetText(row, row).Trim());
 			}
 		}
+
+		[Fact]
+		public void RedoAfterUndoOfACutCutsAgain()
+		{
+			using (var pendant = new Pendant())
+			{
+				RapidTextBox text = Open(pendant);
+				TapRow(text, Find(Main(), Home));
+				Pick(pendant, "Cut");
+				string cut = Main().Text;
+				Pick(pendant, "Undo");
+				Pick(pendant, "Redo");
+				Assert.Equal(cut, Main().Text);
+			}
+		}
+
+		[Fact]
+		public void CommentAnIfBlockThenUncommentItsRows()
+		{
+			using (var pendant = new Pendant())
+			{
+				string before = Main().Text;
+				int row = Find(Main(), "IF Distance(pPick, pPlace) > 100 THEN"), end = Find(Main(), "ENDIF");
+				RapidTextBox text = Open(pendant);
+				TapRow(text, row);
+				Pick(pendant, "ComRow");
+				string[] rows = before.Split('\n');
+				for (int r = row; r <= end; r++)
+					rows[r - 1] = System.Text.RegularExpressions.Regex.Replace(rows[r - 1], @"^(\s*)", "$1!");
+				Assert.Equal(string.Join("\n", rows), Main().Text);
+				for (int r = row; r <= end; r++)
+				{
+					TapRow(text, r); // a range selection has no selected object: Uncomment is offered per comment row
+					Pick(pendant, "ComRow");
+					if (r == row)
+						Ui.Press(pendant.Form, "Yes"); // the IF row alone breaks the structure: asked once
+				}
+				Assert.Equal(before, Main().Text);
+			}
+		}
 	}
 }

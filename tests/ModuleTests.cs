@@ -57,7 +57,7 @@ namespace Tests
 				var shown = Enumerable.Range(text.TopMostRow, text.BottonMostRow - text.TopMostRow + 1).ToList();
 				Assert.Contains(shown, r => text.GetTextRange(r, 0, r, -1, true).Trim() == "PROC ResetRegs()");
 				foreach (int r in shown)
-					Assert.Equal(user.GetText(r, r), text.GetTextRange(r, 0, r, -1, true));
+					Assert.Equal(user.GetText(r, r), text.GetTextRange(r, 0, r, -1, true) + "\n");
 			}
 		}
 
@@ -141,7 +141,7 @@ namespace Tests
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
 
 				Assert.Equal(new[] { "MainModule", "Tools" }, ModuleNames());
-				Assert.Equal("MODULE Tools\n\tVAR num reg1 := 0;", Module("Tools").GetText(1, 2));
+				Assert.Equal("MODULE Tools\n\tVAR num reg1 := 0;\n", Module("Tools").GetText(1, 2));
 				var row = (System.Windows.Forms.ListViewItem)list.Items[Row(list, "Tools")];
 				Assert.Equal("VIEWRCO_TXT_MODTYPEPROGRAM", row.SubItems[1].Text);
 			}

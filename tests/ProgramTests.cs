@@ -43,7 +43,7 @@ namespace Tests
 			RapidTextBox text = Ui.Find<RapidTextBox>(pendant.Form);
 			Assert.NotNull(text);
 			for (int row = text.TopMostRow; row <= text.BottonMostRow; row++)
-				Assert.Equal(module.GetText(row, row), text.GetTextRange(row, 0, row, -1, true));
+				Assert.Equal(module.GetText(row, row), text.GetTextRange(row, 0, row, -1, true) + "\n");
 		}
 
 		[Fact]

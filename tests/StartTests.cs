@@ -24,7 +24,7 @@ namespace Tests
 				Assert.Equal("MoveJ pHome, v1000, z50, tGripper;", text.GetTextRange(pp, 0, pp, -1, true).Trim());
 				Assert.Equal("PROC main()", module.GetText(pp - 1, pp - 1).Trim());
 				for (int row = text.TopMostRow; row <= text.BottonMostRow; row++)
-					Assert.Equal(module.GetText(row, row), text.GetTextRange(row, 0, row, -1, true));
+					Assert.Equal(module.GetText(row, row), text.GetTextRange(row, 0, row, -1, true) + "\n");
 			}
 		}
 	}

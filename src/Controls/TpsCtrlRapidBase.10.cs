@@ -139,9 +139,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     case ReturnCodeRobAPI.ForceNeedsConfirmation:
                         // CtrlServer.MsgBox holds the open dialog until Comment_Ack clears it. The
                         // comment flag is passed as the state so the forced retry repeats the same
-                        // action.
+                        // action (as an object: a bool would bind to the check-box overload).
                         GTPUMessageBox.Show(this, new MessageBoxEventHandler(Comment_Ack), Resources.Manager.GetString("VIEWRDA_TXT_RESETPP"),
-                            Resources.Manager.GetString("VIEWRCO_TXT_COMMENTCAPTION"), MessageBoxIcon.Question, MessageBoxButtons.YesNo, out CtrlServer.MsgBox, comment);
+                            Resources.Manager.GetString("VIEWRCO_TXT_COMMENTCAPTION"), MessageBoxIcon.Question, MessageBoxButtons.YesNo, out CtrlServer.MsgBox, (object)comment);
                         break;
                     default:
                         Comment_Ack(this, new MessageBoxEventArgs(DialogResult.Cancel));

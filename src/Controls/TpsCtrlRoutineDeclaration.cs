@@ -227,7 +227,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			using (Routine r = new Routine(_routineInfo, _module))
 			{
 				rows = new TextPos(_module.Info, r.TextPos.StartRow, 1, r.TextPos.EndRow, -1);
-				return _module.GetText(rows);
+				return _module.GetText(rows).TrimEnd('\n');
 			}
 		}
 

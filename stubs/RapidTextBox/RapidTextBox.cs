@@ -71,7 +71,7 @@ namespace DRAVEVIO.Robotics.Tps.RapidTextBox
 		public void AppendText(string text, int firstRow)
 		{
 			bool hide = _s.HideText;
-			string[] rows = text.Split('\n');
+			string[] rows = (text.EndsWith("\n") ? text.Remove(text.Length - 1) : text).Split('\n'); // the module gives each row with its line end
 			for (int i = 0; i < rows.Length; i++)
 			{
 				if (!hide || !Regex.IsMatch(rows[i], _s.HiddenTextPattern, RegexOptions.IgnoreCase))

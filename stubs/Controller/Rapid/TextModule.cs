@@ -75,7 +75,8 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				return string.Empty;
 			int start = Offset(sr, Math.Min(Math.Max(tp.StartColumn, 1) - 1, M.Rows[sr - 1].Length));
 			int end = Offset(er, tp.EndColumn < 0 ? M.Rows[er - 1].Length : Math.Min(tp.EndColumn, M.Rows[er - 1].Length));
-			return end > start ? Text.Substring(start, end - start) : string.Empty;
+			// end column -1: the whole end row with its line end, as the module's text (file) holds it
+			return (end > start ? Text.Substring(start, end - start) : string.Empty) + (tp.EndColumn < 0 ? "\n" : string.Empty);
 		}
 
 		/// <summary>The character offset in the module's text of (row, col), col 0 = before the row.</summary>
@@ -100,20 +101,17 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			int rowEnd = Offset(er, 0) + (er <= RowCount ? M.Rows[er - 1].Length : 0);
 			int start, end;
 			if (mode == ReplaceMode.AppendAfter)
-			{
 				start = end = tp.EndColumn < 0 ? rowEnd : Math.Min(Offset(er, tp.EndColumn), rowEnd);
-				if (tp.EndColumn == 0)
-					text += "\n";
-			}
 			else if (mode == ReplaceMode.AppendBefore)
 				start = end = Offset(sr, Math.Max(tp.StartColumn, 1) - 1);
 			else
 			{
 				start = Offset(sr, Math.Max(tp.StartColumn, 1) - 1);
 				end = tp.EndColumn < 0 ? rowEnd : Offset(er, tp.EndColumn);
-				if (text.Length == 0 && tp.StartColumn <= 1 && tp.EndColumn < 0)
+				// to the end column -1 with a text ending in a line end (or none, from column 1): the rows' line ends go too
+				if (tp.EndColumn < 0 && (text.EndsWith("\n") || text.Length == 0 && tp.StartColumn <= 1))
 				{
-					if (end < all.Length) end++; else if (start > 0) start--;
+					if (end < all.Length) end++; else if (text.Length > 0) text = text.Remove(text.Length - 1); else if (start > 0) start--;
 				}
 			}
 			start = Math.Min(start, all.Length);
