@@ -196,18 +196,18 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		/// <summary>The index (1-based, per dimension) of every element.</summary>
 		public IEnumerable<int[]> ItemsIndex
 		{
-			get { return Indexes(Read(ValueType.Actual), new int[0]); }
+			get { return Indexes(Read(ValueType.Actual), new int[0], Decl().Dims); }
 		}
 
-		static IEnumerable<int[]> Indexes(string value, int[] prefix)
+		/// <summary>Down to the declared number of dimensions: an element may itself be an aggregate (a robtarget).</summary>
+		static IEnumerable<int[]> Indexes(string value, int[] prefix, int dims)
 		{
 			List<string> items = Items(value);
 			for (int i = 0; i < items.Count; i++)
 			{
 				int[] index = prefix.Concat(new[] { i + 1 }).ToArray();
-				List<string> inner = Items(items[i]);
-				if (inner.Count > 0 && inner.All(x => x.StartsWith("[")) && items[i].StartsWith("[["))
-					foreach (int[] x in Indexes(items[i], index)) yield return x;
+				if (index.Length < dims)
+					foreach (int[] x in Indexes(items[i], index, dims)) yield return x;
 				else
 					yield return index;
 			}

@@ -303,7 +303,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 					return Info2(deepest.Cond ?? deepest, ObjectType.Expr);
 				case ObjectDestination.DestinationOnDeclaration:
 				{
-					RNode d = deepest == stmt && stmt.Type == ObjectType.Instruction ? stmt : Declaration(GetText(Pos(deepest.Value ?? deepest)).Trim(), deepest);
+					RNode d = deepest == stmt && stmt.Type == ObjectType.Instruction ? stmt : Declaration(GetText(Pos(deepest.Value ?? deepest)).Split('{')[0].Trim(), deepest);
 					if (d == null)
 						throw NotFound("GetObject");
 					return Info2(d);
@@ -500,7 +500,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 				RNode r = Routine(n.Name);
 				return r != null ? SymbolOf(r) : new SymbolInfo(n.Name, "RAPID/" + n.Name, SymbolType.Procedure);
 			}
-			RNode d = Declaration(GetText(Pos(n.Value ?? n)).Trim(), n);
+			RNode d = Declaration(GetText(Pos(n.Value ?? n)).Split('{')[0].Trim(), n); // an element "a{2}" is a use of the array a
 			if (d == null)
 				throw NotFound("GetSymbol");
 			return d.Parent == Parse.Root || d.Parent.IsRoutine ? SymbolOf(d) : new SymbolInfo(d.Name, "RAPID/" + d.Name, SymbolType.ConstantVariable);
