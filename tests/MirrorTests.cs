@@ -2,27 +2,18 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using DRAVEVIO.Robotics.Dcl.Rapid;
 using Xunit;
-using Module = DRAVEVIO.Robotics.Dcl.Rapid.Module;
 using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
 
 namespace Tests
 {
 	public class MirrorTests
 	{
-		private static string Text(string module)
-		{
-			return new Module(ModuleInfo.CreateFromUrl("/ctrl/RAPID/T_ROB1/" + module)).Text;
-		}
-
 		/// <summary>Opens T_ROB1, Edit, Mirror, and chooses an entry of the dialog's module list, then of its routine list.</summary>
 		private static void OpenMirror(Pendant pendant, string module, string routine)
 		{
-			Ui.Tap(Ui.Find<ListView>(pendant.Form), 0);
-			Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDEDIT");
-			Ui.Find<Button>(pendant.Form, b => b.Name == "PrgEdCmdMirrorBtn").PerformClick();
-			Application.DoEvents();
+			pendant.OpenTask();
+			Ui.Pick(pendant.Form, "PrgEdCmdMirrorBtn", "VIEWRCO_TXT_CMDEDIT");
 			foreach (var pick in new[] { Tuple.Create("PrgEdMirModCbox", module), Tuple.Create("PrgEdMirRtnCbox", routine) })
 			{
 				ComboBox box = Ui.Find<ComboBox>(pendant.Form, c => c.Name == pick.Item1);
@@ -43,14 +34,14 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				string before = Text("MainModule");
+				string before = Pendant.Module().Text;
 				OpenMirror(pendant, "MainModule", "PickPlace");
 				Ui.Press(pendant.Form, "...");
 				Ui.Type(pendant.Form, "PickPlace_mirror");
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
 				Ui.Press(pendant.Form, "Yes"); // mirror PickPlace in the base frame?
 				Ui.Press(pendant.Form, "Yes"); // its moves use wTable, not wobj0: go on?
-				string text = Text("MainModule");
+				string text = Pendant.Module().Text;
 				Assert.Contains(Block(before, "\tPROC PickPlace()"), text);
 				Assert.Contains(string.Join("\n", before.Split('\n').Skip(1).Take(5)), text);
 				Assert.Contains("\tPROC PickPlace_mirror()\n", text);
@@ -80,7 +71,7 @@ namespace Tests
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
 				Ui.Press(pendant.Form, "Yes");
-				string text = Text("MainModule");
+				string text = Pendant.Module().Text;
 				Assert.Contains("\t\tMoveL pPick_m, v200, fine, tGripper\\WObj:=wTable;", Block(text, "\tPROC PickPlace_m()"));
 				Assert.Contains("\tCONST robtarget pPick_m:=[[100,-50,20],[0,0,1,0],[0,0,0,0],", text);
 			}
@@ -96,12 +87,12 @@ namespace Tests
 				{
 					new DRAVEVIO.Robotics.Dcl.Controller().GetEnvVariable("HOME", ref backup);
 					backup = Path.Combine(backup, "MainModule.mod");
-					string before = Text("MainModule");
+					string before = Pendant.Module().Text;
 					OpenMirror(pendant, "MainModule", "VIEWRCO_TXT_MIR_ROUT_MOD");
 					Ui.Press(pendant.Form, "COMMON_TXT_OK"); // as MainModule_m
 					Ui.Press(pendant.Form, "Yes");
 					Ui.Press(pendant.Form, "Yes");
-					Assert.Contains("\tCONST robtarget pPick := [[100,-50,20],[0,0,1,0],[-1,-1,-1,0],", Text("MainModule_m"));
+					Assert.Contains("\tCONST robtarget pPick := [[100,-50,20],[0,0,1,0],[-1,-1,-1,0],", Pendant.Module("MainModule_m").Text);
 					Assert.Equal(before + "\n", File.ReadAllText(backup));
 				}
 			}

@@ -14,7 +14,7 @@ namespace Tests
 		/// <summary>Opens T_ROB1 and the module list.</summary>
 		static ListView OpenModuleList(Pendant pendant)
 		{
-			Ui.Tap(Ui.Find<ListView>(pendant.Form), 0);
+			pendant.OpenTask();
 			Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVMODULE");
 			return Ui.Find<ListView>(pendant.Form);
 		}
@@ -30,14 +30,9 @@ namespace Tests
 			return list.Items.Cast<System.Windows.Forms.ListViewItem>().ToList().FindIndex(i => i.Text == module);
 		}
 
-		static Module Module(string name)
-		{
-			return new Module(ModuleInfo.CreateFromUrl("/ctrl/RAPID/T_ROB1/" + name));
-		}
-
 		static string[] ModuleNames()
 		{
-			return new Task(TaskInfo.CreateFromUrl("/ctrl/RAPID/T_ROB1")).Modules.Select(m => m.Name).ToArray();
+			return Pendant.Task().Modules.Select(m => m.Name).ToArray();
 		}
 
 		[Fact]
@@ -53,7 +48,7 @@ namespace Tests
 				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWMODULE");
 
 				RapidTextBox text = Ui.Find<RapidTextBox>(pendant.Form);
-				Module user = Module("user");
+				Module user = Pendant.Module("user");
 				var shown = Enumerable.Range(text.TopMostRow, text.BottonMostRow - text.TopMostRow + 1).ToList();
 				Assert.Contains(shown, r => text.GetTextRange(r, 0, r, -1, true).Trim() == "PROC ResetRegs()");
 				foreach (int r in shown)
@@ -79,7 +74,7 @@ namespace Tests
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
 
 				Assert.Equal(new[] { "MainModule", "user", "Welding" }, ModuleNames());
-				Assert.Equal("MODULE Welding(SYSMODULE)\nENDMODULE", Module("Welding").Text);
+				Assert.Equal("MODULE Welding(SYSMODULE)\nENDMODULE", Pendant.Module("Welding").Text);
 				Assert.True(Row(list, "Welding") >= 0);
 			}
 		}
@@ -91,7 +86,7 @@ namespace Tests
 			{
 				string file = Path.Combine(Pendant.Disk, "HOME", "Backup.sys");
 				File.Delete(file);
-				string before = Module("user").Text;
+				string before = Pendant.Module("user").Text;
 				ListView list = OpenModuleList(pendant);
 				Ui.Tap(list, Row(list, "user"));
 				FileMenu(pendant, "VIEWRCO_TXT_CMDSAVEASMOD");
@@ -107,7 +102,7 @@ namespace Tests
 				Ui.Press(pendant.Form, "Yes"); // the program pointer may be lost
 				Ui.Type(pendant.Form, "Backup.sys");
 				Assert.Equal(new[] { "MainModule", "user" }, ModuleNames());
-				Assert.Equal(before, Module("user").Text);
+				Assert.Equal(before, Pendant.Module("user").Text);
 				Assert.True(Row(list, "user") >= 0);
 			}
 		}
@@ -141,7 +136,7 @@ namespace Tests
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
 
 				Assert.Equal(new[] { "MainModule", "Tools" }, ModuleNames());
-				Assert.Equal("MODULE Tools\n\tVAR num reg1 := 0;\n", Module("Tools").GetText(1, 2));
+				Assert.Equal("MODULE Tools\n\tVAR num reg1 := 0;\n", Pendant.Module("Tools").GetText(1, 2));
 				var row = (System.Windows.Forms.ListViewItem)list.Items[Row(list, "Tools")];
 				Assert.Equal("VIEWRCO_TXT_MODTYPEPROGRAM", row.SubItems[1].Text);
 			}

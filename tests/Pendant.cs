@@ -2,9 +2,12 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
+using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Host;
 using DRAVEVIO.Robotics.Tps.Controls;
 using Xunit;
+using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
+using RapidTextBox = DRAVEVIO.Robotics.Tps.RapidTextBox.RapidTextBox;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -39,6 +42,36 @@ namespace Tests
 			Form.Load += delegate { View = ViewSite.Start(Form); };
 			Form.Show();
 			Application.DoEvents();
+		}
+
+		/// <summary>Taps a task in the task-open dialog (T_ROB1 first); the editor's text box.</summary>
+		public RapidTextBox OpenTask(int row = 0)
+		{
+			Ui.Tap(Ui.Find<ListView>(Form), row);
+			return Ui.Find<RapidTextBox>(Form);
+		}
+
+		/// <summary>A module of a task, as the controller holds it.</summary>
+		public static Module Module(string name = "MainModule", string task = "T_ROB1")
+		{
+			return new Module(ModuleInfo.CreateFromUrl("/ctrl/RAPID/" + task + "/" + name));
+		}
+
+		public static Task Task(string name = "T_ROB1")
+		{
+			return new Task(TaskInfo.CreateFromUrl("/ctrl/RAPID/" + name));
+		}
+
+		/// <summary>The first source row (1-based) of a module of T_ROB1 holding what.</summary>
+		public static int Row(string what, string module = "MainModule")
+		{
+			return Array.FindIndex(Module(module).Text.Split('\n'), r => r.Contains(what)) + 1;
+		}
+
+		/// <summary>A source row of T_ROB1's MainModule, trimmed.</summary>
+		public static string Line(int row)
+		{
+			return Module().GetText(row, row).Trim();
 		}
 
 		public void Dispose()

@@ -11,17 +11,10 @@ namespace Tests
 {
 	public class ProgramTests
 	{
-		static Task Rob1 { get { return new Task(TaskInfo.CreateFromUrl("/ctrl/RAPID/T_ROB1")); } }
-
-		static Module MainModule(string task = "T_ROB1")
-		{
-			return new Module(ModuleInfo.CreateFromUrl("/ctrl/RAPID/" + task + "/MainModule"));
-		}
-
 		/// <summary>Opens T_ROB1 at start, then the task and program list from the navigation bar.</summary>
 		static ListView OpenTaskList(Pendant pendant)
 		{
-			Ui.Tap(Ui.Find<ListView>(pendant.Form), 0);
+			pendant.OpenTask();
 			Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVTASKPROGRAM");
 			return Ui.Find<ListView>(pendant.Form);
 		}
@@ -51,8 +44,8 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				Ui.Tap(Ui.Find<ListView>(pendant.Form), 1);
-				AssertShows(pendant, MainModule("T_ROB2"));
+				pendant.OpenTask(1);
+				AssertShows(pendant, Pendant.Module("MainModule", "T_ROB2"));
 				Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVTASKPROGRAM");
 				ListView tasks = Ui.Find<ListView>(pendant.Form);
 				Assert.Equal(new[] { "T_ROB1", "Robot1", "T_ROB2", "Robot2" }, new[] { tasks.Items[0].Text, tasks.Items[0].SubItems[1].Text, tasks.Items[1].Text, tasks.Items[1].SubItems[1].Text });
@@ -60,12 +53,12 @@ namespace Tests
 				Ui.Tap(tasks, 0);
 				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWCODE");
 				Assert.False(ListShown(pendant));
-				AssertShows(pendant, MainModule());
+				AssertShows(pendant, Pendant.Module());
 
 				Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVTASKPROGRAM");
 				Ui.Tap(tasks, 1);
 				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWCODE");
-				AssertShows(pendant, MainModule("T_ROB2"));
+				AssertShows(pendant, Pendant.Module("MainModule", "T_ROB2"));
 			}
 		}
 
@@ -85,9 +78,9 @@ namespace Tests
 				while (ListShown(pendant) && wait.ElapsedMilliseconds < 5000)
 					Application.DoEvents();
 
-				Assert.Equal("Prog2", Rob1.ProgramName);
-				Assert.Equal("MODULE MainModule\n\tPROC main()\n\tENDPROC\nENDMODULE", MainModule().Text);
-				AssertShows(pendant, MainModule());
+				Assert.Equal("Prog2", Pendant.Task().ProgramName);
+				Assert.Equal("MODULE MainModule\n\tPROC main()\n\tENDPROC\nENDMODULE", Pendant.Module().Text);
+				AssertShows(pendant, Pendant.Module());
 			}
 		}
 
@@ -97,22 +90,22 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				ListView tasks = OpenTaskList(pendant);
-				string text = MainModule().Text;
+				string text = Pendant.Module().Text;
 				File(pendant, "VIEWRCO_TXT_CMDSAVEASPRG");
 				Ui.Type(pendant.Form, "Copy1");
 				Assert.True(System.IO.File.Exists(Path.Combine(Pendant.Disk, "HOME", "Copy1", "Copy1.pgf")));
 
 				File(pendant, "VIEWRCO_TXT_CMDCLOSEPRG");
 				Ui.Press(pendant.Form, "OK");
-				Assert.False(Rob1.ProgramExist);
+				Assert.False(Pendant.Task().ProgramExist);
 				Assert.Equal("VIEWRCO_TXT_NOPRG", tasks.Items[0].SubItems[1].Text);
 
 				File(pendant, "VIEWRCO_TXT_CMDADDEPRG");
 				Ui.Type(pendant.Form, "Copy1/Copy1.pgf");
 				Assert.False(ListShown(pendant));
-				Assert.Equal("Copy1", Rob1.ProgramName);
-				Assert.Equal(text, MainModule().Text);
-				AssertShows(pendant, MainModule());
+				Assert.Equal("Copy1", Pendant.Task().ProgramName);
+				Assert.Equal(text, Pendant.Module().Text);
+				AssertShows(pendant, Pendant.Module());
 			}
 		}
 
@@ -125,7 +118,7 @@ namespace Tests
 				File(pendant, "VIEWRCO_TXT_CMDRENPRG");
 				Assert.Equal("Robot1", Ui.Find<TextBox>(pendant.Form).Text);
 				Ui.Type(pendant.Form, "Renamed");
-				Assert.Equal("Renamed", Rob1.ProgramName);
+				Assert.Equal("Renamed", Pendant.Task().ProgramName);
 				Assert.Equal("Renamed", tasks.Items[0].SubItems[1].Text);
 			}
 		}
@@ -142,7 +135,7 @@ namespace Tests
 					File(pendant, "VIEWRCO_TXT_CMDCLOSEPRG");
 					Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "COMMON_TXT_NOMASTERMSG"));
 					Ui.Press(pendant.Form, "OK");
-					Assert.Equal("Robot1", Rob1.ProgramName);
+					Assert.Equal("Robot1", Pendant.Task().ProgramName);
 				}
 				finally
 				{

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Windows.Forms;
-using DRAVEVIO.Robotics.Dcl.Rapid;
 using Xunit;
 using ComboBox = DRAVEVIO.Robotics.Tps.Windows.Forms.ComboBox;
 using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
@@ -10,19 +9,6 @@ namespace Tests
 {
 	public class RoutineTests
 	{
-		static string Text(string module)
-		{
-			return new Module(ModuleInfo.CreateFromUrl("/ctrl/RAPID/T_ROB1/" + module)).Text;
-		}
-
-		/// <summary>Starts the view on T_ROB1.</summary>
-		static Pendant Start()
-		{
-			var pendant = new Pendant();
-			Ui.Tap(Ui.Find<ListView>(pendant.Form), 0);
-			return pendant;
-		}
-
 		/// <summary>Opens the routine list; returns it.</summary>
 		static ListView Routines(Pendant pendant)
 		{
@@ -44,8 +30,9 @@ namespace Tests
 		[Fact]
 		public void ListsTheRoutinesAndOpensTheChosenOne()
 		{
-			using (Pendant pendant = Start())
+			using (var pendant = new Pendant())
 			{
+				pendant.OpenTask();
 				ListView list = Routines(pendant);
 				Assert.Equal(new[] { "Distance(...", "main()", "PickPlace()", "StopTrap()" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
 				Assert.Equal("Trap", list.Items[3].SubItems[2].Text);
@@ -64,8 +51,9 @@ namespace Tests
 		[Fact]
 		public void NewRoutineIsDeclaredInTheChosenModule()
 		{
-			using (Pendant pendant = Start())
+			using (var pendant = new Pendant())
 			{
+				pendant.OpenTask();
 				File(pendant, null, "VIEWRCO_TXT_ADDNEWROUTINE");
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "Lift");
@@ -74,26 +62,27 @@ namespace Tests
 				Ui.Type(pendant.Form, "num h");
 				Ui.Find<ComboBox>(pendant.Form, c => c.Items.Contains("user")).SelectedItem = "user";
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
-				Assert.Contains("\tFUNC num Lift(num h)\n\tENDFUNC\nENDMODULE", Text("user"));
+				Assert.Contains("\tFUNC num Lift(num h)\n\tENDFUNC\nENDMODULE", Pendant.Module("user").Text);
 			}
 		}
 
 		[Fact]
 		public void CopyIsRefusedUnderAUsedNameAndMadeUnderANewOne()
 		{
-			using (Pendant pendant = Start())
+			using (var pendant = new Pendant())
 			{
-				string before = Text("MainModule");
+				pendant.OpenTask();
+				string before = Pendant.Module().Text;
 				File(pendant, "PickPlace", "VIEWRCO_TXT_CREATECOPY");
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "nCount");
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
 				Ui.Press(pendant.Form, "OK"); // the name is refused
-				Assert.Equal(before, Text("MainModule"));
+				Assert.Equal(before, Pendant.Module().Text);
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "PickPlace2");
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
-				string text = Text("MainModule");
+				string text = Pendant.Module().Text;
 				Assert.Contains("\tPROC PickPlace2()\n\t\tMoveJ Offs(pPick", text);
 				Assert.Contains("\tPROC PickPlace()\n", text);
 			}
@@ -102,36 +91,39 @@ namespace Tests
 		[Fact]
 		public void MoveTakesTheRoutineToAnotherModule()
 		{
-			using (Pendant pendant = Start())
+			using (var pendant = new Pendant())
 			{
+				pendant.OpenTask();
 				File(pendant, "PickPlace", "VIEWRCO_TXT_MOVEROUTINEDOT");
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
-				Assert.DoesNotContain("PickPlace()", Text("MainModule"));
-				Assert.Contains("\tPROC PickPlace()\n\t\tMoveJ Offs(pPick, 0, 0, 100), v1000, z50, tGripper\\WObj:=wTable;", Text("user"));
+				Assert.DoesNotContain("PickPlace()", Pendant.Module().Text);
+				Assert.Contains("\tPROC PickPlace()\n\t\tMoveJ Offs(pPick, 0, 0, 100), v1000, z50, tGripper\\WObj:=wTable;", Pendant.Module("user").Text);
 			}
 		}
 
 		[Fact]
 		public void ChangeDeclarationRewritesTheHeader()
 		{
-			using (Pendant pendant = Start())
+			using (var pendant = new Pendant())
 			{
+				pendant.OpenTask();
 				File(pendant, "Distance", "VIEWRCO_TXT_CHANGEDECL");
 				Ui.Press(pendant.Form, "...");
 				Ui.Type(pendant.Form, "robtarget p1, robtarget p2, num k");
 				Ui.Press(pendant.Form, "COMMON_TXT_OK");
-				Assert.Contains("\tFUNC num Distance(robtarget p1, robtarget p2, num k)\n\t\tRETURN", Text("MainModule"));
+				Assert.Contains("\tFUNC num Distance(robtarget p1, robtarget p2, num k)\n\t\tRETURN", Pendant.Module().Text);
 			}
 		}
 
 		[Fact]
 		public void RenameRenamesTheDeclaration()
 		{
-			using (Pendant pendant = Start())
+			using (var pendant = new Pendant())
 			{
+				pendant.OpenTask();
 				File(pendant, "PickPlace", "VIEWRCO_TXT_CMDRENAMEROUTINE");
 				Ui.Type(pendant.Form, "PickAndPlace");
-				string text = Text("MainModule");
+				string text = Pendant.Module().Text;
 				Assert.Contains("\tPROC PickAndPlace()\n", text);
 				Assert.Equal("PickAndPlace()", Ui.Find<ListView>(pendant.Form).SelectedItem.Text);
 			}
@@ -140,11 +132,12 @@ namespace Tests
 		[Fact]
 		public void RemoveDeletesTheRoutineWhenConfirmed()
 		{
-			using (Pendant pendant = Start())
+			using (var pendant = new Pendant())
 			{
+				pendant.OpenTask();
 				File(pendant, "StopTrap", "VIEWRCO_TXT_CMDREMOVEROUTINE");
 				Ui.Press(pendant.Form, "OK");
-				string text = Text("MainModule");
+				string text = Pendant.Module().Text;
 				Assert.DoesNotContain("StopTrap", text);
 				Assert.Contains("\tENDFUNC\n\nENDMODULE", text);
 			}

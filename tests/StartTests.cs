@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-using DRAVEVIO.Robotics.Dcl.Rapid;
 using Xunit;
 using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
 using RapidTextBox = DRAVEVIO.Robotics.Tps.RapidTextBox.RapidTextBox;
@@ -14,12 +12,9 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				// Two normal tasks: the task-open dialog asks first.
-				ListView tasks = Ui.Find<ListView>(pendant.Form);
-				Assert.Equal("T_ROB1", tasks.Items[0].Text);
-				Ui.Tap(tasks, 0);
-
-				RapidTextBox text = Ui.Find<RapidTextBox>(pendant.Form);
-				var module = new Module(ModuleInfo.CreateFromUrl("/ctrl/RAPID/T_ROB1/MainModule"));
+				Assert.Equal("T_ROB1", Ui.Find<ListView>(pendant.Form).Items[0].Text);
+				RapidTextBox text = pendant.OpenTask();
+				var module = Pendant.Module();
 				int pp = text.ProgramPointerRow;
 				Assert.Equal("MoveJ pHome, v1000, z50, tGripper;", text.GetTextRange(pp, 0, pp, -1, true).Trim());
 				Assert.Equal("PROC main()", module.GetText(pp - 1, pp - 1).Trim());

@@ -241,7 +241,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 		{
 			if (!IsMyCopyInTheBuffer(id))
 				throw new GeneralException(Module.BadPosition, "Paste", "CopyPasteManager", "Nothing to paste");
-			module.SetText(position, mode == ReplaceMode.AppendAfter ? "\n" + _text : mode == ReplaceMode.AppendBefore ? _text + "\n" : _text, mode, query);
+			module.SetText(position, _text, mode, query);
 		}
 	}
 }
