@@ -174,7 +174,20 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			RaisePointers();
 		}
 
+		/// <summary>
+		/// Raises the pointer events after the call that moved the pointers has returned, as the controller's events
+		/// arrive: posted to the caller's thread when it has a message loop.
+		/// </summary>
 		void RaisePointers()
+		{
+			System.Threading.SynchronizationContext ui = System.Threading.SynchronizationContext.Current;
+			if (ui != null)
+				ui.Post(delegate { RaisePointersNow(); }, null);
+			else
+				RaisePointersNow();
+		}
+
+		void RaisePointersNow()
 		{
 			TextPos p = Place(_t.PP);
 			RoutineInfo ri = p == null ? null : new RoutineInfo(_t.PP.Routine, p.ModuleInfo);
