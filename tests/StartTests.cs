@@ -1,3 +1,5 @@
+using DRAVEVIO.Robotics.Dcl.Rapid;
+using DRAVEVIO.Robotics.Taf.Base;
 using Xunit;
 using ListView = DRAVEVIO.Robotics.Tps.Windows.Forms.ListView;
 using RapidTextBox = DRAVEVIO.Robotics.Tps.RapidTextBox.RapidTextBox;
@@ -20,6 +22,22 @@ namespace Tests
 				Assert.Equal("PROC main()", module.GetText(pp - 1, pp - 1).Trim());
 				for (int row = text.TopMostRow; row <= text.BottonMostRow; row++)
 					Assert.Equal(module.GetText(row, row), text.GetTextRange(row, 0, row, -1, true) + "\n");
+			}
+		}
+	
+		[Fact]
+		public void AfterDeactivateAndActivateTheViewFollowsThePointerMovedMeanwhile()
+		{
+			using (var pendant = new Pendant())
+			{
+				RapidTextBox text = pendant.OpenTask();
+				((ITacActivation)pendant.View).Deactivate();
+				Pendant.Task().SetPCPToRoutineByUrl(RoutineInfo.CreateFromUrl("/ctrl/RAPID/T_ROB1/MainModule/PickPlace"));
+				Ui.Settle();
+				Assert.NotEqual(Pendant.Row("MoveJ Offs(pPick"), text.ProgramPointerRow); // asleep while deactivated
+				((ITacActivation)pendant.View).Activate();
+				Ui.Settle(() => text.ProgramPointerRow == Pendant.Row("MoveJ Offs(pPick"));
+				Assert.Equal(Pendant.Row("MoveJ Offs(pPick"), text.ProgramPointerRow);
 			}
 		}
 	}
