@@ -48,10 +48,11 @@ namespace DRAVEVIO.Robotics.Host
 				{
 					((ITacActivation)view).Deactivate();
 				}
-				finally
+				catch (Exception e)
 				{
-					((ITacSetup)view).Uninstall();
+					Console.WriteLine("The view failed to deactivate: " + e.Message);
 				}
+				((ITacSetup)view).Uninstall();
 			};
 			return view;
 		}
