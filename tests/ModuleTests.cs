@@ -11,20 +11,6 @@ namespace Tests
 	/// <summary>The module list (navigation bar → Module) and its File menu.</summary>
 	public class ModuleTests
 	{
-		/// <summary>Opens T_ROB1 and the module list.</summary>
-		static ListView OpenModuleList(Pendant pendant)
-		{
-			pendant.OpenTask();
-			Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVMODULE");
-			return Ui.Find<ListView>(pendant.Form);
-		}
-
-		static void FileMenu(Pendant pendant, string command)
-		{
-			Ui.Press(pendant.Form, "VIEWRCO_CMDITEMTEXT_FILE");
-			Ui.Press(pendant.Form, command);
-		}
-
 		static int Row(ListView list, string module)
 		{
 			return list.Items.Cast<System.Windows.Forms.ListViewItem>().ToList().FindIndex(i => i.Text == module);
@@ -40,7 +26,7 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView list = OpenModuleList(pendant);
+				ListView list = pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
 				Assert.Equal(new[] { "MainModule", "user" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text));
 				Assert.Equal("MainModule", list.SelectedItems[0].Text); // the module in the editor, ready to show
 				Assert.True(Ui.Find<System.Windows.Forms.Button>(pendant.Form, b => b.Text == "VIEWRCO_TXT_CMDSHOWMODULE").Enabled);
@@ -61,8 +47,8 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView list = OpenModuleList(pendant);
-				FileMenu(pendant, "VIEWRCO_TXT_CMDADDNEWMODULE");
+				ListView list = pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
+				pendant.File("VIEWRCO_TXT_CMDADDNEWMODULE");
 				Ui.Press(pendant.Form, "Yes"); // the program pointer may be lost
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "mainmodule");
@@ -87,18 +73,18 @@ namespace Tests
 				string file = Path.Combine(Pendant.Disk, "HOME", "Backup.sys");
 				File.Delete(file);
 				string before = Pendant.Module("user").Text;
-				ListView list = OpenModuleList(pendant);
+				ListView list = pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
 				Ui.Tap(list, Row(list, "user"));
-				FileMenu(pendant, "VIEWRCO_TXT_CMDSAVEASMOD");
+				pendant.File("VIEWRCO_TXT_CMDSAVEASMOD");
 				Ui.Type(pendant.Form, "Backup");
 				Assert.Equal(before + "\n", File.ReadAllText(file));
 
 				Ui.Tap(list, Row(list, "user"));
-				FileMenu(pendant, "VIEWRCO_TXT_CMDDELETEMODULE");
+				pendant.File("VIEWRCO_TXT_CMDDELETEMODULE");
 				Ui.Press(pendant.Form, "OK");
 				Assert.Equal(new[] { "MainModule" }, ModuleNames());
 
-				FileMenu(pendant, "VIEWRCO_TXT_CMDADDEXISTINGMODULE");
+				pendant.File("VIEWRCO_TXT_CMDADDEXISTINGMODULE");
 				Ui.Press(pendant.Form, "Yes"); // the program pointer may be lost
 				Ui.Type(pendant.Form, "Backup.sys");
 				Assert.Equal(new[] { "MainModule", "user" }, ModuleNames());
@@ -113,8 +99,8 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				File.WriteAllText(Path.Combine(Pendant.Disk, "HOME", "Broken.mod"), "MODULE Broken\n\tPROC p()\n\t\tMoveL\nENDMODULE\n");
-				OpenModuleList(pendant);
-				FileMenu(pendant, "VIEWRCO_TXT_CMDADDEXISTINGMODULE");
+				pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
+				pendant.File("VIEWRCO_TXT_CMDADDEXISTINGMODULE");
 				Ui.Press(pendant.Form, "Yes"); // the program pointer may be lost
 				Ui.Type(pendant.Form, "Broken.mod");
 				Assert.NotNull(Ui.Find<System.Windows.Forms.Label>(pendant.Form, l => l.Text == "VIEWRCO_TXT_SYNTAXERRMOD"));
@@ -127,9 +113,9 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView list = OpenModuleList(pendant);
+				ListView list = pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
 				Ui.Tap(list, Row(list, "user"));
-				FileMenu(pendant, "VIEWRCO_TXT_CHANGEDECL");
+				pendant.File("VIEWRCO_TXT_CHANGEDECL");
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "Tools");
 				Ui.Find<ComboBox>(pendant.Form).SelectedIndex = 0;

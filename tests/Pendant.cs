@@ -28,7 +28,7 @@ namespace Tests
 			{
 				string copy = Path.Combine(Disk, file.Substring(source.Length + 1));
 				Directory.CreateDirectory(Path.GetDirectoryName(copy));
-				File.Copy(file, copy);
+				System.IO.File.Copy(file, copy);
 			}
 			Environment.SetEnvironmentVariable("CONTROLLER_DISK", Disk);
 		}
@@ -49,6 +49,21 @@ namespace Tests
 		{
 			Ui.Tap(Ui.Find<ListView>(Form), row);
 			return Ui.Find<RapidTextBox>(Form);
+		}
+
+		/// <summary>Opens T_ROB1, then a list of the navigation bar (task and program, module or routine); the list.</summary>
+		public ListView OpenList(string navigationButton)
+		{
+			OpenTask();
+			Ui.Press(Form, navigationButton);
+			return Ui.Find<ListView>(Form);
+		}
+
+		/// <summary>Presses a command of the shown list's File menu.</summary>
+		public void File(string command)
+		{
+			Ui.Press(Form, "VIEWRCO_CMDITEMTEXT_FILE");
+			Ui.Press(Form, command);
 		}
 
 		/// <summary>A module of a task, as the controller holds it.</summary>

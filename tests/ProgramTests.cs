@@ -11,20 +11,6 @@ namespace Tests
 {
 	public class ProgramTests
 	{
-		/// <summary>Opens T_ROB1 at start, then the task and program list from the navigation bar.</summary>
-		static ListView OpenTaskList(Pendant pendant)
-		{
-			pendant.OpenTask();
-			Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVTASKPROGRAM");
-			return Ui.Find<ListView>(pendant.Form);
-		}
-
-		static void File(Pendant pendant, string item)
-		{
-			Ui.Press(pendant.Form, "VIEWRCO_CMDITEMTEXT_FILE");
-			Ui.Press(pendant.Form, item);
-		}
-
 		static bool ListShown(Pendant pendant)
 		{
 			return Ui.Find<Label>(pendant.Form, l => l.Text == "VIEWRCO_TXT_SELTASK") != null;
@@ -67,8 +53,8 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				OpenTaskList(pendant);
-				File(pendant, "VIEWRCO_TXT_CMDADDNPRG");
+				pendant.OpenList("VIEWRCO_TXT_NAVTASKPROGRAM");
+				pendant.File("VIEWRCO_TXT_CMDADDNPRG");
 				Ui.Press(pendant.Form, "VIEWRCO_TXT_DONTSAVEPRG");
 				Assert.Equal("NewProgramName", Ui.Find<TextBox>(pendant.Form).Text);
 				Ui.Type(pendant.Form, "1Prog");
@@ -89,18 +75,18 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView tasks = OpenTaskList(pendant);
+				ListView tasks = pendant.OpenList("VIEWRCO_TXT_NAVTASKPROGRAM");
 				string text = Pendant.Module().Text;
-				File(pendant, "VIEWRCO_TXT_CMDSAVEASPRG");
+				pendant.File("VIEWRCO_TXT_CMDSAVEASPRG");
 				Ui.Type(pendant.Form, "Copy1");
 				Assert.True(System.IO.File.Exists(Path.Combine(Pendant.Disk, "HOME", "Copy1", "Copy1.pgf")));
 
-				File(pendant, "VIEWRCO_TXT_CMDCLOSEPRG");
+				pendant.File("VIEWRCO_TXT_CMDCLOSEPRG");
 				Ui.Press(pendant.Form, "OK");
 				Assert.False(Pendant.Task().ProgramExist);
 				Assert.Equal("VIEWRCO_TXT_NOPRG", tasks.Items[0].SubItems[1].Text);
 
-				File(pendant, "VIEWRCO_TXT_CMDADDEPRG");
+				pendant.File("VIEWRCO_TXT_CMDADDEPRG");
 				Ui.Type(pendant.Form, "Copy1/Copy1.pgf");
 				Assert.False(ListShown(pendant));
 				Assert.Equal("Copy1", Pendant.Task().ProgramName);
@@ -114,8 +100,8 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView tasks = OpenTaskList(pendant);
-				File(pendant, "VIEWRCO_TXT_CMDRENPRG");
+				ListView tasks = pendant.OpenList("VIEWRCO_TXT_NAVTASKPROGRAM");
+				pendant.File("VIEWRCO_TXT_CMDRENPRG");
 				Assert.Equal("Robot1", Ui.Find<TextBox>(pendant.Form).Text);
 				Ui.Type(pendant.Form, "Renamed");
 				Assert.Equal("Renamed", Pendant.Task().ProgramName);
@@ -128,11 +114,11 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				OpenTaskList(pendant);
+				pendant.OpenList("VIEWRCO_TXT_NAVTASKPROGRAM");
 				Controller.MastershipAvailable = false;
 				try
 				{
-					File(pendant, "VIEWRCO_TXT_CMDCLOSEPRG");
+					pendant.File("VIEWRCO_TXT_CMDCLOSEPRG");
 					Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "COMMON_TXT_NOMASTERMSG"));
 					Ui.Press(pendant.Form, "OK");
 					Assert.Equal("Robot1", Pendant.Task().ProgramName);

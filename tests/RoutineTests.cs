@@ -23,8 +23,7 @@ namespace Tests
 			ListViewItem item = list.Items.Cast<ListViewItem>().FirstOrDefault(i => routine != null && i.Text.StartsWith(routine + "("));
 			if (item != null && !item.Selected)
 				Ui.Tap(list, item.Index);
-			Ui.Press(pendant.Form, "VIEWRCO_CMDITEMTEXT_FILE");
-			Ui.Press(pendant.Form, command);
+			pendant.File(command);
 		}
 
 		[Fact]
