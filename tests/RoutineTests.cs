@@ -129,6 +129,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RenameRenamesATrap()
+		{
+			using (var pendant = new Pendant())
+			{
+				pendant.OpenTask();
+				File(pendant, "StopTrap", "VIEWRCO_TXT_CMDRENAMEROUTINE");
+				Ui.Type(pendant.Form, "HaltTrap");
+				string text = Pendant.Module().Text;
+				Assert.Contains("\tTRAP HaltTrap\n", text);
+				Assert.DoesNotContain("StopTrap", text);
+			}
+		}
+
+		[Fact]
 		public void RemoveDeletesTheRoutineWhenConfirmed()
 		{
 			using (var pendant = new Pendant())

@@ -2475,8 +2475,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		}
 
 		/// <summary>
-		/// Returns only the text span of the routine's name. It is null for declarations other than
-		/// PROC or FUNC, and WriteNewRoutineName then throws ArgumentNullException.
+		/// Returns only the text span of the routine's name (PROC, FUNC or TRAP); null for other declarations.
 		/// </summary>
 		private RenameRoutineData GetRenameRoutineData(RoutineInfo ri, string name, bool bForce)
 		{
@@ -2495,6 +2494,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 								break;
 							case ObjectType.FuncImplementation:
 							case ObjectType.FuncDecl:
+							case ObjectType.TrapDecl:
 								txtPos = ((ObjectChildren)objChild).GetName();
 								break;
 							default:

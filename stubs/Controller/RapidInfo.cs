@@ -205,6 +205,16 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 
 		public static TextPos Empty { get { return new TextPos(); } }
 
+		/// <summary>Two ranges are equal when they span the same rows and columns (so any empty range equals Empty).</summary>
+		public static bool operator ==(TextPos a, TextPos b)
+		{
+			return ReferenceEquals(a, b) || !ReferenceEquals(a, null) && !ReferenceEquals(b, null) && Key(a.StartRow, a.StartColumn) == Key(b.StartRow, b.StartColumn) && Key(a.EndRow, a.EndColumn) == Key(b.EndRow, b.EndColumn);
+		}
+
+		public static bool operator !=(TextPos a, TextPos b) { return !(a == b); }
+		public override bool Equals(object obj) { return this == obj as TextPos; }
+		public override int GetHashCode() { return Key(StartRow, StartColumn).GetHashCode(); }
+
 		public void Init(int startRow, int startColumn, int endRow, int endColumn)
 		{
 			StartRow = startRow;
