@@ -12,7 +12,7 @@ namespace Tests
 {
 	public class DebugTests
 	{
-		const string Debug = "VIEWRCO_TXT_CMDDEBUG";
+		const string Debug = "CMDDEBUG";
 
 		static int PP { get { return Pendant.Task().ProgramPointer.Position.StartRow; } }
 
@@ -44,7 +44,7 @@ namespace Tests
 
 				Ui.Pick(pendant.Form, "PrgEdCmdMvPpToRtnBtn", Debug);
 				TapItem(pendant, "PickPlace");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Assert.Equal(Pendant.Row("PROC PickPlace()") + 1, PP);
 				Assert.Equal(PP, text.ProgramPointerRow);
 			}
@@ -62,10 +62,10 @@ namespace Tests
 				{
 					Controller.MastershipAvailable = false;
 					Ui.Pick(pendant.Form, "PrgEdCmdMvPpToCrsrBtn", Debug);
-					Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "VIEWRCO_TXT_ERRMOVEPP3"));
+					Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "ERRMOVEPP3"));
 					Ui.Press(pendant.Form, "OK");
 					Ui.Pick(pendant.Form, "PrgEdCmdMvPpToMainBtn", Debug);
-					Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "VIEWRCO_TXT_REQMASTERFAILED"));
+					Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "REQMASTERFAILED"));
 					Ui.Press(pendant.Form, "OK");
 				}
 				finally
@@ -102,7 +102,7 @@ namespace Tests
 				int pp = PP;
 				Ui.Pick(pendant.Form, "PrgEdCmdCallSrvRtnBtn", Debug);
 				TapItem(pendant, "ResetRegs");
-				Ui.Press(pendant.Form, "RAPIDEDIT_DEBUG_PP_START");
+				Ui.Press(pendant.Form, "PP_START");
 				var task = Pendant.Task();
 				Assert.Equal("ResetRegs", task.ProgramPointer.Routine.Name);
 				Assert.Equal(RobExecutionLevel.ServiceRoutine, task.ExecutionLevel);
@@ -123,7 +123,7 @@ namespace Tests
 			{
 				RapidTextBox text = pendant.OpenTask();
 				Ui.Pick(pendant.Form, "PrgEdCmdChkProgBtn", Debug);
-				Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "RAPIDEDIT_TXT_BUILDPRGOK"));
+				Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "BUILDPRGOK"));
 				Ui.Press(pendant.Form, "OK");
 
 				var module = Pendant.Module();
@@ -133,7 +133,7 @@ namespace Tests
 				Ui.Pick(pendant.Form, "PrgEdCmdChkProgBtn", Debug);
 				var errors = (List<int>)typeof(RapidTextBox).GetField("_errors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(text);
 				Assert.Equal(new[] { row }, errors);
-				Assert.Null(Ui.Find<Label>(pendant.Form, l => l.Text == "RAPIDEDIT_TXT_BUILDPRGOK"));
+				Assert.Null(Ui.Find<Label>(pendant.Form, l => l.Text == "BUILDPRGOK"));
 			}
 		}
 
@@ -146,7 +146,7 @@ namespace Tests
 				pendant.OpenTask();
 				Ui.Pick(pendant.Form, "PrgEdCmdRpSysDtBtn", Debug);
 				TapItem(pendant, "T_ROB1");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				ListView list = Ui.Find<ListView>(pendant.Form);
 				Assert.Equal(new[] { "load0", "tGripper", "wobj0", "C_MOTSET", "C_PROGDISP", "ERRNO", "INTNO" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(x => x.SubItems[x.SubItems.Count - 1].Text));
 				TapItem(pendant, "Current Tool");

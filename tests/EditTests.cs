@@ -10,7 +10,7 @@ namespace Tests
 		private static RapidTextBox Open(Pendant pendant)
 		{
 			RapidTextBox text = pendant.OpenTask();
-			Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDEDIT");
+			Ui.Press(pendant.Form, "CMDEDIT");
 			return text;
 		}
 

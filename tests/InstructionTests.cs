@@ -23,7 +23,7 @@ namespace Tests
 		{
 			using (Pendant pendant = Open())
 			{
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDADDINSTR");
+				Ui.Press(pendant.Form, "CMDADDINSTR");
 				Ui.Press(pendant.Form, "MoveL");
 				Assert.Equal("CONST robtarget p10:=[[500,0,600],[0,0,1,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]];", Pendant.Line(9));
 				Assert.Equal("MoveJ pHome, v1000, z50, tGripper;", Pendant.Line(12));
@@ -38,7 +38,7 @@ namespace Tests
 			{
 				// Not the first statement: the instruction goes after the whole IF, which stays.
 				Ui.TapRow(Ui.Find<RapidTextBox>(pendant.Form), 16, "IF");
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDADDINSTR");
+				Ui.Press(pendant.Form, "CMDADDINSTR");
 				Ui.Press(pendant.Form, "MoveJ");
 				Assert.Equal("IF Distance(pPick, pPlace) > 100 THEN", Pendant.Line(17));
 				Assert.Equal("ENDIF", Pendant.Line(21));
@@ -49,9 +49,9 @@ namespace Tests
 				// The IF first in main: the box asks above or below.
 				Ui.TapRow(Ui.Find<RapidTextBox>(pendant.Form), 12, "MoveL");
 				Ui.TapRow(Ui.Find<RapidTextBox>(pendant.Form), 11, "IF");
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDADDINSTR");
+				Ui.Press(pendant.Form, "CMDADDINSTR");
 				Ui.Press(pendant.Form, "MoveJ");
-				Ui.Press(pendant.Form, "COMMON_TXT_ABOVE");
+				Ui.Press(pendant.Form, "ABOVE");
 				Assert.Equal("MoveJ p10, v1000, z50, tool0;", Pendant.Line(12));
 				Assert.Equal("IF Distance(pPick, pPlace) > 100 THEN", Pendant.Line(13));
 			}
@@ -62,13 +62,13 @@ namespace Tests
 		{
 			using (Pendant pendant = Open())
 			{
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDEDIT");
+				Ui.Press(pendant.Form, "CMDEDIT");
 				Ui.Pick(pendant.Form, "PrgEdCmdChangeSelBtn");
 				ListView args = Ui.Find<ListView>(pendant.Form);
 				Ui.Tap(args, 1);
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "v200");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Assert.Equal("MoveJ pHome, v200, z50, tGripper;", Pendant.Line(11));
 				Assert.Equal("", Pendant.Line(9));
 
@@ -77,7 +77,7 @@ namespace Tests
 				Ui.Tap(Ui.Find<ListView>(pendant.Form), 1);
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "vFast");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Assert.Equal("VAR speeddata vFast;", Pendant.Line(9));
 				Assert.Equal("MoveJ pHome, vFast, z50, tGripper;", Pendant.Line(12));
 			}
@@ -88,7 +88,7 @@ namespace Tests
 		{
 			using (Pendant pendant = Open())
 			{
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDEDIT");
+				Ui.Press(pendant.Form, "CMDEDIT");
 				Ui.Pick(pendant.Form, "PrgEdCmdABCBtn");
 				Assert.Equal("MoveJ pHome, v1000, z50, tGripper;", Ui.Find<TextBox>(pendant.Form).Text);
 				Ui.Type(pendant.Form, "MoveL pPick, v500, fine, tGripper;");
@@ -102,19 +102,19 @@ namespace Tests
 		{
 			using (Pendant pendant = Open())
 			{
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDADDINSTR");
+				Ui.Press(pendant.Form, "CMDADDINSTR");
 				Ui.Press(pendant.Form, "ProcCall");
 				ListView procedures = Ui.Find<ListView>(pendant.Form);
 				Assert.Equal("PickPlace", procedures.Items[1].Text);
 				Ui.Tap(procedures, 1);
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Assert.Equal("PickPlace;", Pendant.Line(12));
 
 				// Set has no default signal: the argument dialog asks, and the new name is declared.
 				Ui.Press(pendant.Form, "Set");
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "doGrip");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Assert.Equal("VAR signaldo doGrip;", Pendant.Line(9));
 				Assert.Equal("Set doGrip;", Pendant.Line(14));
 			}

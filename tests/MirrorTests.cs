@@ -13,7 +13,7 @@ namespace Tests
 		private static void OpenMirror(Pendant pendant, string module, string routine)
 		{
 			pendant.OpenTask();
-			Ui.Pick(pendant.Form, "PrgEdCmdMirrorBtn", "VIEWRCO_TXT_CMDEDIT");
+			Ui.Pick(pendant.Form, "PrgEdCmdMirrorBtn", "CMDEDIT");
 			foreach (var pick in new[] { Tuple.Create("PrgEdMirModCbox", module), Tuple.Create("PrgEdMirRtnCbox", routine) })
 			{
 				ComboBox box = Ui.Find<ComboBox>(pendant.Form, c => c.Name == pick.Item1);
@@ -38,7 +38,7 @@ namespace Tests
 				OpenMirror(pendant, "MainModule", "PickPlace");
 				Ui.Press(pendant.Form, "...");
 				Ui.Type(pendant.Form, "PickPlace_mirror");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Ui.Press(pendant.Form, "Yes"); // mirror PickPlace in the base frame?
 				Ui.Press(pendant.Form, "Yes"); // its moves use wTable, not wobj0: go on?
 				string text = Pendant.Module().Text;
@@ -59,17 +59,17 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				OpenMirror(pendant, "MainModule", "PickPlace");
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_MIR_ADVOPTIONS");
+				Ui.Press(pendant.Form, "MIR_ADVOPTIONS");
 				Ui.Find<CheckBox>(pendant.Form).Checked = false; // not the base frame
 				foreach (int top in new[] { 70, 120 }) // work object, then mirror frame: wTable
 				{
 					Ui.Find<Button>(pendant.Form, b => b.Text == "..." && b.Top == top).PerformClick();
 					Application.DoEvents();
 					Ui.Tap(Ui.Find<ListView>(pendant.Form), 0);
-					Ui.Press(pendant.Form, "COMMON_TXT_OK");
+					Ui.Press(pendant.Form, "OK");
 				}
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
+				Ui.Press(pendant.Form, "OK");
 				Ui.Press(pendant.Form, "Yes");
 				string text = Pendant.Module().Text;
 				Assert.Contains("\t\tMoveL pPick_m, v200, fine, tGripper\\WObj:=wTable;", Block(text, "\tPROC PickPlace_m()"));
@@ -88,8 +88,8 @@ namespace Tests
 					new DRAVEVIO.Robotics.Dcl.Controller().GetEnvVariable("HOME", ref backup);
 					backup = Path.Combine(backup, "MainModule.mod");
 					string before = Pendant.Module().Text;
-					OpenMirror(pendant, "MainModule", "VIEWRCO_TXT_MIR_ROUT_MOD");
-					Ui.Press(pendant.Form, "COMMON_TXT_OK"); // as MainModule_m
+					OpenMirror(pendant, "MainModule", "MIR_ROUT_MOD");
+					Ui.Press(pendant.Form, "OK"); // as MainModule_m
 					Ui.Press(pendant.Form, "Yes");
 					Ui.Press(pendant.Form, "Yes");
 					Assert.Contains("\tCONST robtarget pPick := [[100,-50,20],[0,0,1,0],[-1,-1,-1,0],", Pendant.Module("MainModule_m").Text);

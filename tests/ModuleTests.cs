@@ -26,12 +26,12 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView list = pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
+				ListView list = pendant.OpenList("NAVMODULE");
 				Assert.Equal(new[] { "MainModule", "user" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text));
 				Assert.Equal("MainModule", list.SelectedItems[0].Text); // the module in the editor, ready to show
-				Assert.True(Ui.Find<System.Windows.Forms.Button>(pendant.Form, b => b.Text == "VIEWRCO_TXT_CMDSHOWMODULE").Enabled);
+				Assert.True(Ui.Find<System.Windows.Forms.Button>(pendant.Form, b => b.Text == "CMDSHOWMODULE").Enabled);
 				Ui.Tap(list, Row(list, "user"));
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWMODULE");
+				Ui.Press(pendant.Form, "CMDSHOWMODULE");
 
 				RapidTextBox text = Ui.Find<RapidTextBox>(pendant.Form);
 				Module user = Pendant.Module("user");
@@ -47,8 +47,8 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView list = pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
-				pendant.File("VIEWRCO_TXT_CMDADDNEWMODULE");
+				ListView list = pendant.OpenList("NAVMODULE");
+				pendant.File("CMDADDNEWMODULE");
 				Ui.Press(pendant.Form, "Yes"); // the program pointer may be lost
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "mainmodule");
@@ -57,7 +57,7 @@ namespace Tests
 				Ui.Press(pendant.Form, "OK"); // not an identifier
 				Ui.Type(pendant.Form, "Welding");
 				Ui.Find<ComboBox>(pendant.Form).SelectedIndex = 1;
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 
 				Assert.Equal(new[] { "MainModule", "user", "Welding" }, ModuleNames());
 				Assert.Equal("MODULE Welding(SYSMODULE)\nENDMODULE", Pendant.Module("Welding").Text);
@@ -73,18 +73,18 @@ namespace Tests
 				string file = Path.Combine(Pendant.Disk, "HOME", "Backup.sys");
 				File.Delete(file);
 				string before = Pendant.Module("user").Text;
-				ListView list = pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
+				ListView list = pendant.OpenList("NAVMODULE");
 				Ui.Tap(list, Row(list, "user"));
-				pendant.File("VIEWRCO_TXT_CMDSAVEASMOD");
+				pendant.File("CMDSAVEASMOD");
 				Ui.Type(pendant.Form, "Backup");
 				Assert.Equal(before + "\n", File.ReadAllText(file));
 
 				Ui.Tap(list, Row(list, "user"));
-				pendant.File("VIEWRCO_TXT_CMDDELETEMODULE");
+				pendant.File("CMDDELETEMODULE");
 				Ui.Press(pendant.Form, "OK");
 				Assert.Equal(new[] { "MainModule" }, ModuleNames());
 
-				pendant.File("VIEWRCO_TXT_CMDADDEXISTINGMODULE");
+				pendant.File("CMDADDEXISTINGMODULE");
 				Ui.Press(pendant.Form, "Yes"); // the program pointer may be lost
 				Ui.Type(pendant.Form, "Backup.sys");
 				Assert.Equal(new[] { "MainModule", "user" }, ModuleNames());
@@ -99,11 +99,11 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				File.WriteAllText(Path.Combine(Pendant.Disk, "HOME", "Broken.mod"), "MODULE Broken\n\tPROC p()\n\t\tMoveL\nENDMODULE\n");
-				pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
-				pendant.File("VIEWRCO_TXT_CMDADDEXISTINGMODULE");
+				pendant.OpenList("NAVMODULE");
+				pendant.File("CMDADDEXISTINGMODULE");
 				Ui.Press(pendant.Form, "Yes"); // the program pointer may be lost
 				Ui.Type(pendant.Form, "Broken.mod");
-				Assert.NotNull(Ui.Find<System.Windows.Forms.Label>(pendant.Form, l => l.Text == "VIEWRCO_TXT_SYNTAXERRMOD"));
+				Assert.NotNull(Ui.Find<System.Windows.Forms.Label>(pendant.Form, l => l.Text == "SYNTAXERRMOD"));
 				Assert.Equal(new[] { "MainModule", "user" }, ModuleNames());
 			}
 		}
@@ -113,18 +113,18 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView list = pendant.OpenList("VIEWRCO_TXT_NAVMODULE");
+				ListView list = pendant.OpenList("NAVMODULE");
 				Ui.Tap(list, Row(list, "user"));
-				pendant.File("VIEWRCO_TXT_CHANGEDECL");
+				pendant.File("CHANGEDECL");
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "Tools");
 				Ui.Find<ComboBox>(pendant.Form).SelectedIndex = 0;
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 
 				Assert.Equal(new[] { "MainModule", "Tools" }, ModuleNames());
 				Assert.Equal("MODULE Tools\n\tVAR num reg1 := 0;\n", Pendant.Module("Tools").GetText(1, 2));
 				var row = (System.Windows.Forms.ListViewItem)list.Items[Row(list, "Tools")];
-				Assert.Equal("VIEWRCO_TXT_MODTYPEPROGRAM", row.SubItems[1].Text);
+				Assert.Equal("MODTYPEPROGRAM", row.SubItems[1].Text);
 			}
 		}
 	}

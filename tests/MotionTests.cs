@@ -28,8 +28,8 @@ namespace Tests
 			{
 				RapidTextBox box = pendant.OpenTask();
 				Ui.TapRow(box, Pendant.Row("MoveL pPick"), "pPick");
-				Ui.Pick(pendant.Form, "PrgEdCmdGoToPositionBtn", "VIEWRCO_TXT_CMDDEBUG");
-				Button go = Ui.Find<Button>(pendant.Form, b => b.Text == "VIEWRCO_TXT_GOTOBTN");
+				Ui.Pick(pendant.Form, "PrgEdCmdGoToPositionBtn", "CMDDEBUG");
+				Button go = Ui.Find<Button>(pendant.Form, b => b.Text == "GOTOBTN");
 				typeof(Control).GetMethod("OnMouseDown", Private).Invoke(go, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
 				typeof(Control).GetMethod("OnMouseUp", Private).Invoke(go, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
 				string pick = Declared("pPick");
@@ -38,8 +38,8 @@ namespace Tests
 
 				// Modify Position on the instruction of another target: its declaration gets the robot's position.
 				Ui.TapRow(box, Pendant.Row("MoveL pPlace"), "MoveL");
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDMODPOS");
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_MODIFY");
+				Ui.Press(pendant.Form, "CMDMODPOS");
+				Ui.Press(pendant.Form, "MODIFY");
 				Assert.Equal(pick, Declared("pPlace"));
 				// The instruction's tool is not the active one: it is replaced by it.
 				Assert.Contains("MoveL pPlace, v200, fine, tool0\\WObj:=wTable;", Pendant.Module().Text);
@@ -52,11 +52,11 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				Ui.TapRow(pendant.OpenTask(), Pendant.Row("nCount := nCount + 1"), "nCount");
-				Ui.Pick(pendant.Form, "PrgEdCmdViewValueBtn", "VIEWRCO_TXT_CMDDEBUG");
+				Ui.Pick(pendant.Form, "PrgEdCmdViewValueBtn", "CMDDEBUG");
 				Assert.NotNull(Ui.Find<TextBox>(pendant.Form, t => t.Text == "0"));
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "7");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Assert.Contains("VAR num nCount := 7;", Pendant.Module().Text);
 			}
 		}
@@ -70,10 +70,10 @@ namespace Tests
 				int decl = Pendant.Row("VAR num nCount");
 				Func<bool> shown = () => { box.GoTo(1, 0); Application.DoEvents(); return box.GetTextRange(decl, 0, decl, -1, true).Contains("nCount"); };
 				Assert.True(shown());
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDHIDEDECL");
+				Ui.Press(pendant.Form, "CMDHIDEDECL");
 				Assert.False(shown());
 				Assert.Contains("PROC main()", box.GetTextRange(box.TopMostRow, 0, box.BottonMostRow, -1, true));
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWDECL");
+				Ui.Press(pendant.Form, "CMDSHOWDECL");
 				Assert.True(shown());
 			}
 		}
@@ -89,10 +89,10 @@ namespace Tests
 				using (var pendant = new Pendant())
 				{
 					pendant.OpenTask();
-					Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDEDIT");
-					Assert.True(Shows(pendant, "VIEWUAS_TXT_ACCDENIEDMSG"));
+					Ui.Press(pendant.Form, "CMDEDIT");
+					Assert.True(Shows(pendant, "ACCDENIEDMSG"));
 					Ui.Press(pendant.Form, "OK");
-					Assert.False(Shows(pendant, "VIEWUAS_TXT_ACCDENIEDMSG"));
+					Assert.False(Shows(pendant, "ACCDENIEDMSG"));
 				}
 			}
 			finally
@@ -109,9 +109,9 @@ namespace Tests
 				using (Task task = Rapid.GetTaskReference("T_ROB1"))
 					task.UnloadProgram();
 				pendant.OpenTask();
-				Assert.True(Shows(pendant, "VIEWRCO_TXT_NOPROGRAM_CREATEOROPEN"));
-				Ui.Press(pendant.Form, "COMMON_TXT_CANCEL");
-				Assert.False(Shows(pendant, "VIEWRCO_TXT_NOPROGRAM_CREATEOROPEN"));
+				Assert.True(Shows(pendant, "NOPROGRAM_CREATEOROPEN"));
+				Ui.Press(pendant.Form, "CANCEL");
+				Assert.False(Shows(pendant, "NOPROGRAM_CREATEOROPEN"));
 				Assert.Contains(Ui.Shown(pendant.Form), c => c.GetType().Name == "TpsCtrlModuleSelector");
 			}
 		}

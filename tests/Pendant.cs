@@ -62,7 +62,7 @@ namespace Tests
 		/// <summary>Presses a command of the shown list's File menu.</summary>
 		public void File(string command)
 		{
-			Ui.Press(Form, "VIEWRCO_CMDITEMTEXT_FILE");
+			Ui.Press(Form, "FILE");
 			Ui.Press(Form, command);
 		}
 

@@ -13,7 +13,7 @@ namespace Tests
 	{
 		static bool ListShown(Pendant pendant)
 		{
-			return Ui.Find<Label>(pendant.Form, l => l.Text == "VIEWRCO_TXT_SELTASK") != null;
+			return Ui.Find<Label>(pendant.Form, l => l.Text == "SELTASK") != null;
 		}
 
 		/// <summary>The editor shows the module's rows.</summary>
@@ -32,18 +32,18 @@ namespace Tests
 			{
 				pendant.OpenTask(1);
 				AssertShows(pendant, Pendant.Module("MainModule", "T_ROB2"));
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVTASKPROGRAM");
+				Ui.Press(pendant.Form, "NAVTASKPROGRAM");
 				ListView tasks = Ui.Find<ListView>(pendant.Form);
 				Assert.Equal(new[] { "T_ROB1", "Robot1", "T_ROB2", "Robot2" }, new[] { tasks.Items[0].Text, tasks.Items[0].SubItems[1].Text, tasks.Items[1].Text, tasks.Items[1].SubItems[1].Text });
 				Assert.Equal(1, tasks.SelectedIndex);
 				Ui.Tap(tasks, 0);
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWCODE");
+				Ui.Press(pendant.Form, "CMDSHOWCODE");
 				Assert.False(ListShown(pendant));
 				AssertShows(pendant, Pendant.Module());
 
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVTASKPROGRAM");
+				Ui.Press(pendant.Form, "NAVTASKPROGRAM");
 				Ui.Tap(tasks, 1);
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWCODE");
+				Ui.Press(pendant.Form, "CMDSHOWCODE");
 				AssertShows(pendant, Pendant.Module("MainModule", "T_ROB2"));
 			}
 		}
@@ -53,9 +53,9 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				pendant.OpenList("VIEWRCO_TXT_NAVTASKPROGRAM");
-				pendant.File("VIEWRCO_TXT_CMDADDNPRG");
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_DONTSAVEPRG");
+				pendant.OpenList("NAVTASKPROGRAM");
+				pendant.File("CMDADDNPRG");
+				Ui.Press(pendant.Form, "DONTSAVEPRG");
 				Assert.Equal("NewProgramName", Ui.Find<TextBox>(pendant.Form).Text);
 				Ui.Type(pendant.Form, "1Prog");
 				Ui.Press(pendant.Form, "OK");
@@ -75,18 +75,18 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView tasks = pendant.OpenList("VIEWRCO_TXT_NAVTASKPROGRAM");
+				ListView tasks = pendant.OpenList("NAVTASKPROGRAM");
 				string text = Pendant.Module().Text;
-				pendant.File("VIEWRCO_TXT_CMDSAVEASPRG");
+				pendant.File("CMDSAVEASPRG");
 				Ui.Type(pendant.Form, "Copy1");
 				Assert.True(System.IO.File.Exists(Path.Combine(Pendant.Disk, "HOME", "Copy1", "Copy1.pgf")));
 
-				pendant.File("VIEWRCO_TXT_CMDCLOSEPRG");
+				pendant.File("CMDCLOSEPRG");
 				Ui.Press(pendant.Form, "OK");
 				Assert.False(Pendant.Task().ProgramExist);
-				Assert.Equal("VIEWRCO_TXT_NOPRG", tasks.Items[0].SubItems[1].Text);
+				Assert.Equal("NOPRG", tasks.Items[0].SubItems[1].Text);
 
-				pendant.File("VIEWRCO_TXT_CMDADDEPRG");
+				pendant.File("CMDADDEPRG");
 				Ui.Type(pendant.Form, "Copy1/Copy1.pgf");
 				Assert.False(ListShown(pendant));
 				Assert.Equal("Copy1", Pendant.Task().ProgramName);
@@ -100,8 +100,8 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				ListView tasks = pendant.OpenList("VIEWRCO_TXT_NAVTASKPROGRAM");
-				pendant.File("VIEWRCO_TXT_CMDRENPRG");
+				ListView tasks = pendant.OpenList("NAVTASKPROGRAM");
+				pendant.File("CMDRENPRG");
 				Assert.Equal("Robot1", Ui.Find<TextBox>(pendant.Form).Text);
 				Ui.Type(pendant.Form, "Renamed");
 				Assert.Equal("Renamed", Pendant.Task().ProgramName);
@@ -114,12 +114,12 @@ namespace Tests
 		{
 			using (var pendant = new Pendant())
 			{
-				pendant.OpenList("VIEWRCO_TXT_NAVTASKPROGRAM");
+				pendant.OpenList("NAVTASKPROGRAM");
 				Controller.MastershipAvailable = false;
 				try
 				{
-					pendant.File("VIEWRCO_TXT_CMDCLOSEPRG");
-					Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "COMMON_TXT_NOMASTERMSG"));
+					pendant.File("CMDCLOSEPRG");
+					Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text == "NOMASTERMSG"));
 					Ui.Press(pendant.Form, "OK");
 					Assert.Equal("Robot1", Pendant.Task().ProgramName);
 				}

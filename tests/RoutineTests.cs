@@ -12,7 +12,7 @@ namespace Tests
 		/// <summary>Opens the routine list; returns it.</summary>
 		static ListView Routines(Pendant pendant)
 		{
-			Ui.Press(pendant.Form, "VIEWRCO_TXT_NAVROUT");
+			Ui.Press(pendant.Form, "NAVROUT");
 			return Ui.Find<ListView>(pendant.Form);
 		}
 
@@ -37,10 +37,10 @@ namespace Tests
 				Assert.Equal("Trap", list.Items[3].SubItems[2].Text);
 				// The current routine comes selected, ready to show.
 				Assert.Equal("main()", list.SelectedItem.Text);
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWROUTINE");
+				Ui.Press(pendant.Form, "CMDSHOWROUTINE");
 				Assert.Null(Ui.Find<ListView>(pendant.Form));
 				Ui.Tap(Routines(pendant), 0);
-				Ui.Press(pendant.Form, "VIEWRCO_TXT_CMDSHOWROUTINE");
+				Ui.Press(pendant.Form, "CMDSHOWROUTINE");
 				RapidTextBox text = Ui.Find<RapidTextBox>(pendant.Form);
 				Assert.InRange(29, text.TopMostRow, text.BottonMostRow);
 				Assert.NotNull(Ui.Find<Label>(pendant.Form, l => l.Text.EndsWith("/MainModule/Distance")));
@@ -53,14 +53,14 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				pendant.OpenTask();
-				File(pendant, null, "VIEWRCO_TXT_ADDNEWROUTINE");
+				File(pendant, null, "ADDNEWROUTINE");
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "Lift");
 				Ui.Find<ComboBox>(pendant.Form, c => c.Items.Contains("FUNC")).SelectedItem = "FUNC";
 				Ui.Press(pendant.Form, "...");
 				Ui.Type(pendant.Form, "num h");
 				Ui.Find<ComboBox>(pendant.Form, c => c.Items.Contains("user")).SelectedItem = "user";
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Assert.Contains("\tFUNC num Lift(num h)\n\tENDFUNC\nENDMODULE", Pendant.Module("user").Text);
 			}
 		}
@@ -72,15 +72,15 @@ namespace Tests
 			{
 				pendant.OpenTask();
 				string before = Pendant.Module().Text;
-				File(pendant, "PickPlace", "VIEWRCO_TXT_CREATECOPY");
+				File(pendant, "PickPlace", "CREATECOPY");
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "nCount");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Ui.Press(pendant.Form, "OK"); // the name is refused
 				Assert.Equal(before, Pendant.Module().Text);
 				Ui.Press(pendant.Form, "ABC...");
 				Ui.Type(pendant.Form, "PickPlace2");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				string text = Pendant.Module().Text;
 				Assert.Contains("\tPROC PickPlace2()\n\t\tMoveJ Offs(pPick", text);
 				Assert.Contains("\tPROC PickPlace()\n", text);
@@ -93,8 +93,8 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				pendant.OpenTask();
-				File(pendant, "PickPlace", "VIEWRCO_TXT_MOVEROUTINEDOT");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				File(pendant, "PickPlace", "MOVEROUTINEDOT");
+				Ui.Press(pendant.Form, "OK");
 				Assert.DoesNotContain("PickPlace()", Pendant.Module().Text);
 				Assert.Contains("\tPROC PickPlace()\n\t\tMoveJ Offs(pPick, 0, 0, 100), v1000, z50, tGripper\\WObj:=wTable;", Pendant.Module("user").Text);
 			}
@@ -106,10 +106,10 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				pendant.OpenTask();
-				File(pendant, "Distance", "VIEWRCO_TXT_CHANGEDECL");
+				File(pendant, "Distance", "CHANGEDECL");
 				Ui.Press(pendant.Form, "...");
 				Ui.Type(pendant.Form, "robtarget p1, robtarget p2, num k");
-				Ui.Press(pendant.Form, "COMMON_TXT_OK");
+				Ui.Press(pendant.Form, "OK");
 				Assert.Contains("\tFUNC num Distance(robtarget p1, robtarget p2, num k)\n\t\tRETURN", Pendant.Module().Text);
 			}
 		}
@@ -120,7 +120,7 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				pendant.OpenTask();
-				File(pendant, "PickPlace", "VIEWRCO_TXT_CMDRENAMEROUTINE");
+				File(pendant, "PickPlace", "CMDRENAMEROUTINE");
 				Ui.Type(pendant.Form, "PickAndPlace");
 				string text = Pendant.Module().Text;
 				Assert.Contains("\tPROC PickAndPlace()\n", text);
@@ -134,7 +134,7 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				pendant.OpenTask();
-				File(pendant, "StopTrap", "VIEWRCO_TXT_CMDRENAMEROUTINE");
+				File(pendant, "StopTrap", "CMDRENAMEROUTINE");
 				Ui.Type(pendant.Form, "HaltTrap");
 				string text = Pendant.Module().Text;
 				Assert.Contains("\tTRAP HaltTrap\n", text);
@@ -148,7 +148,7 @@ namespace Tests
 			using (var pendant = new Pendant())
 			{
 				pendant.OpenTask();
-				File(pendant, "StopTrap", "VIEWRCO_TXT_CMDREMOVEROUTINE");
+				File(pendant, "StopTrap", "CMDREMOVEROUTINE");
 				Ui.Press(pendant.Form, "OK");
 				string text = Pendant.Module().Text;
 				Assert.DoesNotContain("StopTrap", text);

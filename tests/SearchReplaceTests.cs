@@ -16,19 +16,19 @@ namespace Tests
 				dialog.ShowMe(form);
 				Assert.Equal(3, dialog.MainPanel.Controls.Count - Ui.Shown(dialog.MainPanel).Count());
 
-				Ui.Press(form, "VIEWRCO_TXT_FIND_REPLACEBTN");
-				Assert.NotNull(Ui.Find<Button>(form, b => b.Text == "VIEWRCO_TXT_FIND_FINDBTN"));
+				Ui.Press(form, "FIND_REPLACEBTN");
+				Assert.NotNull(Ui.Find<Button>(form, b => b.Text == "FIND_FINDBTN"));
 				Assert.Equal(dialog.MainPanel.Controls.Count, Ui.Shown(dialog.MainPanel).Count());
-				Assert.Equal("VIEWRCO_TXT_FIND_REPLACEOKBTN", dialog.ActionItem.Text);
+				Assert.Equal("FIND_REPLACEOKBTN", dialog.ActionItem.Text);
 
-				Ui.Press(form, "COMMON_TXT_FDLGABC");
+				Ui.Press(form, "FDLGABC");
 				Ui.Type(form, "MoveL");
 				Ui.Find<Button>(dialog.MainPanel, b => b.Top == 160).PerformClick();
 				Ui.Type(form, "MoveJ");
 				Assert.Equal("MoveL", dialog.FindText);
 				Assert.Equal("MoveJ", dialog.ReplaceText);
 
-				Ui.Press(form, "COMMON_TXT_FDLGABC");
+				Ui.Press(form, "FDLGABC");
 				Ui.Type(form, "Set", false);
 				Assert.Equal("MoveL", dialog.FindText);
 			}

@@ -73,9 +73,7 @@ namespace Tests
 
 		/// <summary>
 		/// Taps the text box on a source row at the first letter of word (default: of the row's first word), as a finger
-		/// does, the row scrolled into view first. No paint follows before the next press: a picklist button cuts a label
-		/// too wide for it when painted, and the stand-in's labels are long resource keys (the comment button could no
-		/// longer tell "comment" from "uncomment").
+		/// does, the row scrolled into view first; the view then paints.
 		/// </summary>
 		public static void TapRow(RapidTextBox text, int row, string word = null)
 		{
@@ -91,6 +89,7 @@ namespace Tests
 			int rowH = (int)f("_rowH"), v = ((List<int>)f("_src")).IndexOf(row) - (int)f("_top");
 			var e = new MouseEventArgs(MouseButtons.Left, 1, (int)f("_left") + (int)((d + 0.5f) * (float)f("_cw")), v * rowH + rowH / 2, 0);
 			typeof(Control).GetMethod("OnMouseDown", np).Invoke(text, new object[] { e });
+			Settle();
 		}
 
 		/// <summary>
@@ -115,7 +114,7 @@ namespace Tests
 		public static void Type(Control root, string text, bool ok = true)
 		{
 			Find<TextBox>(root).Text = text;
-			Press(root, ok ? "COMMON_TXT_OK" : "COMMON_TXT_CANCEL");
+			Press(root, ok ? "OK" : "CANCEL");
 		}
 	}
 }
