@@ -58,6 +58,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AddInstructionWithAnArgumentSelectedGoesBelowItsStatement()
+		{
+			using (Pendant pendant = Open())
+			{
+				int row = Pendant.Row("nCount := nCount + 1;");
+				Ui.TapRow(Ui.Find<RapidTextBox>(pendant.Form), row, "nCount");
+				Ui.Press(pendant.Form, "CMDADDINSTR");
+				Ui.Press(pendant.Form, "MoveJ");
+				Assert.Equal("nCount := nCount + 1;", Pendant.Line(row + 1));
+				Assert.Equal("MoveJ p10, v1000, z50, tool0;", Pendant.Line(row + 2));
+				Assert.Equal("ENDWHILE", Pendant.Line(row + 3));
+			}
+		}
+
+		[Fact]
 		public void ChangeSelectedGivesMoveJANewSpeedAndDeclaresANewName()
 		{
 			using (Pendant pendant = Open())

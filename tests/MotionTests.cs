@@ -47,6 +47,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ModPosOnATargetArgumentReplacesTheInstructionsTool()
+		{
+			using (var pendant = new Pendant())
+			{
+				RapidTextBox box = pendant.OpenTask();
+				Ui.TapRow(box, Pendant.Row("MoveL pPick"), "pPick");
+				Ui.Press(pendant.Form, "CMDMODPOS");
+				Ui.Press(pendant.Form, "MODIFY");
+				Assert.Contains("\t\tMoveL pPick, v200, fine, tool0\\WObj:=wTable;\n", Pendant.Module().Text);
+			}
+		}
+
+		[Fact]
 		public void ViewValueShowsTheDataAndWritesTheNewValue()
 		{
 			using (var pendant = new Pendant())

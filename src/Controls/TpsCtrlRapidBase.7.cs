@@ -561,9 +561,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _tpsCtrlRapidEditor.SelectedObject.Position.StartRow,
                     _tpsCtrlRapidEditor.SelectedObject.Position.StartColumn, true);
 
-                ObjectInfo selectedObjectInfo = CtrlServer.Module.GetObject(
-                    _tpsCtrlRapidEditor.SelectedObject.Position,
-                    ObjectDestination.DestinationOnDeclaration);
+                ObjectInfo selectedObjectInfo = _commandInterface.GetSelectedObjectStatement(
+                    _tpsCtrlRapidEditor.SelectedObject);
 
                 Instruction selectedInstruction = new Instruction(
                     CtrlServer.Module.Info.Url,

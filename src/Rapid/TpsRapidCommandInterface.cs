@@ -637,8 +637,9 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 
 
 		/// <summary>
-		/// Gets the deepest object at the position of the specified object. If that lookup
-		/// fails the specified object is returned.
+		/// Gets the statement that holds the specified object: for a routine-level selection the
+		/// routine's last statement, else the deepest statement at the object's position. If that
+		/// lookup fails the specified object is returned.
 		/// </summary>
 		/// <param name="oInfo">The selected object</param>
 		/// <returns>The object at the selected position.</returns>
@@ -673,10 +674,9 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 					}
 				}
 
-				// The deepest object at the original position is always returned on success;
-				// ObjStmt from the branch above is only used when a GeneralException occurs, in
-				// which case the input object is returned.
-				return _cServer.Module.GetObject(oInfo.Position,ObjectDestination.Deepest); 
+				// Else the deepest statement at the original position; when a GeneralException
+				// occurs the input object is returned.
+				return ObjStmt ?? _cServer.Module.GetObject(oInfo.Position,ObjectDestination.Deepest); 
 			}
 			catch(GeneralException)
 			{

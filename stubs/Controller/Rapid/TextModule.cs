@@ -308,6 +308,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 						throw NotFound("GetObject");
 					return Info2(d);
 				}
+				case ObjectDestination.Deepest: // the innermost statement that holds the position
 				case ObjectDestination.Target:
 				case ObjectDestination.WobjName: // the statement that uses the target (its tool and work object are its arguments)
 					if (stmt == null)
@@ -321,7 +322,7 @@ namespace DRAVEVIO.Robotics.Dcl.Rapid
 			if (path.Count == 1)
 				throw NotFound("GetObject");
 			// a tap: the argument, the name of a declaration, or the statement when on its keyword
-			if (deepest.Type == ObjectType.Expr && deepest.Parent != null && deepest.Parent.Type == ObjectType.InstructionArgument && dest != ObjectDestination.Deepest)
+			if (deepest.Type == ObjectType.Expr && deepest.Parent != null && deepest.Parent.Type == ObjectType.InstructionArgument)
 				deepest = deepest.Parent;
 			if (deepest == stmt && (stmt.Type == ObjectType.Instruction || stmt.Type == ObjectType.Assignment) && dest == ObjectDestination.PreferArgument)
 				return Info2(stmt, ObjectType.Instruction);
