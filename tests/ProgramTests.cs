@@ -87,7 +87,10 @@ namespace Tests
 				Assert.Equal("NOPRG", tasks.Items[0].SubItems[1].Text);
 
 				pendant.File("CMDADDEPRG");
-				Ui.Type(pendant.Form, "Copy1/Copy1.pgf");
+				ListBox files = Ui.Find<ListBox>(pendant.Form);
+				files.SelectedIndex = files.Items.IndexOf("Copy1/Copy1.pgf");
+				Ui.Settle();
+				Ui.Press(pendant.Form, "OK");
 				Assert.False(ListShown(pendant));
 				Assert.Equal("Copy1", Pendant.Task().ProgramName);
 				Assert.Equal(text, Pendant.Module().Text);

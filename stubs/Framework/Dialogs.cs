@@ -224,8 +224,8 @@ namespace DRAVEVIO.Robotics.Tps.Windows.Forms
 			if (!Directory.Exists(InitialDirectory))
 				return;
 			foreach (string pattern in _patterns[Math.Max(_filters.SelectedIndex, 0)].Split(';'))
-				foreach (string f in Directory.GetFiles(InitialDirectory, pattern.Trim()).OrderBy(f => f))
-					_files.Items.Add(Path.GetFileName(f));
+				foreach (string f in Directory.GetFiles(InitialDirectory, pattern.Trim(), SearchOption.AllDirectories).OrderBy(f => f))
+					_files.Items.Add(f.Substring(InitialDirectory.TrimEnd('/', '\\').Length + 1));
 		}
 
 		protected override void ActionItem_Click(object sender, EventArgs e)
