@@ -71,6 +71,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NewProgramHasNoProgramPointerMarkUntilPPToMain()
+		{
+			using (var pendant = new Pendant())
+			{
+				pendant.OpenList("NAVTASKPROGRAM");
+				pendant.File("CMDADDNPRG");
+				Ui.Press(pendant.Form, "DONTSAVEPRG");
+				Ui.Type(pendant.Form, "Prog2");
+				Ui.Settle(() => !ListShown(pendant));
+				RapidTextBox text = Ui.Find<RapidTextBox>(pendant.Form);
+				Assert.Equal(-1, text.ProgramPointerRow);
+
+				Ui.Pick(pendant.Form, "PrgEdCmdMvPpToMainBtn", "CMDDEBUG");
+				Assert.Equal(3, Pendant.Task().ProgramPointer.Position.StartRow);
+				Ui.Settle(() => text.ProgramPointerRow == 3);
+				Assert.Equal(3, text.ProgramPointerRow);
+			}
+		}
+
+		[Fact]
 		public void SavedProgramClosesAndLoadsBackAsItWas()
 		{
 			using (var pendant = new Pendant())

@@ -648,6 +648,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
           {
            	_tpsCtrlRapidText.SetProgramPointer(pp.Position.StartRow);
             }
+          else
+            _tpsCtrlRapidText.ClearProgramCounters();
 
           ProgramPointer mp = _cServer.MotionPointer;
           if ((mp!=null) && (mp.Module.Url==_cServer.Module.Info.Url))
