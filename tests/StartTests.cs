@@ -1,3 +1,4 @@
+using System.IO;
 using DRAVEVIO.Robotics.Dcl.Rapid;
 using DRAVEVIO.Robotics.Taf.Base;
 using Xunit;
@@ -38,6 +39,27 @@ namespace Tests
 				((ITacActivation)pendant.View).Activate();
 				Ui.Settle(() => text.ProgramPointerRow == Pendant.Row("MoveJ Offs(pPick"));
 				Assert.Equal(Pendant.Row("MoveJ Offs(pPick"), text.ProgramPointerRow);
+			}
+		}
+
+		[Fact]
+		public void DeactivateAfterCloseProgramRaisesNothingAndActivateShowsTheProgramLoadedMeanwhile()
+		{
+			using (var pendant = new Pendant())
+			{
+				pendant.OpenList("NAVTASKPROGRAM");
+				pendant.File("CMDCLOSEPRG");
+				Ui.Press(pendant.Form, "OK");
+				((ITacActivation)pendant.View).Deactivate();
+				Task task = Pendant.Task();
+				task.LoadProgram(Path.Combine(Pendant.Disk, "T_ROB1", "Robot1.pgf"), LoadMode.Replace, false);
+				task.ResetPCP();
+				((ITacActivation)pendant.View).Activate();
+				RapidTextBox text = Ui.Find<RapidTextBox>(pendant.Form);
+				int pp = task.ProgramPointer.Position.StartRow;
+				Ui.Settle(() => text.ProgramPointerRow == pp);
+				Assert.Equal(pp, text.ProgramPointerRow);
+				Assert.Equal(Pendant.Line(pp), text.GetTextRange(pp, 0, pp, -1, true).Trim());
 			}
 		}
 	}

@@ -2761,8 +2761,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			}
 
 			/// <summary>
-			/// With no subscriber, the value is read live from the task on every get. Once someone
-			/// subscribes, the cached value is returned, and pointer events keep it current.
+			/// With no subscriber, the value is read live from the task on every get, null when the
+			/// task has none, as UpdateMotionPointer reads it. Once someone subscribes, the cached
+			/// value is returned, and pointer events keep it current.
 			/// </summary>
 			public Dcl.Rapid.MotionPointer MotionPointer
 			{
@@ -2770,7 +2771,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					if (_mpChangeHandler == null)
 					{
-						_mp = _t.MotionPointer;
+						UpdateMotionPointer(false);
 					}
 					return _mp;
 				}
@@ -2790,7 +2791,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				{
 					if (_ppChangeHandler == null)
 					{
-						_pp = _t.ProgramPointer;
+						UpdateProgramPointer(false);
 					}
 					return _pp;
 				}
