@@ -117,7 +117,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AfterAModeChangeToAutoAndBackAnotherClientsTextChangeShowsInTheEditor()
+		public void AfterAModeChangeToAutoAnotherClientsTextChangeShowsInTheEditor()
 		{
 			using (var pendant = new Pendant())
 			{
@@ -125,9 +125,7 @@ namespace Tests
 				try
 				{
 					Controller.CurrentOperatingMode = Controller.OperatingModeType.Auto;
-					Application.DoEvents();
-					Controller.CurrentOperatingMode = Controller.OperatingModeType.Manual;
-					Application.DoEvents();
+					Ui.Settle();
 					RapidTextBox box = Ui.Find<RapidTextBox>(pendant.Form);
 					int row = Pendant.Row("WHILE nCount < 3 DO");
 					Pendant.Module().SetText(new TextPos(row, 1, row, -1), "\t\tWHILE nCount < 5 DO", ReplaceMode.Replace, QueryMode.Force);

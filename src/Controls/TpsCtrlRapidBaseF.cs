@@ -538,9 +538,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				// Program-change events are only watched in manual mode. In every other mode
-				// OnProgramChanged is not raised.
-				if (_ctrlServer.Mode != DRAVEVIO.Robotics.Dcl.Controller.OperatingModeType.ModeManual)
+				// Program-change events are only watched in automatic mode, as on activation. In
+				// every other mode OnProgramChanged is not raised.
+				if (_ctrlServer.Mode != DRAVEVIO.Robotics.Dcl.Controller.OperatingModeType.Automatic)
 				{
 					_ctrlServer.SleepProgramChange();
 				}
