@@ -141,6 +141,51 @@ namespace Tests
 			}
 		}
 
+		/// <summary>Selects the range of rows from..to of the editor, as a user does: a tap, Select range, a tap.</summary>
+		static void SelectRange(Pendant pendant, RapidTextBox text, int from, int to)
+		{
+			Ui.TapRow(text, from);
+			Ui.Pick(pendant.Form, "PrgEdCmdSelRangeBtn");
+			Ui.TapRow(text, to);
+		}
+
+		[Fact]
+		public void CutARangeOverAWhileThenPasteItBelowAnotherRow()
+		{
+			using (var pendant = new Pendant())
+			{
+				RapidTextBox text = Open(pendant);
+				var rows = new System.Collections.Generic.List<string>(Pendant.Module().Text.Split('\n'));
+				int row = Pendant.Row(Home), end = Pendant.Row("ENDWHILE");
+				SelectRange(pendant, text, row, end - 1); // a tap in the WHILE takes in the whole WHILE
+				Ui.Pick(pendant.Form, "PrgEdCmdCutBtn");
+				var range = rows.GetRange(row - 1, end - row + 1);
+				rows.RemoveRange(row - 1, range.Count);
+				Assert.Equal(string.Join("\n", rows), Pendant.Module().Text);
+				int place = Pendant.Row("MoveL pPlace");
+				Ui.TapRow(text, place);
+				Ui.Pick(pendant.Form, "PrgEdCmdPasteBtn");
+				rows.InsertRange(place, range);
+				Assert.Equal(string.Join("\n", rows), Pendant.Module().Text);
+			}
+		}
+
+		[Fact]
+		public void CommentARangeCommentsEachOfItsRows()
+		{
+			using (var pendant = new Pendant())
+			{
+				RapidTextBox text = Open(pendant);
+				string[] rows = Pendant.Module().Text.Split('\n');
+				int row = Pendant.Row(Home), end = Pendant.Row("ENDWHILE");
+				SelectRange(pendant, text, row, end - 1); // a tap in the WHILE takes in the whole WHILE
+				Ui.Pick(pendant.Form, "PrgEdCmdComRowBtn");
+				for (int r = row; r <= end; r++)
+					rows[r - 1] = System.Text.RegularExpressions.Regex.Replace(rows[r - 1], @"^(\s*)", "$1!");
+				Assert.Equal(string.Join("\n", rows), Pendant.Module().Text);
+			}
+		}
+
 		[Fact]
 		public void CopyARangeOfTwoRowsThenPasteBelowRepeatsThem()
 		{

@@ -171,11 +171,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 try
                 {
-                    if (null != _tpsCtrlRapidEditor.SelectedObject)
+                    if (null != _tpsCtrlRapidEditor.SelectedObject || null != _tpsCtrlRapidEditor.SelectedText)
                     {
-
-                        int startRow = _tpsCtrlRapidEditor.SelectedObject.Position.StartRow;
-                        int endRow = _tpsCtrlRapidEditor.SelectedObject.Position.EndRow;
+                        // A selected range has no selected object: its rows are the selected text's.
+                        TextPos rows = (null != _tpsCtrlRapidEditor.SelectedObject) ? _tpsCtrlRapidEditor.SelectedObject.Position : _tpsCtrlRapidEditor.SelectedText;
+                        int startRow = rows.StartRow;
+                        int endRow = rows.EndRow;
 
                         if (!force)
                         {

@@ -505,8 +505,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                   if( argPicklistButton.Equals( _pbCommentText ) )
                   {
                      // The toggle text is updated only while the button is enabled. When it is
-                     // disabled, it keeps whatever label it last showed.
-                     argPicklistButton.Enabled = ( hasSelectedObject ) && 
+                     // disabled, it keeps whatever label it last showed. A selected range of rows
+                     // (a text selection without an object) is commented as a whole.
+                     argPicklistButton.Enabled = ( hasSelectedObject || hasTextSelection ) && 
                         ( CtrlServer.Mode != OperatingModeType.Automatic ) &&
                         ( ! mastershipAllowModuleChanges );
 
@@ -515,7 +516,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                      {
                         // A selected comment row is offered for uncommenting, and every other type
                         // is offered for commenting.
-                        if( objInfo.Type == ObjectType.Comment ) 
+                        if( hasSelectedObject && objInfo.Type == ObjectType.Comment ) 
                         {
                            argPicklistButton.Text = Resources.Manager.GetString( "VIEWRCO_TXT_UNCOMMENTROWS" );
                         }
