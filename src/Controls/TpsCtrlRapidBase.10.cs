@@ -171,10 +171,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 try
                 {
-                    if (null != _tpsCtrlRapidEditor.SelectedObject || null != _tpsCtrlRapidEditor.SelectedText)
+                    // A selected range has no selected object: its rows are the selected text's.
+                    TextPos rows = (null != _tpsCtrlRapidEditor.SelectedObject) ? _tpsCtrlRapidEditor.SelectedObject.Position : _tpsCtrlRapidEditor.SelectedText;
+                    if (null != rows)
                     {
-                        // A selected range has no selected object: its rows are the selected text's.
-                        TextPos rows = (null != _tpsCtrlRapidEditor.SelectedObject) ? _tpsCtrlRapidEditor.SelectedObject.Position : _tpsCtrlRapidEditor.SelectedText;
                         int startRow = rows.StartRow;
                         int endRow = rows.EndRow;
 
