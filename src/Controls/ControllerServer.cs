@@ -1525,12 +1525,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						}
 					}
 				}
-				// A new task already implies a new module, so ActiveModuleChanged is not raised
-				// twice in that case.
+				// A new task already implies a new module, so ActiveModuleChanged is raised only
+				// once in that case.
 				if (bNewTask)
 				{
 					OnActiveTaskChanged(EventArgs.Empty);
 					OnScopeChanged(EventArgs.Empty);
+					OnActiveModuleChanged(this, EventArgs.Empty);
 				}
 				else if (bNewModule)
 				{
@@ -3133,7 +3134,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						else if (args.Tick == 0 || args.Tick == uint.MaxValue || 
 							args.Tick > _processedPPtime ||
 							(args.Tick < _processedPPtime && 
-							(args.Tick - _processedPPtime) > 10000))
+							(_processedPPtime - args.Tick) > 10000))
 						{
 							_processedPPtime = args.Tick;
 							if (args.PCPPos == null)
@@ -3238,7 +3239,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						else if (args.Tick == 0 || args.Tick == uint.MaxValue || 
 							args.Tick > _processedMPtime ||
 							(args.Tick < _processedMPtime && 
-							(args.Tick - _processedMPtime) > 10000))
+							(_processedMPtime - args.Tick) > 10000))
 						{
 							_processedMPtime = args.Tick;
 							if (args.PCPPos != null && args.Routine != null)
