@@ -192,7 +192,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						ObjectInfo.Type == ObjectType.ParameterName ||
 						ObjectInfo.Type == ObjectType.RecordDecl ||
 						ObjectInfo.Type == ObjectType.IdentifierTypeFile ||
-						selectedObject.Type == ObjectType.IdentifierTypeParameter);
+						ObjectInfo.Type == ObjectType.IdentifierTypeParameter);
 				}
 			}
 			catch(DRAVEVIO.Robotics.GeneralException e)
