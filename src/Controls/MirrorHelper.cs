@@ -647,7 +647,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 									// We rethrow the exception
 									ExceptionHelp.ReThrowException(this,"MirrorStatements_Routine",e);
 								}
-								break;
+								continue;
 							default:
 								ExceptionHelp.ReThrowException(this,"MirrorStatements_Routine",ex,"Writing data with Force");
 								break;
@@ -760,7 +760,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					using(Routine rout = new Routine(rInfo, module))
 					{
 						MirrorDataDecl(module, rInfo.Url, wObj, mirrorFrame);
-						MirrorStatements_Routine(module, rout,true, wObj, mirrorFrame);
+						if(!MirrorStatements_Routine(module, rout,true, wObj, mirrorFrame))
+							throw new Exception(string.Format("Routine {0} could not be mirrored.", rInfo.Name));
 					}
 				}
 			}
@@ -846,7 +847,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					try
 					{
 						MirrorDataDecl(module, newRoutine.RoutineInfo.Url, _wObj, _mirrorFrame);
-						MirrorStatements_Routine(module, newRoutine, false, _wObj, _mirrorFrame);
+						if(!MirrorStatements_Routine(module, newRoutine, false, _wObj, _mirrorFrame))
+							return;
 						finishedProperly = true;
 					}
 					finally
@@ -976,7 +978,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					try
 					{
 						// The program backup directory is recreated on every run. It is removed in
-						// the finally block whether the mirror succeeded or not.
+						// the finally block unless the saved program could not be reloaded.
 						if(fileSystem.FileInfoExist(_tmpPath,tempDir))
 							fileSystem.RemoveDirectory(tempDirectory);
 						if(System.Environment.OSVersion.Platform == System.PlatformID.WinCE)
@@ -1015,6 +1017,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					}				
 					finally
 					{
+						bool keepBackup = false;
 						if(!finishedProperly)
 						{
 							try
@@ -1025,10 +1028,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							{
 								OnError(string.Format(_tpsRM.GetString("VIEWRCO_TXT_MIR_BACKUP_PRG"),tempDirectory));
 								ExceptionHelp.HandleException(this,"MirrorProgram",ex);
+								keepBackup = true;
 							}
 							OnError(_tpsRM.GetString("VIEWRCO_TXT_MIR_ERROR"));
 						}
-						fileSystem.RemoveDirectory(tempDirectory);
+						if(!keepBackup)
+							fileSystem.RemoveDirectory(tempDirectory);
 					}
 				}
 			}
