@@ -207,6 +207,10 @@ private static int _refCount = 0;
 /// </summary>
 private static Object _lockRefCountObj = new Object();
 /// <summary>
+/// Set once this instance has released its reference.
+/// </summary>
+private bool _disposed;
+/// <summary>
 /// Constructor
 /// </summary>
 internal RapidTextBoxSettings(){
@@ -283,10 +287,12 @@ _fpSysSettings = fpSysSettings;
 /// Dispose
 /// </summary>
 public void Dispose(){
-// Disposing more times than constructing drives the count below zero; the <= 0 test in the
-// constructor then rebuilds the shared state.
+// Each instance releases its reference only once; the <= 0 test in the constructor then rebuilds
+// the shared state.
 Monitor.Enter(_lockRefCountObj);
 try{
+if(_disposed) return;
+_disposed = true;
 --_refCount;
 // The last holder clears all shared statics, so other code still holding a reference to these
 // images or regexes keeps only its own copy of the reference.
