@@ -14,6 +14,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         private DRAVEVIO.Robotics.Dcl.Controller _dclController;
         private DRAVEVIO.Robotics.Dcl.Jogging _dclJogging;
         private DRAVEVIO.Robotics.Dcl.Motion.MotionModeType _storedMotionModeType;
+        private bool _motionModeStored;
 
         private DRAVEVIO.Robotics.Tps.Windows.Forms.Button _btnClose;
         private DRAVEVIO.Robotics.Tps.Windows.Forms.Button _btnGoToPos;
@@ -265,6 +266,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _dclController.RequestMaster(MastershipResource.RapidWorkspace);
 
                     _storedMotionModeType = _dclJogging.ActiveMotionMode;
+                    _motionModeStored = true;
                     _dclJogging.ActiveMotionMode = MotionModeType.Cartesian;
 
                     _dclJogging.StartGoToPosition(_targetValue);
@@ -288,8 +290,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// <summary>
         /// Ends a hold started in OnGoToPos_MouseDown. Stop runs first so no motion is left
         /// running. Mastership is then force-released and taken again so the motion mode can be
-        /// restored, and the finally block gives it back. The stored mode is restored even if
-        /// MouseDown took the wrong-unit branch and stored nothing.
+        /// restored, and the finally block gives it back. Nothing is done if MouseDown took the
+        /// wrong-unit branch and stored nothing.
         /// </summary>
         void OnGoToPos_MouseUp(object sender, MouseEventArgs e)
         {
@@ -299,6 +301,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
             try
             {
+                if (!_motionModeStored)
+                    return;
+                _motionModeStored = false;
+
                 _dclJogging.StopGoToPosition();                
                 System.Threading.Thread.Sleep(10);
                 // force master release
