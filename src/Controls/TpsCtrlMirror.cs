@@ -352,6 +352,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						else // Module Selected
 						{
 							_cbRoutines.Enabled = true;
+
+							_actMode = Mode.Module;
 						
 							_moduleInfo       = mcboItem.MInfo;
 							_module           = new Module(_moduleInfo);
@@ -386,6 +388,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					MyComboItem mcboItem = (MyComboItem)_cbRoutines.SelectedItem;
 
 					_routineInfo = mcboItem.RInfo;
+
+					if( _routineInfo == null )
+					{
+						if( _routine != null )
+							_routine.Dispose();
+						_routine = null;
+						_txtNewName.Text = _moduleInfo.Name + "_m";
+						_actMode = Mode.Module;
+						return;
+					}
 
 					// The previous routine is released only when a replacement is about to be
 					// created.
@@ -939,8 +951,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						{
 							if( mu.Task == _task.Name )
 							{
-								// Because of the break, the first mechanical unit that belongs to
-								// the task supplies the base frame, whatever its type. If none
+								// The robot of the task supplies the base frame; without one, the
+								// first mechanical unit that belongs to the task does. If none
 								// belongs to the task, the default Pose is kept.
 								if( mui.Type == MechanicalUnitType.Robot || !selectedOk )
 								{
@@ -949,7 +961,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 									// The value is taken through its text form, so _baseFrame does
 									// not depend on mu after it is disposed.
 									_baseFrame.FillFromString( temp.ToString() );
-									break;
+									if( mui.Type == MechanicalUnitType.Robot )
+										break;
 								}
 							}
 						}
