@@ -255,6 +255,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
         }
 
+        protected override void OnLoad(EventArgs e)
+        {
+            this.EnableOK();
+            base.OnLoad(e);
+        }
+
 
     }
 
