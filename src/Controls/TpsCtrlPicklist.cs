@@ -99,8 +99,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         /// <summary>
         /// Replaces the category set. The table is cleared, and each name is registered again
         /// through AddCategory. The menu caption becomes the first category's name. A null value
-        /// throws inside the try and is routed to ExceptionHelp. ClearAllCategories empties only
-        /// the table, not the drop-down list items.
+        /// throws inside the try and is routed to ExceptionHelp. ClearAllCategories empties both
+        /// the table and the drop-down list items.
         /// </summary>
         public PickListCategory[] PickListCategories
         {
@@ -205,6 +205,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // Two columns, times the number of whole 32-pixel rows. For example, a panel
                     // height of 291 gives 291 / 32 = 9 rows, so 18 buttons.
                     res = 2 * (PanelHeight / (_buttonHeight + _buttonHeightPadding));
+                    if (_buttonPanel.Controls.Count > 0)
+                        res = Math.Min(res, _buttonPanel.Controls.Count);
                 }
                 catch (Exception ex)
                 {
@@ -985,6 +987,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 _categoryTable.Clear();
+                _lvCategories.Items.Clear();
             }
             catch (Exception Exception)
             {
@@ -996,6 +999,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             try
             {
+                _cmdBarCategories.Show();
                 LayoutPreviousNextButtons();
                 LayoutPanel();
             }
