@@ -303,7 +303,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (System.Exception Ex)
             {
-                ExceptionHelp.GenerateException(this, "RapidSystemDataClicked", Ex);
+                ExceptionHelp.HandleException(this, "RapidSystemDataClicked", Ex);
             }
         }
 
@@ -341,7 +341,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (System.Exception Ex)
             {
-                ExceptionHelp.GenerateException(this, "SearchRoutineClicked", Ex);
+                ExceptionHelp.HandleException(this, "SearchRoutineClicked", Ex);
             }
         }
 
@@ -746,11 +746,22 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     ArgumentInfo[] args;
                     if (this._tpsCtrlRapidEditor.SelectedObject.Type == ObjectType.RoutineCall)
                     {
-                        args = CtrlServer.Module.GetRoutineArguments(this._tpsCtrlRapidEditor.SelectedObject.Position);
+                        try
+                        {
+                            args = CtrlServer.Module.GetRoutineArguments(this._tpsCtrlRapidEditor.SelectedObject.Position);
+                        }
+                        catch (GeneralException linkEx)
+                        {
+                            // An instruction that cannot be linked is offered the ABC pick list
+                            // by the guarded call below.
+                            if ((uint)0xC004900E != (uint)linkEx.HResult)
+                                throw;
+                            args = null;
+                        }
                         // A routine call with at most one argument does not open the change
                         // dialog. The user is only asked to add parameters when the routine has
                         // optional ones, and the method returns either way.
-                        if (args.Length <= 1)
+                        if (args != null && args.Length <= 1)
                         {
                             string routineName = CtrlServer.Module.GetText(this._tpsCtrlRapidEditor.SelectedObject.Position).TrimEnd(new char[] { ';' });
                             this._addParamRoutine = new RoutineInfo(routineName, this._tpsCtrlRapidEditor.SelectedText.ModuleInfo);
