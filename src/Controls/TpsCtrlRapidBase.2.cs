@@ -729,7 +729,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			try
 			{
 										// pp is not in view or in noview module
-                if (!pp.Module.IsEncoded || (!pp.Module.IsNoStepIn
+                if (!pp.Module.IsEncoded && (!pp.Module.IsNoStepIn
                                              && !pp.Module.IsNoView))
 				{
                     CtrlServer.SetRoutine(CtrlServer.ProgramPointer.Routine);
