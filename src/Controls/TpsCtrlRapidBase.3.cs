@@ -437,9 +437,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         ExceptionHelp.TraceHandledSystemExceptions(this, "Install", e);
                         // t is still null if the exception came from the task scan or from the
-                        // task open dialog, so building this message throws, and the outer catch
-                        // reports it instead.
-                        GTPUMessageBox.Show(this, new MessageBoxEventHandler(this.OnCloseViewForce), Resources.Manager.GetString("VIEWRCO_TXT_ERRORCREATINGTASK") + t.Name, Resources.Manager.GetString("VIEWRCO_TXT_RAPIDEDCAP"), MessageBoxIcon.Warning, MessageBoxButtons.OK);
+                        // task open dialog, so the task name is then left out of this message.
+                        GTPUMessageBox.Show(this, new MessageBoxEventHandler(this.OnCloseViewForce), Resources.Manager.GetString("VIEWRCO_TXT_ERRORCREATINGTASK") + (t != null ? t.Name : string.Empty), Resources.Manager.GetString("VIEWRCO_TXT_RAPIDEDCAP"), MessageBoxIcon.Warning, MessageBoxButtons.OK);
                         return false;
                     }
                 }
