@@ -148,10 +148,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 bool needUpdate = (_NonMotionExecution == RobNonMotionExecutionMode.NonMotionExecution || state == DRAVEVIO.Robotics.Dcl.Controller.StateType.Init);
 
                 // we need to recheck PPEvents when we are in NonMotion if we clicked Start while running
-                if( _PPEventsEnabled == true )
+                if( _PPEventsEnabled == false )
                 {
-                    // When watching is on, the update is needed only once Non-Motion has ended and
-                    // the controller is out of Init. When watching is off, the value from the line
+                    // When watching is off, the update is needed only once Non-Motion has ended and
+                    // the controller is out of Init. When watching is on, the value from the line
                     // above applies instead.
                     needUpdate = (_NonMotionExecution != RobNonMotionExecutionMode.NonMotionExecution && state != DRAVEVIO.Robotics.Dcl.Controller.StateType.Init);
                 }
@@ -318,6 +318,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			catch (GeneralException gex)
 			{
 				Dcl.ExceptionHelp.HandleException(this, "OnProgramChanged", gex);
+			}
+			catch (Exception ex)
+			{
+				Dcl.ExceptionHelp.HandleException(this, "OnProgramChanged", ex);
 			}
 		}
 
