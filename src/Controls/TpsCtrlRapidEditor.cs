@@ -136,7 +136,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
           Delegate[] Delegates = _TextSelectionChanged.GetInvocationList();
           foreach (Delegate D in Delegates)
           {
-            if (D.GetHashCode() == value.GetHashCode())
+            if (D.Equals(value))
             {
               NetTrace.Write("[TpsCtrlRapidEditor] TextSelectionChanged - delegate already added!\n");
               return;
