@@ -109,9 +109,10 @@ this.MainPanel.Controls.Add(this._btReplace);
 protected override void Dispose(bool disposing) {
 if (!this.IsDisposed) {
 if (disposing) {
-// Only logs a trace message; base.Dispose is not called here.
+// Logs a trace message; base.Dispose below releases the dialog's resources.
 NetTrace.Write("Class TpsCtrlRapidSearchReplace - We need to implement the Dispose() method!!!\n");
 }
+base.Dispose(disposing);
 }
 }
 
