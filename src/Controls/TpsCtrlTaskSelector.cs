@@ -642,12 +642,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
 				// These run after the selection checks above, so their values are the ones that
 				// stand when the menu opens. In ManualFullSpeed every item is disabled; in any
-				// other mode every item is enabled.
+				// other mode the add items are enabled and the others keep the state set above.
 				_miAddExistingProgram.Enabled = this._cServer.Mode != OperatingModeType.ManualFullSpeed;
 				_miAddNewProgram.Enabled = this._cServer.Mode != OperatingModeType.ManualFullSpeed;
-				_miProgramSaveAs.Enabled = this._cServer.Mode != OperatingModeType.ManualFullSpeed;
-				_miProgramRename.Enabled = this._cServer.Mode != OperatingModeType.ManualFullSpeed;
-				_miProgramClose.Enabled = this._cServer.Mode != OperatingModeType.ManualFullSpeed;
+				_miProgramSaveAs.Enabled &= this._cServer.Mode != OperatingModeType.ManualFullSpeed;
+				_miProgramRename.Enabled &= this._cServer.Mode != OperatingModeType.ManualFullSpeed;
+				_miProgramClose.Enabled &= this._cServer.Mode != OperatingModeType.ManualFullSpeed;
 			}
 			catch(Exception ex)
 			{
