@@ -1206,6 +1206,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						return;
 					}
 				}
+				else
+				{
+					ProgramSaved -= new EventHandler(TpsRapidProgramManager_ProgramSaved);
+					ProgramSaved -= new EventHandler(TpsRapidProgramManager_ProgramSaved2);
+				}
 			}
 			catch(GeneralException)
 			{
@@ -1362,6 +1367,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				if(e.DialogResult == DialogResult.OK)
 				{		
 					SaveProgramForce(_newProgramName, _savePath);
+				}
+				else
+				{
+					ProgramSaved -= new EventHandler(TpsRapidProgramManager_ProgramSaved);
+					ProgramSaved -= new EventHandler(TpsRapidProgramManager_ProgramSaved2);
 				}
 			}
 			catch(System.Exception se)
