@@ -251,13 +251,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 // The text is centered between the right hand side of the icon and the 
                 // left hand side of the bounds
-                rect = new System.Drawing.Rectangle(iWidth + 2, ClientRectangle.Y, this.ClientRectangle.Width - rect.Width, this.ClientRectangle.Height);
+                rect = new System.Drawing.Rectangle(iWidth + 2, ClientRectangle.Y, this.ClientRectangle.Width - rect.Width, 25);
 
                 // We only render the string if there is some text to display...
                 if (this.Text.Length > 0)
                 {
                     SizeF size = pe.Graphics.MeasureString(this.Text, _font);
-                    // Centres the caption text vertically in the control height.
+                    // Centres the caption text vertically in the caption bar height.
                     rect.Y = (rect.Height - (int)size.Height) / 2;
 
                     Brush brush = _brushForeColor;
