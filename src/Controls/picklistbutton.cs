@@ -14,6 +14,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls  // v1.0.2 - until 061010
 		/// When SelectionSensitive is false, the button does not track the selection.
 		/// </summary>
 		private bool _selectionSensitive= false;
+
+		/// <summary>
+		/// Full caption and the caption last shown, so a shortened caption can be widened again.
+		/// </summary>
+		private string _fullText= null;
+		private string _shownText= null;
 		
 		public bool SelectionSensitive
 		{
@@ -25,13 +31,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls  // v1.0.2 - until 061010
 		{
 			try
 			{
-				SizeF size= e.Graphics.MeasureString(this.Text, this.Font);
+				if (_shownText == null || this.Text != _shownText)
+					_fullText= this.Text;
+				String show= _fullText;
+				SizeF size= e.Graphics.MeasureString(_fullText, this.Font);
 
 				// Only text at least as wide as the button is shortened; the shortened text
-				// replaces Text itself, so the full string is not kept.
+				// is shown through Text, while the full string is kept for later paints.
 				if (this.Width <= (int)size.Width)
 				{
-					String stemp= this.Text;
+					String stemp= _fullText;
 					do 
 					{
 						// Drops one character at a time and re-measures until the text is narrower
@@ -42,9 +51,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls  // v1.0.2 - until 061010
 					while(this.Width <= (int)size.Width);
 					// Two more characters are cut to leave room for the trailing dot, so a text
 					// that fits as "Program" is shown as "Progra" becoming "Progr.".
-					this.Text= stemp.Substring(0, stemp.Length-2);
-					this.Text+= "."; //Substitute for TextRight, Endelllipse etc 
+					show= stemp.Substring(0, stemp.Length-2);
+					show+= "."; //Substitute for TextRight, Endelllipse etc 
 				}
+				_shownText= show;
+				if (this.Text != show)
+					this.Text= show;
 				
 				// Call the OnPaint method of the base class.
 				base.OnPaint (e);
