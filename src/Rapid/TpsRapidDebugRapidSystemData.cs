@@ -462,10 +462,10 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                     }
                     if (_rapidSystemData != null)
                     {
-                        // A null element here would throw, and the loop would end in the catch
-                        // block.
+                        // Slots that were never filled are null and are skipped.
                         foreach (RapidData rapidData in _rapidSystemData)
-                            rapidData.Dispose();
+                            if (rapidData != null)
+                                rapidData.Dispose();
                         _rapidSystemData = null;
                     }
 
@@ -516,7 +516,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
             }
 
             /// <summary>
-            /// Blanks the text of every menu item except the Cancel item and disables them all
+            /// Blanks the text of every menu item except the Cancel item and disables those items
             /// before showing the dialog.
             /// </summary>
             public void ShowRapid(System.Windows.Forms.Control _newParent)
@@ -527,8 +527,10 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                     foreach (MenuItem mi in base.Menu.MenuItems)
                     {
                         if (mi.Text != _resMgr.GetString("COMMON_TXT_CANCEL"))
+                        {
                             mi.Text = "";
-                        mi.Enabled = false;
+                            mi.Enabled = false;
+                        }
                     }
                     base.ShowMe(_newParent);
                 }
