@@ -239,11 +239,11 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                                 if (row > oInfo.Position.StartRow && row < oInfo.Position.EndRow)
                                 {
                                     string str = _cServer.Module.GetText(row, row);
-                                    if (str.Length > col)
+                                    if (str.Length >= col)
                                     {
                                         // A blank character, or a column past the end of the text,
                                         // clears the selection instead of selecting the row.
-                                        if (str[col] != ' ')
+                                        if (str[col - 1] != ' ')
                                         {
                                             _previousSelectedRapidObject = _selectedRapidObject;
                                             _selectedRapidObject = new ObjectInfo(new TextPos(_cServer.Module.Info, row, 1, row, str.Length), ObjectType.DataDeclaration, String.Empty, 0, 0);
