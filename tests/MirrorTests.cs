@@ -88,7 +88,10 @@ namespace Tests
 					new DRAVEVIO.Robotics.Dcl.Controller().GetEnvVariable("HOME", ref backup);
 					backup = Path.Combine(backup, "MainModule.mod");
 					string before = Pendant.Module().Text;
-					OpenMirror(pendant, "MainModule", "MIR_ROUT_MOD");
+					// A routine chosen first, then the whole module again.
+					OpenMirror(pendant, "MainModule", "PickPlace");
+					Ui.Find<ComboBox>(pendant.Form, c => c.Name == "PrgEdMirRtnCbox").SelectedIndex = 0;
+					Application.DoEvents();
 					Ui.Press(pendant.Form, "OK"); // as MainModule_m
 					Ui.Press(pendant.Form, "Yes");
 					Ui.Press(pendant.Form, "Yes");
