@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Dcl;
 using DRAVEVIO.Robotics.Dcl.Rapid;
@@ -106,7 +107,10 @@ namespace Tests
 				Assert.False(Pendant.Task().ProgramExist);
 				Assert.Equal("NOPRG", tasks.Items[0].SubItems[1].Text);
 
-				pendant.File("CMDADDEPRG");
+				// Without a program, the File menu offers no save as, rename or close.
+				Ui.Press(pendant.Form, "FILE");
+				Assert.Equal(new[] { false, false, false }, new[] { "CMDSAVEASPRG", "CMDRENPRG", "CMDCLOSEPRG" }.Select(t => Ui.Find<Button>(pendant.Form, b => b.Text == t).Enabled));
+				Ui.Press(pendant.Form, "CMDADDEPRG");
 				ListBox files = Ui.Find<ListBox>(pendant.Form);
 				files.SelectedIndex = files.Items.IndexOf("Copy1/Copy1.pgf");
 				Ui.Settle();
