@@ -470,32 +470,32 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							{
 								RapidDataInfo dInfo = new RapidDataInfo();
 								wObjValue = new WobjData();
-								RapidDataInfoCollection ertos;
+								RapidDataInfoCollection wobjCandidates;
 								if(lastWobjRow != tInfo.TextRange.StartRow)
 								{
-									ertos = _rdBrowser.GetRapidDataByRegularExpresion(rInfo.Url,wObjName,false,true,SymbolSearchMethod.OnlyLocal);
+									wobjCandidates = _rdBrowser.GetRapidDataByRegularExpresion(rInfo.Url,wObjName,false,true,SymbolSearchMethod.OnlyLocal);
 									wobjName = wObjName;
 								}
 								else
 								{
 									wObjName = wobjName;
-									ertos = _rdBrowser.GetRapidDataByRegularExpresion(rInfo.Url,wObjName,false,true,SymbolSearchMethod.OnlyLocal);
+									wobjCandidates = _rdBrowser.GetRapidDataByRegularExpresion(rInfo.Url,wObjName,false,true,SymbolSearchMethod.OnlyLocal);
 								}
 
-								switch(ertos.Count)
+								switch(wobjCandidates.Count)
 								{
 									case 0:
 										OnError(string.Format(_tpsRM.GetString("VIEWRCO_TXT_MIR_DATA_UNDEF"),wObjName));
 										return false;
 									case 1:
-										dInfo = ertos[0];
+										dInfo = wobjCandidates[0];
 										break;
 									default:
 										bool found = false;
 										// Same rule as in ProcessRefData: exactly one candidate
 										// declared in this routine is accepted, and a second one
 										// makes the name ambiguous.
-										foreach(RapidDataInfo dataInfo in ertos)
+										foreach(RapidDataInfo dataInfo in wobjCandidates)
 										{
 											if(dataInfo.RoutineUrl == rInfo.Url)
 											{
@@ -724,9 +724,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				// We don't search for occurences of name with '#' this is simply to avoid 'Implicit' modules
 				string oldname;
 				// Only the text before '#' is used as the name to find in the header line.
-				int backslashPos = tmpMInfo.Name.IndexOf('#');
-				if(backslashPos != -1)
-					oldname = tmpMInfo.Name.Substring(0,backslashPos);
+				int hashPos = tmpMInfo.Name.IndexOf('#');
+				if(hashPos != -1)
+					oldname = tmpMInfo.Name.Substring(0,hashPos);
 				else
 					oldname = tmpMInfo.Name;
 

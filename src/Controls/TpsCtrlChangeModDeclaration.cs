@@ -631,17 +631,17 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             "VIEWONLY",
                             "READONLY" };
                         
-                        // Despite its name, this flag is true once an attribute has been written;
-                        // it is used to add a comma before each later one.
-                        bool isFirst = false;
+                        // True once an attribute has been written; it adds a comma before each later
+                        // one.
+                        bool attributeWritten = false;
                         for(int i=0; i<5; i++)
                         {
                             if(attributes[i])
                             {
-                                if (isFirst == true) 
+                                if (attributeWritten == true) 
                                     type += ",";
                                 type +=  attributesString[i];
-                                isFirst = true;
+                                attributeWritten = true;
                             }
                         }
                         type += ")\n";

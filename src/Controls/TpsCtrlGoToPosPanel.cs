@@ -297,7 +297,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             // Set only once RequestMaster has returned, so the finally block releases mastership
             // only when this handler actually holds it.
-            bool rghostMasterOn = false;
+            bool masterHeld = false;
 
             try
             {
@@ -310,7 +310,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // force master release
                 _dclController.ReleaseMaster(MastershipResource.RapidWorkspace, true);
                 _dclController.RequestMaster(MastershipResource.RapidWorkspace);
-                rghostMasterOn = true;
+                masterHeld = true;
 
                 // Puts back the mode saved in MouseDown. If any earlier step throws, this line is
                 // skipped and the jog mode stays Cartesian.
@@ -323,7 +323,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             finally
             {
-                if (rghostMasterOn)
+                if (masterHeld)
                 {
                     _dclController.ReleaseMaster(MastershipResource.RapidWorkspace);
                 }

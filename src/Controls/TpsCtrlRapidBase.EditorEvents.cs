@@ -583,16 +583,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
             }
         }
         private void MovePPToCursor() {
-            bool changeOpMode = false;
+            bool editMasterHeld = false;
             try {
                 if (_tpsCtrlRapidEditor.SelectedObject != null) {
                     try {
-                        // Edit mastership is requested only in manual mode. changeOpMode records
+                        // Edit mastership is requested only in manual mode. editMasterHeld records
                         // that it was taken, so finally releases it exactly once, even when
                         // setting the pointer fails.
                         if(CtrlServer.Mode == OperatingModeType.Manual) {
                             CtrlServer.Controller.RequestMaster(MastershipResource.Edit);
-                            changeOpMode = true;
+                            editMasterHeld = true;
                         }
                         CtrlServer.Task.SetPCPToPosition(_tpsCtrlRapidEditor.SelectedObject.Position);
                         _tpsCtrlRapidEditor.ShowProgramPointer(
@@ -648,7 +648,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
                 ExceptionHelp.GenerateException(this, "MovePPToCursor", exc);
             }
             finally {
-                if (changeOpMode) {
+                if (editMasterHeld) {
                     CtrlServer.Controller.ReleaseMaster(MastershipResource.Edit);
                 }
             }

@@ -410,7 +410,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
         /// </summary>
         private ObjectInfo GetSelectedableObject(ObjectInfo inner, ObjectInfo selected)
 		{		
-            ObjectInfo mhm = null;
+            ObjectInfo selectable = null;
 			try {
 				switch (selected.Type)
                 {
@@ -428,7 +428,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 					case ObjectType.Dot:
                         // Declarations, statements and other containers are never selected
                         // directly. Callers fall back to their own row rules.
-                        mhm = null;
+                        selectable = null;
                         break;
                     case ObjectType.InstructionArgument:
                     case ObjectType.Identifier:
@@ -451,12 +451,12 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                     case ObjectType.Parameter:
                     case ObjectType.RecordComponent:
                     case ObjectType.Comment:
-						mhm = selected;
+						selectable = selected;
                         break;
                     case ObjectType.ProcedureCall:
                         // For a call, the module is asked again with the argument preferred, so
                         // the tap highlights an argument rather than the whole call.
-                        mhm = _cServer.Module.GetObject(selected.Position, ObjectDestination.PreferArgument);
+                        selectable = _cServer.Module.GetObject(selected.Position, ObjectDestination.PreferArgument);
                         break;
 					
 				    case ObjectType.If:
@@ -470,7 +470,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 					    // Control blocks ask again with the block preferred and recurse with this
 					    // block as inner. The nested Data, Expr or Instruction cases can then
 					    // decide from their enclosing block.
-					    mhm = GetSelectedableObject(selected, _cServer.Module.GetObject(selected.Position, ObjectDestination.PreferBlock));
+					    selectable = GetSelectedableObject(selected, _cServer.Module.GetObject(selected.Position, ObjectDestination.PreferBlock));
 					    break;
                                     
                     case ObjectType.Data:
@@ -481,12 +481,12 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                         {
                             if (inner.Type == ObjectType.If)
                             {
-                                mhm = inner;
+                                selectable = inner;
                             }
                         }
                         else
                         {
-                            mhm = selected;
+                            selectable = selected;
                         }
                         break;
                     case ObjectType.Instruction:
@@ -496,12 +496,12 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                         {
                             if (inner.Type == ObjectType.CompactIf)
                             {
-                                mhm = inner;
+                                selectable = inner;
                             }
                         }
                         else
                         {
-                            mhm = selected;
+                            selectable = selected;
                         }
                         break;
 				    case ObjectType.Enumeration:
@@ -510,11 +510,11 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 					    // declaration. Otherwise the enumeration itself is selected.
 					    if (decl_enumm.Type == ObjectType.IdentifierDeclaration)
 					    {
-						    mhm = decl_enumm;
+						    selectable = decl_enumm;
 					    }
 					    else
 					    {
-						    mhm = selected;
+						    selectable = selected;
 					    }
 					    break;
 					
@@ -528,7 +528,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 			{
 				ExceptionHelp.GenerateException(this, "GetSelectedableObject", e);
 			}
-            return mhm;
+            return selectable;
         }
 
         /// <summary>
