@@ -185,7 +185,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 			try {
 				bool tempArg = false;
 				bool tempExp = false;
-				foreach (TextInfo item in (ArrayList)instructionText) {
+				foreach (TextInfo item in instructionText) {
 					if (item.Text.IndexOf("<ARG>") >= 0) {
 						tempArg = true;
 					}

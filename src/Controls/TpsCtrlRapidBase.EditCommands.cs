@@ -545,12 +545,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 this._tpsCtrlRapidEditor.SetError(error);
                                 // The last flag differs from the call after the loop, which alone
                                 // passes true for the first error so the caret lands there.
-                                this._tpsCtrlRapidEditor.SelectRapidObject((int) error.Line, (int) error.Column, false, true);
+                                this._tpsCtrlRapidEditor.SelectRapidObject(error.Line, error.Column, false, true);
                             }
                         }
                         if (buildErrors[0].Module == this.CtrlServer.Module.Name)
                         {
-                            this._tpsCtrlRapidEditor.SelectRapidObject((int) buildErrors[0].Line, (int) buildErrors[0].Column, true, true);
+                            this._tpsCtrlRapidEditor.SelectRapidObject(buildErrors[0].Line, buildErrors[0].Column, true, true);
                         }
                     }
                     this.ForceUpdateModuleList();

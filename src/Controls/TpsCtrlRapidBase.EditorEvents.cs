@@ -503,7 +503,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
                 // Controller error codes are mapped to user messages. The first four cases are
                 // shown as a mastership request failure, and any unlisted code gets the generic
                 // text.
-                switch ((int)ge.HResult) {
+                switch (ge.HResult) {
                     case unchecked((int)0xC0040413):
                     case unchecked((int)0xC004840F):
                     case unchecked((int)0xC004841A):
@@ -599,7 +599,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
                             _tpsCtrlRapidEditor.SelectedObject.Position.StartRow);
                     }
                     catch (GeneralException ge) {
-                        switch ((int)ge.HResult) {
+                        switch (ge.HResult) {
                             case unchecked((int)0xC0048407):
                             case unchecked((int)0xC0048418):
                             case unchecked((int)0xC004841C):

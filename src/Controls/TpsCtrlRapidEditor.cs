@@ -891,7 +891,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
     {
       try
       {
-        _tpsCtrlRapidText.SetSyntaxError((int)error.Line);
+        _tpsCtrlRapidText.SetSyntaxError(error.Line);
       }
       catch (Exception e)
       {
@@ -1219,7 +1219,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
     internal void ShowProgramPointer(int ppRow)
     {
-      this.BeginInvoke(new EventHandler(ShowProgramPointerUI), new object[] {(int)ppRow, EventArgs.Empty});//update view
+      this.BeginInvoke(new EventHandler(ShowProgramPointerUI), new object[] {ppRow, EventArgs.Empty});//update view
     }
     #region program pointer
 

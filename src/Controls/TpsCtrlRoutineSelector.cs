@@ -431,11 +431,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 									// Prop3 is above zero, is shown as "Name(..." and the rest as
 									// "Name()". For example, a procedure with Prop2 = 2 is listed
 									// as "MyProc(...", and one with Prop2 = 0 as "MyProc()".
-									if (rsd.Type == RobSymbolType.Proc && (int)rsd.Prop2 > 0)
+									if (rsd.Type == RobSymbolType.Proc && rsd.Prop2 > 0)
 									{
 										name = String.Format("{0}(...",rsd.Name);
 									}
-									else if (rsd.Type == RobSymbolType.Func && (int)rsd.Prop3 > 0)
+									else if (rsd.Type == RobSymbolType.Func && rsd.Prop3 > 0)
 									{
 										name = String.Format("{0}(...",rsd.Name);
 									}

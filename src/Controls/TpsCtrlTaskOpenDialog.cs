@@ -311,8 +311,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 				SearchPropertiesLimited searchp;
 				SearchPropertiesLimited.ResetSearchProperties (out searchp);
 
-				searchp.Types = (SymbolType) SymbolType.Procedure;
-				searchp.Method = (SymbolSearchMethod) SymbolSearchMethod.Exact;
+				searchp.Types = SymbolType.Procedure;
+				searchp.Method = SymbolSearchMethod.Exact;
 				searchp.LocalVisibility = false;
 
 				RobSymbolDynamic [] robsymbol =	_cServer.Rapid.

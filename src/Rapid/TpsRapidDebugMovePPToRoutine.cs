@@ -172,7 +172,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                 foreach (RobSymbolDynamic rd in rds)
                 {
                     // 0 = procedure, 1 = function
-                    if ((int)rd.Prop2 == 0)
+                    if (rd.Prop2 == 0)
                     {
                         ListViewItem lvItem = null;
                         // An empty filter lists every procedure, which is how Init fills the list
