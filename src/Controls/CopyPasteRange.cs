@@ -189,9 +189,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					selObjInfoValue = cServer.Module.GetObject(
 						selectedObject.Position, ObjectDestination.Value);
 				}
-				catch (DRAVEVIO.Robotics.GeneralException e)
+				catch (DRAVEVIO.Robotics.GeneralException)
 				{
-					string s = e.Message;
 					selObjInfoValue = new DRAVEVIO.Robotics.Dcl.Rapid.ObjectInfo(
 						new TextPos(),ObjectType.None,string.Empty,0,0);
 				}

@@ -915,9 +915,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						if(fileSystem.FileInfoExist(_tmpPath,module.FileName))
 							fileSystem.RemoveFile(tempPath);
 
-						string commitMessage = string.Format("{0} {1}",
-							_tpsRM.GetString("VIEWRCO_TXT_MIRROR"), module.FileName);
-
 						_task.SaveModule(module.Info,tempDirectory,module.FileName);
 					}
 					catch(GeneralException ex)

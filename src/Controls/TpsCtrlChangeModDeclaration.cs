@@ -284,8 +284,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 // Zero stands for no attribute; only a system module adds SysModule, and every
                 // other type adds nothing.
                 ModuleAttributeType attrType = 0;
-                ModuleType attrType_base = ModuleType;
-                switch (attrType_base)
+                switch (ModuleType)
                 {
                     case ModuleType.SystemModule:
                         attrType = ModuleAttributeType.SysModule;

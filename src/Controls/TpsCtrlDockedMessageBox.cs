@@ -227,12 +227,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _borderRect = new Rectangle(ClientRectangle.Left, ClientRectangle.Top,
                         ClientRectangle.Width - 1, ClientRectangle.Height - 1);
                 }
-                int x = _borderRect.Left;
-                int y = _borderRect.Top;
-                int w = _borderRect.Width;
-                int h = _borderRect.Height;
-
-                e.Graphics.DrawRectangle(_penSolidBorder, x, y, w, h);
+                e.Graphics.DrawRectangle(_penSolidBorder, _borderRect.Left, _borderRect.Top, _borderRect.Width, _borderRect.Height);
             }
             catch (Exception ex)
             {

@@ -957,10 +957,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 								if( mui.Type == MechanicalUnitType.Robot || !selectedOk )
 								{
 									selectedOk = true;
-									Pose temp = mu.BaseFrame;
 									// The value is taken through its text form, so _baseFrame does
 									// not depend on mu after it is disposed.
-									_baseFrame.FillFromString( temp.ToString() );
+									_baseFrame.FillFromString( mu.BaseFrame.ToString() );
 									if( mui.Type == MechanicalUnitType.Robot )
 										break;
 								}
@@ -999,8 +998,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 			{
 				if( !IsNewNameValid( this, _txtNewName.Text ) )
 					return;
-
-				StringBuilder msg = new StringBuilder();
 
 				string masterMsg;
 				string itemName;

@@ -112,11 +112,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                     ClearAllCategories();
 
-                    string catName;
                     foreach (PickListCategory cat in _picklistCategorys)
                     {
-                        catName = cat.Name;
-                        AddCategory(catName);
+                        AddCategory(cat.Name);
                     }
                     // With an empty array the menu caption keeps its previous text.
                     if (_picklistCategorys.Length > 0)

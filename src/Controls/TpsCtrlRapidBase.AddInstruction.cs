@@ -72,7 +72,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				// ChangeInstructionDialog2_Closed can later shift the selection by the number of
 				// rows that changed.
 				CtrlServer.PrevSmtListExtension = _commandInterface.GetStatementListExtension();
-				_ = _tpsCtrlRapidEditor.SelectedObject.Position.StartRow;
 				PicklistButton obj = (PicklistButton)sender;
 				ButtonInfo buttonInfo = (ButtonInfo)obj.Tag;
 				PickListInstruction instructionData = buttonInfo.InstructionData;

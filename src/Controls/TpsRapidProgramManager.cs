@@ -2184,13 +2184,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         private void ChangeRoutineScope(TpsCtrlChangeDeclaration changeDecl)
         {
-            TpsCtrlMoveRoutine task = null;
             try
             {
                 // Nothing is moved when the target is the current module.
                 if (changeDecl.SelectedModuleName != _controllerServer.Module.Name)
                 {
-                    using(TpsCtrlMoveRoutine moveDecl = task = new TpsCtrlMoveRoutine())
+                    using(TpsCtrlMoveRoutine moveDecl = new TpsCtrlMoveRoutine())
                     {
                         RoutineInfo scopedRoutineInfo = new RoutineInfo(changeDecl.RoutineName, _controllerServer.Module.Info);
                         moveDecl.Init(scopedRoutineInfo, _controllerServer.Module);           // use this routine as default routine for the dialog
@@ -2517,8 +2516,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 							QueryMode qm = QueryMode.QueryRoutineChanged;
 							if (bForce) qm = QueryMode.NoQueryRoutineChanged;
 							TextInfo ti = new TextInfo(name, txtPos);
-							RenameRoutineData rrd = new RenameRoutineData(ti, ri, qm);
-							return rrd;
+							return new RenameRoutineData(ti, ri, qm);
 						}
 					}
 				}

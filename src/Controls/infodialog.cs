@@ -554,8 +554,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
             get
             {
-                string tempstring = string.Empty;
-
                 try
                 {
                     return this.Text;
@@ -564,7 +562,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     DRAVEVIO.Robotics.Dcl.ExceptionHelp.GenerateException(this, "get_Caption", xc);
                     // Since we didnt throw a new exception, we have to return somethging...
-                    return tempstring;
+                    return string.Empty;
                 }
             }
 

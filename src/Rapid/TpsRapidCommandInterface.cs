@@ -1647,7 +1647,6 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 				// the row after a paste before.
 				int restoreFirstCol = tpSelection.EndColumn;
 				TextPos tpSelStatementList = this.GetStatementListExtension();
-				QueryMode curQueryMode = queryMode;
 				string revertText = String.Empty;
 				TextPos tp = new TextPos();
 
@@ -1678,7 +1677,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 
 				// Paste range delegated from copy/paste manger class
 
-				cpRange.PasteRange(_cServer.Module, tpSelection, rMode, curQueryMode);
+				cpRange.PasteRange(_cServer.Module, tpSelection, rMode, queryMode);
 
 				// Set up next revert action
 				if(rMode != ReplaceMode.Revert)

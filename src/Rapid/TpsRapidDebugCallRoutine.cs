@@ -139,12 +139,10 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 
       try
       {
-        string  temp           = url.Trim();
-        string  searchString   = temp;
         // The module is the second-to-last path segment, e.g. "a/MainModule/main" gives
         // "MainModule"; a string without any '/' raises an error that is reported and leaves the
         // result empty.
-        string[] returnStrings = searchString.Split('/');
+        string[] returnStrings = url.Trim().Split('/');
         retVal                 = returnStrings[returnStrings.Length - 2];
       }
       catch ( Exception exception )

@@ -236,7 +236,6 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                 {
                     // Add routines in current task
                     //
-                    string name;
 
                     foreach (ModuleInfo moduleInfo in this._cServer.Task.Modules)
                     {
@@ -267,8 +266,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                                 }
                                 if (lvi != null)
                                 {
-                                    name = ri.Name;
-                                    lvi.Text = name;
+                                    lvi.Text = ri.Name;
                                     lvi.SubItems.Add(ri.ModuleInfo.Name);
                                     lvi.SubItems.Add(ri.Type.ToString());
                                     lvi.Tag = ri;
