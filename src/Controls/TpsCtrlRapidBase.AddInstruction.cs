@@ -347,7 +347,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 						} catch (GeneralException ex) {
 							// Only this HResult is shown to the user as a syntax-error message;
 							// other insert failures are rethrown.
-							if (ex.HResult == -1073442803) {
+							if (ex.HResult == (int)ReturnCodeRobAPI.TBasicParsingError) {
 								GTPUMessageBox.Show(this, null, Resources.Manager.GetString("VIEWRCO_TXT_ADDINSTRSYNTAXERR"), Resources.Manager.GetString("VIEWRCO_TXT_INSERTCAPTION"), MessageBoxIcon.Hand, MessageBoxButtons.OK);
 							} else {
 								ExceptionHelp.ReThrowException(this, "ChangeInstructionDialog2_Closed", ex, " Could not insert instruction! ");

@@ -754,7 +754,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             // An instruction that cannot be linked is offered the ABC pick list
                             // by the guarded call below.
-                            if ((uint)0xC004900E != (uint)linkEx.HResult)
+                            if (linkEx.HResult != (int)ReturnCodeRobAPI.TBasicSemanticError)
                                 throw;
                             args = null;
                         }
@@ -800,7 +800,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         // This HResult means the instruction could not be linked; the user is
                         // offered the ABC pick list and nothing else happens here.
-                        if ((uint)0xC004900E == (uint)e3.HResult)
+                        if (e3.HResult == (int)ReturnCodeRobAPI.TBasicSemanticError)
                         {
                             GTPUMessageBox.Show(this, new MessageBoxEventHandler(OnUnknownIntructionDlg_Click),
                                 Resources.Manager.GetString("VIEWRCO_TXT_ERRLINKINSTR"),

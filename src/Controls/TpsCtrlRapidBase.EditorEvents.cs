@@ -507,7 +507,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
                     case unchecked((int)0xC0040413):
                     case unchecked((int)0xC004840F):
                     case unchecked((int)0xC004841A):
-                    case unchecked((int)0xC004FFFE):
+                    case (int)ReturnCodeRobAPI.MastershipRejected:
                         // This box is parented to this.Parent rather than this, unlike the other
                         // boxes in this method.
                         GTPUMessageBox.Show(this.Parent,
@@ -517,7 +517,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
                                         MessageBoxIcon.Error,
                                         MessageBoxButtons.OK);
                         break;
-                    case unchecked((int)0xC004900E):
+                    case (int)ReturnCodeRobAPI.TBasicSemanticError:
                         GTPUMessageBox.Show(this,
                                         new MessageBoxEventHandler(this.MessageBox_Closed),
                                         Resources.Manager.GetString("VIEWRCO_TXT_ERRPPSEMANTIC"),
@@ -607,7 +607,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
                             case unchecked((int)0xC0049007):
                             case unchecked((int)0xC0049008):
                             case unchecked((int)0xC0049010):
-                            case unchecked((int)0xC004FFFE):
+                            case (int)ReturnCodeRobAPI.MastershipRejected:
                                 // In a trap routine with no program pointer, a Yes/No/Cancel
                                 // choice is offered instead of the plain error box.
                                 if(CtrlServer.Task.ExecutionType == RobExecutionType.ForwardInTrap && CtrlServer.ProgramPointer == null) {

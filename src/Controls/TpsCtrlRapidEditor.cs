@@ -1734,7 +1734,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
       }
       catch (GeneralException ge)
       {
-        if (ge.HResult == -1073442802)
+        if (ge.HResult == (int)ReturnCodeRobAPI.TBasicSemanticError)
         {
           _tpsRManager = new TpsResourceManager();
           GTPUMessageBox.Show((System.Windows.Forms.Control)null, (DRAVEVIO.Robotics.Tps.Windows.Forms.MessageBoxEventHandler)null, _tpsRManager.GetString("VIEWRCO_TXT_SEMANTIC_ERROR"), _tpsRManager.GetString("VIEWCAL_TXT_GTPUERROR"), MessageBoxIcon.Exclamation, System.Windows.Forms.MessageBoxButtons.OK);
