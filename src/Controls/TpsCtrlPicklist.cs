@@ -417,7 +417,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             _lvCategories.BackColor = _buttonPanel.BackColor;
             _lvCategories.ShowNumberOfItems = true;
             _lvCategories.ShowSelection = true;
-            //DCLLCS-3169 when pressing Prev/Nect Buttons in the Picklist selection is re-initialized
+            //When pressing Prev/Next Buttons in the Picklist selection is re-initialized
             _lvCategories.SelectionEnabledOverScrollbuttons = true;
             _lvCategories.ItemActivate += new System.EventHandler(_lvCategories_ItemActivated);
 
@@ -937,7 +937,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 HidePreviousNextButtons();
                 if (CategoryCount < 2)
                 {
-                    //DCLLCS-3169 When pressing Prev/Nect Buttons in the Picklist selection is re-initialized. 
                     HidePreviousNextButtons();
                 }
                 else
@@ -1186,7 +1185,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // The page count is read before the category is loaded. A category not yet
                     // fetched therefore counts 0 pages, which becomes page 1.
                     _pageCurrent = PageCountEx(_lvCategories.SelectedItem.Text);
-                    //DCLLCS-3132
                     if (_pageCurrent == 0)
                         _pageCurrent = 1;
                     _lvCategories_ItemActivated(null, null);

@@ -1494,7 +1494,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
       {
         System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 	  	_tpsCtrlRapidText.SuspendLayout();
-		//Modified for Bug 9565
 		if (_cServer.RapidExecutionStatus == ExecutionStatus.Running)
 		{
 			_txtBoxSettings.BufferSize = e.NoOfEditorRows + 2;
@@ -1651,7 +1650,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         {
           if(!_bMultiLineSelect)
           {
-            if (_selectionManager.SelectedObject != null) // DE028873
+            if (_selectionManager.SelectedObject != null)
             {
               int selectionStartRow = _selectionManager.SelectedObject.Position.StartRow;
               int selectionStartColumn = _selectionManager.SelectedObject.Position.StartColumn - 1;

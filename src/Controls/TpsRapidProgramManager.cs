@@ -2666,7 +2666,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				OnProgramLoaded(); // Fix for TP defect: 510-0132
+				OnProgramLoaded();
 				DialogResult dr = DialogResult.Cancel;
 				if(e.State is DialogResult)
 				{
@@ -2716,7 +2716,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 		{
 			try
 			{
-				OnProgramLoaded(); // Fix for TP defect: 510-0132
+				OnProgramLoaded();
 			}
 			catch(System.Exception se)
 			{

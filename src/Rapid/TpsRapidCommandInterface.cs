@@ -240,7 +240,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 							curPos.StartRow = undoInfoEx.Position.StartRow;
 							curPos.StartColumn = 1;
 							if(undoInfoEx.Text.StartsWith("\n") || undoInfoEx.Text.EndsWith("\n"))
-								curPos.EndRow = curPos.StartRow + (undoInfoEx.Text.GetNoEOLs()-1);//FS#02335: AAEP A.B.6018.1638
+								curPos.EndRow = curPos.StartRow + (undoInfoEx.Text.GetNoEOLs()-1);
 							else
 								curPos.EndRow = curPos.StartRow + (undoInfoEx.Text.GetNoEOLs());
 
@@ -261,7 +261,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 					{
 						curPos.StartRow = undoInfoEx.Position.StartRow;
 						curPos.StartColumn = 1;
-						curPos.EndRow = curPos.StartRow + (undoInfoEx.Text.GetNoEOLs()-1);//FS#02335: AAEP A.B.6018.1638
+						curPos.EndRow = curPos.StartRow + (undoInfoEx.Text.GetNoEOLs()-1);
 						curPos.EndColumn = -1;
 						curRMode = ReplaceMode.Revert;
 					}
@@ -275,7 +275,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 							curPos.StartRow = undoInfoEx.Position.EndRow;
 
 						curPos.StartColumn = 1;
-						curPos.EndRow = curPos.StartRow + (undoInfoEx.Text.GetNoEOLs()-1);//FS#02335: AAEP A.B.6018.1638
+						curPos.EndRow = curPos.StartRow + (undoInfoEx.Text.GetNoEOLs()-1);
 						curPos.EndColumn = -1;
 						curRMode = ReplaceMode.Revert;
 					}
@@ -391,7 +391,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 					{
 						curPos.StartRow = txtInfoEx.Position.StartRow;
 						curPos.StartColumn = 1;
-						curPos.EndRow = curPos.StartRow + (txtInfoEx.Text.GetNoEOLs()-1);//FS#02335: AAEP A.B.6018.163
+						curPos.EndRow = curPos.StartRow + (txtInfoEx.Text.GetNoEOLs()-1);
 						curPos.EndColumn = -1;
 					}
 					else if(txtInfoEx.ReplaceMode == ReplaceMode.AppendAfter)
@@ -403,7 +403,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 							curPos.StartRow = txtInfoEx.Position.EndRow;
 
 						curPos.StartColumn = 1;
-						curPos.EndRow = curPos.StartRow + (txtInfoEx.Text.GetNoEOLs()-1);//FS#02335: AAEP A.B.6018.163
+						curPos.EndRow = curPos.StartRow + (txtInfoEx.Text.GetNoEOLs()-1);
 						curPos.EndColumn = -1;
 					}
 
@@ -666,7 +666,6 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 					{
 						tp = new TextPos(tp.ModuleInfo,tp.EndRow, tp.EndColumn, tp.EndRow, tp.EndColumn);
 						ObjStmt = _cServer.Module.GetObject(tp,ObjectDestination.Absolut);
-						//FS#02627: AAEP A.B.6018.163
 						ObjectInfo ifThenBlockStmt =_cServer.Module.GetObject(ObjStmt.Position,ObjectDestination.RelativeNext);
 						//If the last statement is "if " and the current object is ENDIF then the last statement should be "if" instead of ENDIF 
 						if(ifThenBlockStmt.Type == ObjectType.IfStatement)
@@ -768,7 +767,7 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
 						string selectedRow = _cServer.Module.GetText(selObjInfo.Position.StartRow , selObjInfo.Position.StartRow);
 						indent = selectedRow.GetIndent();
 						
-						//FS#02627: AAEP A.B.6018.78 If the first instruction of the sequence was If _Stmt_ and then _Stmt_, inserted EndLift() in between If and then statement
+						//If the first instruction of the sequence was If _Stmt_ and then _Stmt_, inserted EndLift() in between If and then statement
 						if(selObjInfo.Type == ObjectType.IfStatement)
 						{
 							//only overwrite _Stmt_
