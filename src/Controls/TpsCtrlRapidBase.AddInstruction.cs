@@ -106,15 +106,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 				TextCollection instructionText = CtrlServer.Module.GenerateInstructionTemplate(instructionData, _tpsCtrlRapidEditor.SelectedObject.Position, ref _argumentSelectIndex);
 				CheckInstructionTextForEmptyArguments(instructionText, instructionData, _tpsCtrlRapidEditor.SelectedObject);
 			} catch (GeneralException ex) {
-				string text4 = string.Empty;
 				// One specific HResult gets its own message text; every other failure reports the
 				// instruction name.
-				text4 = ((ex.HResult == -1073436650) ? Resources.Manager.GetString("VIEWRCO_TXT_ERRINSERTNOTCALIB") : string.Format(Resources.Manager.GetString("VIEWRCO_TXT_ERRINSERT"), text));
-				GTPUMessageBox.Show(this, MessageBox_Closed, text4, Resources.Manager.GetString("VIEWRCO_TXT_INSERTCAPTION"), MessageBoxIcon.Hand, MessageBoxButtons.OK);
+				string errorText = ((ex.HResult == -1073436650) ? Resources.Manager.GetString("VIEWRCO_TXT_ERRINSERTNOTCALIB") : string.Format(Resources.Manager.GetString("VIEWRCO_TXT_ERRINSERT"), text));
+				GTPUMessageBox.Show(this, MessageBox_Closed, errorText, Resources.Manager.GetString("VIEWRCO_TXT_INSERTCAPTION"), MessageBoxIcon.Hand, MessageBoxButtons.OK);
 				ExceptionHelp.HandleException(this, "AddInstrPicklistButtonClicked", ex);
 			} catch (Exception e) {
-				string text2 = string.Format(Resources.Manager.GetString("VIEWRCO_TXT_ERRINSERT"), text);
-				GTPUMessageBox.Show(this, MessageBox_Closed, text2, Resources.Manager.GetString("VIEWRCO_TXT_INSERTCAPTION"), MessageBoxIcon.Hand, MessageBoxButtons.OK);
+				string errorText = string.Format(Resources.Manager.GetString("VIEWRCO_TXT_ERRINSERT"), text);
+				GTPUMessageBox.Show(this, MessageBox_Closed, errorText, Resources.Manager.GetString("VIEWRCO_TXT_INSERTCAPTION"), MessageBoxIcon.Hand, MessageBoxButtons.OK);
 				ExceptionHelp.HandleException(this, "AddInstrPicklistButtonClicked", e);
 			}
 		}
@@ -198,9 +197,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls {
 					// Only the text before the first backslash is used as the instruction name
 					// when the rules are looked up; the dimension lookup further down still uses
 					// the full name.
-					int dotIndex = picInstr.InstructionName.IndexOf("\\");
-					if (dotIndex > -1) {
-						instName = picInstr.InstructionName.Substring(0, dotIndex);
+					int backslashIndex = picInstr.InstructionName.IndexOf("\\");
+					if (backslashIndex > -1) {
+						instName = picInstr.InstructionName.Substring(0, backslashIndex);
 					}
 					RapidRulesArgument[] array = CtrlServer.Module.GenerateInstruction(instName, picInstr.ParameterNumber, picInstr.AlternativeNumber, selectedObjectInfo.Position);
 					foreach (RapidRulesArgument ra in array) {

@@ -65,8 +65,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						// disposed, and this view becomes the active control again.
 						if (CtrlServer.ActiveControl is TpsCtrlChangeInstruction)
 						{
-							((Control)(CtrlServer.ActiveControl as TpsCtrlChangeInstruction)).Hide();
-							((TpsCtrlChangeInstruction)(CtrlServer.ActiveControl as TpsCtrlChangeInstruction)).Dispose();
+							((TpsCtrlChangeInstruction)CtrlServer.ActiveControl).Hide();
+							((TpsCtrlChangeInstruction)CtrlServer.ActiveControl).Dispose();
 							CtrlServer.ActiveControl = this;
 						}
 

@@ -770,8 +770,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             this._instrInfo.Name = routineName;
                             this._instrInfo.Parameters = ins.Info.Parameters;
 
-                            string argText = CtrlServer.Module.GetText(this._tpsCtrlRapidEditor.SelectedObject.Position);
-
                             if (TpsCtrlChangeInstruction.HasOptional(this._instrInfo.Parameters))
                             {
                                 GTPUMessageBox.Show(this, new MessageBoxEventHandler(onAddParametersToRoutine),

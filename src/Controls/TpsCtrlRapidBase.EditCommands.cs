@@ -31,12 +31,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // captions shown on the box.
                     if (e.ButtonText != this._strArrAboveOrBelow[2])
                     {
-                        ReplaceMode beforePosition = ReplaceMode.beforePosition;
+                        ReplaceMode replaceMode = ReplaceMode.beforePosition;
                         if (e.ButtonText == this._strArrAboveOrBelow[0])
                         {
-                            beforePosition = ReplaceMode.addInstruction;
+                            replaceMode = ReplaceMode.addInstruction;
                         }
-                        this.InsertInstruction(beforePosition, this._textCollection);
+                        this.InsertInstruction(replaceMode, this._textCollection);
                     }
                 }
                 catch (GeneralException generalException)
@@ -494,11 +494,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                     // The state carries the column saved in _abcColumn when the force was
                     // requested, so the selection returns to where the retyped text began.
-                    int state = (int) e.State;
+                    int column = (int) e.State;
                     if ((this._tpsCtrlRapidEditor.SelectedObject != null) && (this._tpsCtrlRapidEditor.SelectedObject.Position != null))
                     {
                         int startRow = this._tpsCtrlRapidEditor.SelectedObject.Position.StartRow;
-                        this.MakeSelection(startRow, state, true);
+                        this.MakeSelection(startRow, column, true);
                     }
                 }
                 this.UpdateEditPickList(this._tpsCtrlRapidEditor.SelectedObject);
@@ -650,8 +650,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         int index = 0;
                         foreach (RobObjectInfo info in objArray)
                         {
-                            AltMoveTypeData data = new AltMoveTypeData();
-                            this._altMoveTypeDatas[index] = data;
+                            this._altMoveTypeDatas[index] = new AltMoveTypeData();
                             this._altMoveTypeDatas[index].OriginalInstructionName = info.Name;
                             string outData = string.Empty;
                             string str2 = string.Empty;

@@ -108,11 +108,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
         void EditPicklistCommentClicked(object sender, System.EventArgs EventArgs)
         {
-            string uncommentTxt = Resources.Manager.GetString("VIEWRCO_TXT_COMMENTROWS");
+            string commentRowsTxt = Resources.Manager.GetString("VIEWRCO_TXT_COMMENTROWS");
             // The button label toggles between the comment and uncomment texts, so the action is
             // chosen from the current label. Trailing dots are trimmed first, so a label shortened
             // with an ellipsis still matches as a prefix of the full comment text.
-            bool comment = uncommentTxt.StartsWith(_pbCommentText.Text.TrimEnd(new char[] { '.' }));
+            bool comment = commentRowsTxt.StartsWith(_pbCommentText.Text.TrimEnd(new char[] { '.' }));
             try
             {
                 ChangeCommentStm(comment, false);
@@ -197,7 +197,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         // The first row is read after the edit, so any error from the controller
                         // surfaces here, before the selection is cleared and the label is flipped.
                         string firstRow = CtrlServer.Module.GetText(startRow, startRow);
-                        int indentionLength = StringOperations.GetIndent(firstRow).Length;
 
                         _tpsCtrlRapidEditor.ClearSelection();
 

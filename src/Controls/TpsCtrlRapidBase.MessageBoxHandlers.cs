@@ -93,8 +93,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     this._changeInstructionDialog = sender as TpsCtrlChangeInstruction;
                     dialogResult = ((TpsCtrlChangeInstruction)sender).DialogResult;
                     instruction = ((TpsCtrlChangeInstruction)sender).InstructionText;
-
-                    Declarations decl = this._changeInstructionDialog.DeclarationTexts;
                 }
 
                 // Check if the number of rows has changed

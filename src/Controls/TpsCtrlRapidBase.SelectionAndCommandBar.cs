@@ -54,7 +54,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                // If either the protected-module state or service-routine execution is active,
                // every module-changing button below is disabled. Mirror, navigation and
                // select-single are not affected by this flag.
-               bool mastershipAllowModuleChanges = ( CtrlServer.ProtectedModule
+               bool moduleChangesBlocked = ( CtrlServer.ProtectedModule
                   || CtrlServer.ExecuteServiceRoutine );
 
                ArgumentInfo[] aiArray;
@@ -84,7 +84,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                   {
                      argPicklistButton.Enabled = ( _commandInterface.UndoEnable
                         && ( CtrlServer.Mode != OperatingModeType.Automatic )
-                        && ( ! mastershipAllowModuleChanges ) );
+                        && ( ! moduleChangesBlocked ) );
                      continue;
                   }
                   
@@ -93,7 +93,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                   {
                      argPicklistButton.Enabled = ( _commandInterface.RedoEnable
                         && ( CtrlServer.Mode != OperatingModeType.Automatic )
-                        && ( ! mastershipAllowModuleChanges ) );
+                        && ( ! moduleChangesBlocked ) );
                      continue;
                   }
 
@@ -102,7 +102,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                   {
                      if( ( ! hasSelectedObject ) || currentSelectionIsSMT ||
                         ( CtrlServer.Mode == OperatingModeType.Automatic ) ||
-                        mastershipAllowModuleChanges )
+                        moduleChangesBlocked )
                      {
                         argPicklistButton.Enabled = false;
                         continue;
@@ -120,7 +120,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                   {
                      if( ( ! hasSelectedObject ) || currentSelectionIsSMT ||
                         ( CtrlServer.Mode == OperatingModeType.Automatic ) ||
-                        mastershipAllowModuleChanges )
+                        moduleChangesBlocked )
                      {
                         argPicklistButton.Enabled = false;
                         continue;
@@ -166,7 +166,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // enough to disable the button.
                     if( ( ! ( isPasteAllowed ) )
                         || ( CtrlServer.Mode == OperatingModeType.Automatic )
-                        || mastershipAllowModuleChanges )
+                        || moduleChangesBlocked )
                      {
                         argPicklistButton.Enabled = false;
                         continue;
@@ -219,7 +219,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                   {
                     if( ( ! hasSelectedObject &&  ! hasTextSelection )
                         || CtrlServer.Mode == OperatingModeType.Automatic
-                        || mastershipAllowModuleChanges )
+                        || moduleChangesBlocked )
                     {
                         argPicklistButton.Enabled = false;
                         continue;
@@ -266,7 +266,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                   {
                       if(  ( ! hasSelectedObject && ! hasTextSelection )
                         || ( CtrlServer.Mode == OperatingModeType.Automatic )
-                        || mastershipAllowModuleChanges )
+                        || moduleChangesBlocked )
                      {
                         argPicklistButton.Enabled = false;
                         continue;
@@ -309,7 +309,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                   {
                      if( ( ! hasSelectedObject && ! hasTextSelection )
                         || ( CtrlServer.Mode == OperatingModeType.Automatic )
-                        || mastershipAllowModuleChanges )
+                        || moduleChangesBlocked )
                      {
                         argPicklistButton.Enabled = false;
                         continue;
@@ -357,7 +357,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                      if( ( ! ( isPasteAllowed ) )
                         || ( CtrlServer.Mode == OperatingModeType.Automatic )
-                        || mastershipAllowModuleChanges )
+                        || moduleChangesBlocked )
                      {
                         argPicklistButton.Enabled = false;
                         continue;
@@ -424,7 +424,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                      // Only for a selected instruction outside automatic mode
                      if( ( hasSelectedObject ) && ( objInfo.Type == ObjectType.Instruction) &&
                         ( CtrlServer.Mode != OperatingModeType.Automatic ) &&
-                        ( ! mastershipAllowModuleChanges ) )
+                        ( ! moduleChangesBlocked ) )
                      {
                         
                         // The default label is shown when the selected instruction has no
@@ -509,7 +509,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                      // (a text selection without an object) is commented as a whole.
                      argPicklistButton.Enabled = ( hasSelectedObject || hasTextSelection ) && 
                         ( CtrlServer.Mode != OperatingModeType.Automatic ) &&
-                        ( ! mastershipAllowModuleChanges );
+                        ( ! moduleChangesBlocked );
 
                      // Sets correct text on button depending on type
                      if( argPicklistButton.Enabled ) 
@@ -537,7 +537,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                      // automatic mode.
                      _pbSelectRange.Enabled = ( ( _tpsCtrlRapidEditor.MultiLineSelect == false ) &&
                                                 ( hasSelectedObject == true ) &&
-                                                ( ! mastershipAllowModuleChanges ) &&
+                                                ( ! moduleChangesBlocked ) &&
                         ( objInfo.Type != ObjectType.Operand ) );
 
                      continue;

@@ -392,15 +392,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 // A missing master grant gets its own message. Every other failure falls through
                 // to the generic warning below.
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_NOMASTERMSG"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("COMMON_TXT_NOMASTERMSG"),
+                             Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "_ctrlTaskSelector_AddProgramClick", exc);
             }
             catch (Exception exception)
             {
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("VIEWRCO_TXT_CUTERROR"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("VIEWRCO_TXT_CUTERROR"),
+                             Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "_ctrlTaskSelector_AddProgramClick", exception);
             }
@@ -423,15 +423,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (MasterRejectException exc)
             {
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_NOMASTERMSG"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("COMMON_TXT_NOMASTERMSG"),
+                             Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "AddExistingProgram_Click", exc);
             }
             catch (Exception exception)
             {
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("VIEWRCO_TXT_CUTERROR"),
-                            ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("VIEWRCO_TXT_CUTERROR"),
+                            Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "AddExistingProgram_Click", exception);
             }
@@ -455,15 +455,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (MasterRejectException exc)
             {
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_NOMASTERMSG"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("COMMON_TXT_NOMASTERMSG"),
+                             Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "ProgramSaveAs_Click", exc);
             }
             catch (Exception exception)
             {
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("VIEWRCO_TXT_CUTERROR"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("VIEWRCO_TXT_CUTERROR"),
+                             Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "ProgramSaveAs_Click", exception);
             }
@@ -484,15 +484,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (MasterRejectException exc)
             {
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_NOMASTERMSG"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("COMMON_TXT_NOMASTERMSG"),
+                             Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "ProgramRename_Click", exc);
             }
             catch (Exception exception)
             {
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("VIEWRCO_TXT_CUTERROR"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("VIEWRCO_TXT_CUTERROR"),
+                             Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "ProgramRename_Click", exception);
             }
@@ -513,15 +513,15 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             }
             catch (MasterRejectException exc)
             {
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_NOMASTERMSG"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("COMMON_TXT_NOMASTERMSG"),
+                             Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "ProgramClose_Click", exc);
             }
             catch (Exception exception)
             {
-                GTPUMessageBox.Show(this, null, ((System.Resources.ResourceManager)Resources.Manager).GetString("VIEWRCO_TXT_CUTERROR"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
+                GTPUMessageBox.Show(this, null, Resources.Manager.GetString("VIEWRCO_TXT_CUTERROR"),
+                             Resources.Manager.GetString("COMMON_TXT_WARNING"), MessageBoxIcon.Warning,
                              MessageBoxButtons.OK);
                 ExceptionHelp.HandleException(this, "ProgramClose_Click", exception);
             }
@@ -997,8 +997,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     // here.
                     var dummy = CtrlServer.Task.ProgramPointer;
                     GTPUMessageBox.Show(this, new MessageBoxEventHandler(onLoadModPPLostAnswer),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("VIEWRCO_TXT_ADDMODLOOSEPP"),
-                             ((System.Resources.ResourceManager)Resources.Manager).GetString("VIEWRCO_TXT_SELMOD"), MessageBoxIcon.Question,
+                             Resources.Manager.GetString("VIEWRCO_TXT_ADDMODLOOSEPP"),
+                             Resources.Manager.GetString("VIEWRCO_TXT_SELMOD"), MessageBoxIcon.Question,
                              MessageBoxButtons.YesNo);
                 }
                 catch (GeneralException exception)
