@@ -286,7 +286,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					{
 						if ( this._ctrlServer.Mode == DRAVEVIO.Robotics.Dcl.Controller.OperatingModeType.ModeManual )
 						{
-							//TSS416
                             System.Threading.WaitCallback myWaitCallback = new System.Threading.WaitCallback(this.TCRapidEditorProgChangedUI);
 							// In manual mode the editor update goes through
 							// TCRapidEditorProgChangedUI, which catches its own exceptions on the
@@ -396,7 +395,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						_ctrlServer.ActiveControl = this;
 					}
 
-					//TSS2902 While program is in history mode & you edit from another machine, removing ranges
+					//While program is in history mode & you edit from another machine, removing ranges
 					//doesnt remove it from UI
 					_tpsCtrlRapidEditor.ClearSelection();
 					// Selections are cleared first, then the editor is redrawn from the program as
@@ -612,7 +611,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 						buf.Append(_ctrlServer.Module.Name);
 						
 
-						//TSS3515-DCE2.0. Does not support local change inside an ISYNC
+						//DCE2.0. Does not support local change inside an ISYNC
 						//And due to this we need to track when unsync motion is running inside an ISYNC
 						//And for this we have patched DRAVEVIO.Robotics.Tps.RapidDataTypeComponents.Rapid.dll
 						//and added new property Rapid.IsRobStartInUnsync. Basically this property is set to true
