@@ -314,10 +314,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 					System.Threading.Monitor.Exit(lockObject);
 				}
 			}
-			catch (GeneralException gex)
-			{
-				Dcl.ExceptionHelp.HandleException(this, "OnProgramChanged", gex);
-			}
 			catch (Exception ex)
 			{
 				Dcl.ExceptionHelp.HandleException(this, "OnProgramChanged", ex);
