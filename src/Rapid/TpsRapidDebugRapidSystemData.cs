@@ -209,15 +209,15 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
                     switch (i)
                     {
                         case 0:
-                            // Row 0 is labelled only in the total-load or active-payload mode; in
-                            // any other mode the row is added with no text and no sub-item.
+                            // Row 0 shows the total load of a robot in the total-load mode, and the
+                            // active payload in every other case, as _getUrl reads them.
                             if (_dclJogging.ActiveMechUnit.Type == DRAVEVIO.Robotics.Controllers.MotionDomain.MechanicalUnitType.ROBOT &&
                                 _dclJogging.ModalPayloadMode == ModalPayloadActive.TOTALLOAD)
                             {
                                 _lv.Items[i].Text = "Current Total Load";
                                 _lv.Items[i].SubItems.Add(rdata[i].Name);
                             }
-                            else if (_dclJogging.ModalPayloadMode == ModalPayloadActive.ACTIVEPAYLOAD)
+                            else
                             {
                                 _lv.Items[i].Text = "Current Pay Load";
                                 _lv.Items[i].SubItems.Add(rdata[i].Name);
@@ -272,12 +272,11 @@ namespace DRAVEVIO.Robotics.Tps.Rapid
         {
             try
             {
-                // Slot 0 is written only in the two payload modes; in any other mode it keeps
-                // whatever value it held before.
+                // Slot 0 holds a robot's total load in the total-load mode, else the active payload.
                 if (_dclJogging.ActiveMechUnit.Type == DRAVEVIO.Robotics.Controllers.MotionDomain.MechanicalUnitType.ROBOT &&
                     _dclJogging.ModalPayloadMode == ModalPayloadActive.TOTALLOAD)
                     _rapidDataUrl[0] = "RAPID/" + taskName + "/" + _dclJogging.TotalPayLoad;
-                else if (_dclJogging.ModalPayloadMode == ModalPayloadActive.ACTIVEPAYLOAD)
+                else
                     _rapidDataUrl[0] = "RAPID/" + taskName + "/" + _dclJogging.ActivePayLoad;
                 _rapidDataUrl[1] = "RAPID/" + taskName + "/" + _dclJogging.ActiveTool;
                 _rapidDataUrl[2] = "RAPID/" + taskName + "/" + _dclJogging.ActiveWorkObject;
